@@ -262,3 +262,14 @@ public class BackdropClick : MonoBehaviour, IPointerClickHandler
 	/// </summary>
 	public void OnPointerClick(PointerEventData e) => OnClick?.Invoke();
 }
+
+/// <summary>What Build hands back: the slot to lay out, the card inside it, its id, and for an
+/// interactive face its button and hover.</summary>
+public sealed class CardFaceHandle
+{
+	public GameObject Slot;
+	public RectTransform Inner;
+	public byte Id;
+	public Button Button;
+	public CardHover Hover;
+}
