@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
+using CampfireCards.Generated;
 
 namespace CampfireCards.Core
 {

@@ -15,9 +15,9 @@ namespace CampfireCards.Generated
     /// <summary>In the order of ConditionTable.Meaning and Shown.</summary>
     public enum Condition : byte
     {
-        always, hangingStill, crouchStill, grounded, injury, poisonOrSpores, climbingWithItem, noBackpack,
+        always, hangingStill, crouchStill, grounded, injury20, poisonOrSpores20, climbingWithItem, noBackpack,
         wearingBackpack, teammateNear, noTeammateNear, separatedFromTeam, momentumActive, pulseActive,
-        poisonAbove, climbingColdSurface,
+        poisonAbove20, climbingColdSurface,
     }
 
     /// <summary>In the order of ChannelTable.Defs.</summary>
