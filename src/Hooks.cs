@@ -788,7 +788,7 @@ namespace CampfireCards
             // The ledger gets the allowed verdict as well, so every claim, refused or not, is
             // judged in one place.
             SpawnVerdict verdict = _spawns.TryClaim(sender, m.item, m.segment, allowed);
-            if (verdict != SpawnVerdict.Allowed)
+            if (verdict != SpawnVerdict.Ok)
             {
                 Plugin.Log.LogWarning($"Refused item {m.item} for actor {sender} at fire {m.segment}: {verdict}");
                 return;

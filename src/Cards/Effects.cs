@@ -81,7 +81,7 @@ namespace CampfireCards.Cards
         /// </summary>
         public static byte Flags(int actor) => PickFlags.TryGetValue(actor, out var f) ? f : (byte)0;
 
-        public static void SetFlag(int actor, byte flag, bool on)
+        public static void SetFlag(int actor, byte flag, bool on = true)
         {
             var f = Flags(actor);
             // Setting ORs the bit in and clearing ANDs with its complement. For example, f = 6
@@ -94,7 +94,7 @@ namespace CampfireCards.Cards
         /// and the DoubleDown flag, but OnAcquired still runs for the local actor with live =
         /// false.
         /// </summary>
-        public static bool AddCard(int actor, byte cardId, bool live)
+        public static bool AddCard(int actor, byte cardId, bool live = true)
         {
             var cards = CardsOf(actor);
             var def = CardSettings.Current.Card(cardId);

@@ -134,7 +134,7 @@ public static class RunMemoryFile
             int given = 0, people = 0, skippedOffer = 0;
             Room room = PhotonNetwork.CurrentRoom;
             var who = new List<int>();
-            if (room != null) foreach (Player pl in room.Players.Values) if (pl != null) who.Add(pl.ActorNumber);
+            if (room != null) foreach (Photon.Realtime.Player pl in room.Players.Values) if (pl != null) who.Add(pl.ActorNumber);
             // Outside a room, or with an empty player list, only the local player is considered.
             if (who.Count == 0) who.Add(NetSend.LocalActor);
 
@@ -216,7 +216,7 @@ public static class RunMemoryFile
         try
         {
             Room room = PhotonNetwork.CurrentRoom;
-            if (room != null && room.Players.TryGetValue(actor, out Player p) && p != null && !string.IsNullOrEmpty(p.NickName))
+            if (room != null && room.Players.TryGetValue(actor, out Photon.Realtime.Player p) && p != null && !string.IsNullOrEmpty(p.NickName))
             {
                 string n = RunMemory.CleanName(p.NickName);
                 // Remember the name exactly as the player set it, and also the cleaned form.

@@ -36,7 +36,7 @@ namespace CampfireCards.Core
     /// <summary>Per-run or per-biome single use.</summary>
     public sealed class Charge
     {
-        public Charge(bool perBiome) { _perBiome = perBiome; }
+        public Charge(bool manual) { _perBiome = manual; }
         private readonly bool _perBiome;
         private bool _usedInRun;
         /// <summary>

@@ -69,7 +69,7 @@ namespace CampfireCards.Net
         private static bool FromHost(int sender)
         {
             if (PhotonNetwork.OfflineMode || !PhotonNetwork.InRoom) return true;
-            Player m = PhotonNetwork.MasterClient;
+            Photon.Realtime.Player m = PhotonNetwork.MasterClient;
             return m != null && m.ActorNumber == sender;
         }
 
@@ -110,7 +110,7 @@ namespace CampfireCards.Net
                 string name = NetSend.NameOf(sender);
                 Plugin.Log.LogWarning($"Campfire Cards settings differ from {name} (actor {sender}): {string.Join("; ", diff)}. " +
                                       "The host deals the cards, but each player's card values apply on their own scout: use the same config.");
-                Ui.Hud.Toast($"{name} has different Campfire Cards settings ({string.Join("; ", diff)}). Everyone should use the same version and config.", urgent: true);
+                Ui.Hud.Toast($"{name} has different Campfire Cards settings ({string.Join("; ", diff)}). Everyone should use the same version and config.", warning: true);
             }
 
             // Host side: a hello from any other actor gets the host's hello once per hash, plus

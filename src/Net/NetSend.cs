@@ -54,7 +54,7 @@ namespace CampfireCards.Net
                     return NoTags(c.characterName); // characterName may carry rich text for the nameplate
                 }
                 Room room = PhotonNetwork.CurrentRoom;
-                if (room != null && room.Players.TryGetValue(actor, out Player p) && !string.IsNullOrEmpty(p.NickName))
+                if (room != null && room.Players.TryGetValue(actor, out Photon.Realtime.Player p) && !string.IsNullOrEmpty(p.NickName))
                 {
                     RememberName(p.NickName);
                     return NoTags(p.NickName);

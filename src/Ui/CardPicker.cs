@@ -184,7 +184,7 @@ namespace CampfireCards.Ui
         // --- public entry points: the window and its options, card face, then the animation ---
 
         /// <summary>Player window pick, with a host-owned timer and a random fallback at the deadline.</summary>
-        public void Show(byte reason, byte[] hand, float timeoutSeconds, Mode mode)
+        public void Show(byte reason, byte[] hand, float timeoutSeconds, Mode mode = Mode.Pick)
         {
             // Mountain's Bargain owns the window when the prompt arrives: park it and show after.
             if (isOpen && Current == Mode.Sacrifice)

@@ -293,7 +293,7 @@ namespace CampfireCards.Ui
 
             for (int i = 0; i < _deck.Length; i++)
             {
-                var face = CardFace.Build(_fan, _deck[i]);
+                var face = CardFace.Build(_fan, _deck[i], true);
                 // Copied to a local on each pass so every listener pulls its own card. The copy
                 // equals i, because _cards is cleared first.
                 int index = _cards.Count;
@@ -482,7 +482,7 @@ namespace CampfireCards.Ui
             }
             // Built without a button so the large card takes no clicks, and centered in the 1.35x
             // slot.
-            UiKit.Place(UiKit.Rect(CardFace.Build(_pulledSlot, _deck[_pulledIndex], button: false).Slot),
+            UiKit.Place(UiKit.Rect(CardFace.Build(_pulledSlot, _deck[_pulledIndex], interactive: false).Slot),
                 new Vector2(0.5f, 0.5f), Vector2.zero);
 
             RefreshDetail(Character.localCharacter);
@@ -1300,7 +1300,7 @@ namespace CampfireCards.Ui
                 grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
                 grid.constraintCount = perRow;
 
-                foreach (var id in cards) CardFace.Build(root.transform, id, button: false);
+                foreach (var id in cards) CardFace.Build(root.transform, id, interactive: false);
                 top -= totalH;
                 top -= 24f;
                 // The stats panel hangs below the cards; its height moves top down so FitTeam sees
