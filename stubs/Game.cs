@@ -40,6 +40,7 @@ public class Character : MonoBehaviour
     public PhotonView photonView;
     public string characterName;
     public bool warping;
+    public bool isBot, isZombie, statusesLocked, isScoutmaster;
     public bool IsLocal => photonView == null || photonView.IsMine;
     public Vector3 Center => transform.position;
 
@@ -87,6 +88,8 @@ public class Character : MonoBehaviour
         return data.currentStamina > 0f;
     }
 
+    public bool IsStuck() => data.isStuck;
+    public void ClampStamina() => data.currentStamina = Mathf.Clamp(data.currentStamina, 0f, GetMaxStamina());
     public void AddStamina(float add) => data.currentStamina = Mathf.Clamp(data.currentStamina + add, 0f, GetMaxStamina());
     public void AddExtraStamina(float add) => data.extraStamina = Mathf.Clamp(data.extraStamina + add, 0f, 1f);
 
@@ -152,7 +155,13 @@ public class Character : MonoBehaviour
 
 public class CharacterData : MonoBehaviour
 {
-    public bool dead, passedOut, fullyPassedOut, passedOutOnTheBeach;
+    public bool dead, passedOut, fullyPassedOut, isCrouching;
+    public float passedOutOnTheBeach, sinceAddedCold = 10f;
+    public Vector3 lookDirection = Vector3.forward, avarageVelocity;
+    public ClimbModifierSurface climbMod;
+    public Item currentItem;
+    public ClimbHandle currentClimbHandle;
+    public Character carrier;
     public float currentStamina = 1f, extraStamina, deathTimer, sinceUseStamina = 10f;
     public int extraJumps;
     public float slippy;
@@ -166,13 +175,43 @@ public class CharacterData : MonoBehaviour
 
 public class CharacterItems
 {
-    public int currentSelectedSlot;
+    public Optionable<byte> currentSelectedSlot;
+}
+
+public struct Optionable<T>
+{
+    public bool IsSome;
+    public T Value;
+    public static implicit operator Optionable<T>(T value) => new Optionable<T> { IsSome = true, Value = value };
+}
+
+public class ClimbModifierSurface : MonoBehaviour
+{
+    public bool applyStatus;
+    public CharacterAfflictions.STATUSTYPE statusType;
+}
+public class ClimbHandle : MonoBehaviour { }
+
+public static class Ascents
+{
+    public static int currentAscent;
+    public static bool canReviveDead = true;
+    public static float etcDamageMultiplier = 1f;
+}
+
+public static class CharacterRagdoll
+{
+    public static bool TryGetCharacterFromCollider(Collider collider, out Character character)
+    {
+        character = collider != null ? collider.GetComponentInParent<Character>() : null;
+        return character != null;
+    }
 }
 
 /// <summary>The parts of a character each keep a private reference to it, as the game's do.</summary>
 public abstract class CharacterPart : MonoBehaviour
 {
-    internal Character character;
+    public Character character;
 }
 
 public class CharacterClimbing : CharacterPart
@@ -222,7 +261,7 @@ public class CharacterVineClimbing : CharacterPart
 
 public class CharacterMovement : CharacterPart
 {
-    public float fallSpeed;
+    public float fallSpeed, sprintMultiplier = 2f, jumpImpulse = 400f, sprintStaminaUsage = 0.1f;
     public Vector3 GetGravityForce() => Vector3.down * 20f;
 
     public void CheckFallDamage()
@@ -239,20 +278,23 @@ public class CharacterMovement : CharacterPart
 
 public class CharacterGrabbing : CharacterPart
 {
+    public float extendReachDistance = 4f;
     public void Reach() => character.data.isReaching = true;
+    public static bool TargetCanBeHelped(Character target, Character helper) => target.data.isClimbingAnything || target.data.passedOut || target.data.isStuck;
 }
 
 public class CharacterHeatEmission : CharacterPart
 {
     private float counter;
+    public float radius = 3f, rate = 1f, heatAmount = 0.02f;
     private void Update()
     {
         counter += Time.deltaTime;
-        if (counter < 1f) return;
+        if (counter < rate) return;
         counter = 0f;
         foreach (var other in Character.AllCharacters)
-            if (other != null && other != character && Vector3.Distance(other.transform.position, character.transform.position) < 3f)
-                other.refs.afflictions.SubtractStatus(CharacterAfflictions.STATUSTYPE.Cold, 0.02f);
+            if (other != null && other != character && Vector3.Distance(other.transform.position, character.transform.position) < radius)
+                other.refs.afflictions.SubtractStatus(CharacterAfflictions.STATUSTYPE.Cold, heatAmount);
     }
 }
 
@@ -260,7 +302,8 @@ public class CharacterAfflictions : MonoBehaviour
 {
     public enum STATUSTYPE { Injury, Hunger, Cold, Poison, Crab, Curse, Drowsy, Weight, Hot, Thorns, Spores, Web, Sticky, Petrified, Heat, GroupEffect }
 
-    internal Character character;
+    public Character character;
+    public bool isWebbed, canGetHungry = true;
     public float[] currentStatuses = new float[Enum.GetValues(typeof(STATUSTYPE)).Length];
     private float[] currentIncrementalStatuses = new float[Enum.GetValues(typeof(STATUSTYPE)).Length];
     private float[] currentDecrementalStatuses = new float[Enum.GetValues(typeof(STATUSTYPE)).Length];
@@ -270,6 +313,8 @@ public class CharacterAfflictions : MonoBehaviour
     private bool m_inAirport;
 
     public float statusSum => currentStatuses.Sum();
+    public float GetIncrementalStatus(STATUSTYPE statusType) => currentIncrementalStatuses[(int)statusType];
+    public void PushStatuses(Photon.Realtime.Player target) { }
     public bool shouldPassOut => statusSum >= 1f;
     public float GetCurrentStatus(STATUSTYPE statusType) => currentStatuses[(int)statusType];
     public float GetStatusCap(STATUSTYPE type) => type == STATUSTYPE.Curse || type == STATUSTYPE.Weight ? 1f : 1f;
@@ -309,7 +354,11 @@ public class CharacterAfflictions : MonoBehaviour
     /// <summary>Weight follows what the character carries.</summary>
     public void UpdateWeight() => SetStatus(STATUSTYPE.Weight, carriedWeight);
 
-    public bool HasAfflictionType(Affliction.AfflictionType type) => afflictionList.Any(a => a.GetAfflictionType() == type);
+    public bool HasAfflictionType(Affliction.AfflictionType type, out Affliction affliction)
+    {
+        affliction = afflictionList.FirstOrDefault(a => a.GetAfflictionType() == type);
+        return affliction != null;
+    }
     public void AddAffliction(Affliction affliction, bool fromRPC = false) { afflictionList.Add(affliction); affliction.character = character; }
     public void RemoveAffliction(Affliction affliction, bool fromRPC = false, bool triggerEffects = true) => afflictionList.Remove(affliction);
 }
@@ -318,7 +367,7 @@ namespace Peak.Afflictions
 {
     public abstract class Affliction
     {
-        public enum AfflictionType { InfiniteStamina, Invincibility, LowGravity, PoisonOverTime, ClearAllStatus }
+        public enum AfflictionType { InfiniteStamina, Invincibility, LowGravity, PoisonOverTime, ClearAllStatus, AdjustColdOverTime }
         public Character character;
         public float totalTime;
         protected float bonusTime;
@@ -328,7 +377,25 @@ namespace Peak.Afflictions
 
     public class Affliction_InfiniteStamina : Affliction
     {
+        public float climbDelay;
+        public Affliction_InfiniteStamina() { }
+        public Affliction_InfiniteStamina(float totalTime) { this.totalTime = totalTime; }
         public override AfflictionType GetAfflictionType() => AfflictionType.InfiniteStamina;
+    }
+    public class Affliction_Invincibility : Affliction { public override AfflictionType GetAfflictionType() => AfflictionType.Invincibility; }
+    public class Affliction_LowGravity : Affliction
+    {
+        public int lowGravAmount;
+        public Affliction_LowGravity(int lowGravAmount, float totalTime) { this.lowGravAmount = lowGravAmount; this.totalTime = totalTime; }
+        public override AfflictionType GetAfflictionType() => AfflictionType.LowGravity;
+    }
+    public class Affliction_AdjustColdOverTime : Affliction { public override AfflictionType GetAfflictionType() => AfflictionType.AdjustColdOverTime; }
+    public class Affliction_PoisonOverTime : Affliction
+    {
+        public float delayBeforeEffect, statusPerSecond;
+        public Affliction_PoisonOverTime(float totalTime, float delayBeforeEffect, float statusPerSecond)
+        { this.totalTime = totalTime; this.delayBeforeEffect = delayBeforeEffect; this.statusPerSecond = statusPerSecond; }
+        public override AfflictionType GetAfflictionType() => AfflictionType.PoisonOverTime;
     }
 }
 
@@ -336,7 +403,9 @@ public class Campfire : MonoBehaviour
 {
     public enum FireState { Off, Lit, Spent }
     public FireState state;
-    public int segment;
+    public int advanceToSegment;
+    public float moraleBoostRadius = 15f;
+    public bool Lit => state == FireState.Lit;
 
     private void Light_Rpc(bool updateSegment, float burningFor)
     {
@@ -353,7 +422,17 @@ public class Item : MonoBehaviour
     public float usingTimePrimary;
     public Character holderCharacter;
     public Character lastHolderCharacter;
+    public Character overrideHolderCharacter;
+    public Character trueHolderCharacter => holderCharacter;
     public PhotonView photonView;
+    public int CarryWeight = 1;
+    public ItemInstanceData data;
+    public ItemCooking cooking = new ItemCooking();
+    public ItemState itemState = ItemState.Ground;
+    public Action OnConsumed;
+    internal Character feeder;
+    public bool TryGetFeeder(out Character feeder) { feeder = this.feeder; return feeder != null; }
+    public void SetKinematicNetworked(bool value, Vector3 position, Quaternion rotation) => transform.position = position;
 
     private void Awake() => ALL_ITEMS.Add(this);
     public string GetItemName(ItemInstanceData data = null) => gameObject.name;
@@ -361,7 +440,7 @@ public class Item : MonoBehaviour
     public IEnumerator ConsumeDelayed(bool ignoreActions = false)
     {
         yield return null;
-        if (!ignoreActions) foreach (var a in GetComponents<ItemActionBase>()) a.RunAction();
+        if (!ignoreActions) { foreach (var a in GetComponents<ItemActionBase>()) a.RunAction(); OnConsumed?.Invoke(); }
         Destroy(gameObject);
     }
 
@@ -372,17 +451,61 @@ public class Item : MonoBehaviour
     }
 }
 
+public enum ItemState { Ground, Held, InBackpack }
+public class ItemCooking { public int timesCookedLocal; public bool canBeCooked = true; }
+public class Backpack : Item { }
+public class Luggage : MonoBehaviour
+{
+    public static List<Luggage> ALL_LUGGAGE = new List<Luggage>();
+    public bool IsOpen;
+    private void Awake() => ALL_LUGGAGE.Add(this);
+}
+public class StickyItemComponent : MonoBehaviour
+{
+    public static List<StickyItemComponent> ALL_STUCK_ITEMS = new List<StickyItemComponent>();
+    public Character stuckToCharacter;
+    public int addWeightToStuckPlayer;
+}
+
 public class ItemSlot
 {
     public byte itemSlotID;
     public Item prefab;
     public ItemInstanceData data;
     public bool IsEmpty() => prefab == null;
+    public string GetPrefabName() => prefab != null ? prefab.name : "";
+    public void SetItem(Item item, ItemInstanceData instanceData) { prefab = item; data = instanceData; }
 }
+
+public enum DataEntryKey { CookedAmount, BackpackData, BackpackItems }
+public abstract class DataEntryValue { }
+public class IntItemData : DataEntryValue { public int Value; }
+public class BackpackData : DataEntryValue { public ItemSlot[] itemSlots = { new ItemSlot(), new ItemSlot(), new ItemSlot(), new ItemSlot() }; }
 
 public class ItemInstanceData
 {
-    public Guid guid = Guid.NewGuid();
+    public Guid guid;
+    public Dictionary<DataEntryKey, DataEntryValue> data = new Dictionary<DataEntryKey, DataEntryValue>();
+    public ItemInstanceData() : this(Guid.NewGuid()) { }
+    public ItemInstanceData(Guid guid) { this.guid = guid; }
+    public bool TryGetDataEntry<T>(DataEntryKey key, out T value) where T : DataEntryValue
+    {
+        value = data.TryGetValue(key, out var v) ? v as T : null;
+        return value != null;
+    }
+}
+
+public static class ItemInstanceDataHandler
+{
+    public static readonly Dictionary<Guid, ItemInstanceData> All = new Dictionary<Guid, ItemInstanceData>();
+    public static void AddInstanceData(ItemInstanceData data) => All[data.guid] = data;
+}
+
+public class InventorySyncData : Zorro.Core.Serizalization.IBinarySerializable
+{
+    public ItemSlot[] slots;
+    public InventorySyncData(ItemSlot[] itemSlots, BackpackSlot backpack, ItemSlot temp) { slots = itemSlots.Append(backpack).Append(temp).ToArray(); }
+    public byte[] Serialize() => slots.Select(s => (byte)(s.IsEmpty() ? 255 : s.prefab.itemID)).ToArray();
 }
 
 public abstract class ItemActionBase : MonoBehaviour
@@ -415,7 +538,12 @@ public class Action_ClearAllStatus : ItemActionBase
 public class Action_ApplyAffliction : ItemActionBase
 {
     public Affliction affliction;
-    public override void RunAction() => character.refs.afflictions.AddAffliction(affliction);
+    public Affliction[] extraAfflictions;
+    public override void RunAction()
+    {
+        character.refs.afflictions.AddAffliction(affliction);
+        if (extraAfflictions != null) foreach (var a in extraAfflictions) character.refs.afflictions.AddAffliction(a);
+    }
 }
 
 public class Action_ReduceUses : ItemActionBase
@@ -458,16 +586,24 @@ namespace Peak
     public class StatusFieldBase : MonoBehaviour
     {
         public CharacterAfflictions.STATUSTYPE statusType = CharacterAfflictions.STATUSTYPE.Spores;
-        public float statusAmountPerSecond = 0.05f;
+        public float statusAmountPerSecond = 0.05f, statusAmountOnEntry, entryCooldown = 1f, delayBeforeStatusOverTime, radius = 5f;
+        public bool doNotApplyIfStatusesMaxed = true;
         private float lastEnteredTime;
         private bool inflicting;
         private bool characterInField;
 
-        public void Enter() { characterInField = true; lastEnteredTime = Time.time; }
+        public bool CharacterInField(Character c) => Vector3.Distance(c.Center, transform.position) <= radius;
+        public void TickStatus() => Character.localCharacter.refs.afflictions.AddStatus(statusType, statusAmountPerSecond * Time.deltaTime);
         public void Update()
         {
-            inflicting = characterInField && Character.localCharacter != null;
-            if (inflicting) Character.localCharacter.refs.afflictions.AddStatus(statusType, statusAmountPerSecond * Time.deltaTime);
+            var local = Character.localCharacter;
+            if (local == null) return;
+            bool inField = CharacterInField(local);
+            if (inField && !characterInField) lastEnteredTime = Time.time;
+            characterInField = inField;
+            if (doNotApplyIfStatusesMaxed && local.refs.afflictions.statusSum >= 1f) return;
+            inflicting = characterInField;
+            if (inflicting && Time.time - lastEnteredTime > delayBeforeStatusOverTime) TickStatus();
         }
     }
 }
@@ -476,7 +612,10 @@ public class Player : MonoBehaviour
 {
     public ItemSlot[] itemSlots = { new ItemSlot(), new ItemSlot(), new ItemSlot() };
     public BackpackSlot backpackSlot = new BackpackSlot();
+    public ItemSlot tempFullSlot = new ItemSlot { itemSlotID = 250 };
     public Character character => GetComponent<Character>();
+    public PhotonView photonView => GetComponent<PhotonView>();
+    public ItemSlot GetItemSlot(byte slotID) => slotID == 250 ? tempFullSlot : slotID == 3 ? backpackSlot : slotID < itemSlots.Length ? itemSlots[slotID] : null;
 
     public bool HasEmptySlot(ushort itemID) => itemSlots.Any(s => s.IsEmpty());
 
@@ -490,7 +629,7 @@ public class Player : MonoBehaviour
     }
 }
 
-public class BackpackSlot : ItemSlot { }
+public class BackpackSlot : ItemSlot { public byte backpackType; }
 
 public static class PlayerHandler
 {
@@ -521,7 +660,10 @@ public static class GlobalEvents
 public class GUIManager : MonoBehaviour
 {
     public static GUIManager instance;
-    public bool wasPaused;
+    public bool wasPaused, windowBlockingInput, wheelActive;
+    public StaminaBar bar;
+    public int grasps;
+    public void Grasp() => grasps++;
     private void Awake() => instance = this;
     private void UpdatePaused()
     {
@@ -574,12 +716,26 @@ public abstract class MenuWindow : MonoBehaviour
 
 public class StaminaBar : MonoBehaviour
 {
-    public RectTransform fullBar;
+    public RectTransform fullBar, staminaBarOutline, staminaBarOutlineOverflowBar;
+    public BarAffliction[] afflictions;
+    public int changes;
+    public void ChangeBar() => changes++;
     public void Update() { }
 }
+public class BarAffliction : MonoBehaviour { public RectTransform rtf; }
+
+public static class UIInputHandler
+{
+    public static UnityEngine.InputSystem.InputAction action_cancel;
+    public static void SetSelectedObject(GameObject go) => UnityEngine.EventSystems.EventSystem.current?.SetSelectedGameObject(go);
+}
+public class MainCamera : MonoBehaviour { public static MainCamera instance; private void Awake() => instance = this; }
+public static class Util { public static Vector3 ZeroY(Vector3 v) => new Vector3(v.x, 0f, v.z); }
 
 public class ThornOnMe : MonoBehaviour
 {
+    public Character character;
+    public bool isThorn = true;
     public float popOutTime = 1f, interactTime = 1f;
     public float GetInteractTime(Character interactor) => interactTime;
     private float GetPopOutTime(bool isLocal) => popOutTime;
@@ -587,7 +743,8 @@ public class ThornOnMe : MonoBehaviour
 
 public class Scorpion : MonoBehaviour
 {
-    public float poison = 0.25f;
+    public float poison = 0.25f, totalPoisonTime = 5f;
+    public Transform mesh => transform;
     private void InflictAttack(Character character) => character.refs.afflictions.AddStatus(CharacterAfflictions.STATUSTYPE.Poison, poison);
 }
 
@@ -619,7 +776,7 @@ public class AOE : MonoBehaviour
     }
 }
 
-public class RespawnChest : MonoBehaviour
+public class RespawnChest : Luggage
 {
     private void Interact_CastFinished(Character interactor)
     {
@@ -634,8 +791,8 @@ public class SteamLobbyHandler
     private void OnLobbyCreated(Steamworks.LobbyCreated_t param) => LobbySteamId = new Steamworks.CSteamID(param.m_ulSteamIDLobby);
 }
 
-public class FoodEvent { }
-public class CurativeEvent { }
+public class FoodEvent { public Item Item; public bool Cooked; public float HungerRemoved, InjuryBefore; }
+public class CurativeEvent { public Item Item; public HashSet<CharacterAfflictions.STATUSTYPE> Cured; }
 
 public class ItemDatabase
 {
@@ -665,7 +822,7 @@ public class MapHandler : MonoBehaviour
 {
     public static int CurrentSegmentNumber;
     public static Campfire CurrentCampfire;
-    public static Vector3 CurrentBaseCampSpawnPoint;
+    public static Transform CurrentBaseCampSpawnPoint;
 }
 
 namespace Steamworks
@@ -689,7 +846,14 @@ namespace Zorro.Core
         public static readonly T Instance = new T();
     }
 }
-namespace Zorro.Core.Serizalization { }
+namespace Zorro.Core.Serizalization
+{
+    public interface IBinarySerializable
+    {
+        byte[] Serialize();
+        public static byte[] ToManagedArray<T>(T value) where T : IBinarySerializable => value.Serialize();
+    }
+}
 namespace Zorro.ControllerSupport
 {
     public enum InputScheme { KeyboardMouse, Gamepad }

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem.Controls;
 using UnityEngine.UI;
 
 namespace UnityEngine.InputSystem
@@ -31,11 +32,28 @@ namespace UnityEngine.InputSystem
         public void Press() { isPressed = true; _pressedFrame = Time.frameCount; }
         public void Release() { isPressed = false; _releasedFrame = Time.frameCount; }
     }
-    public sealed class KeyControl : InputControl { }
+    public sealed class Vector2Control
+    {
+        public Vector2 value;
+        public Vector2 ReadValue() => value;
+    }
+
+    public static class InputControlPath
+    {
+        public enum HumanReadableStringOptions { None, OmitDevice }
+        /// <summary>"&lt;Gamepad&gt;/buttonSouth" reads "buttonSouth" without the device, as asked.</summary>
+        public static string ToHumanReadableString(string path, HumanReadableStringOptions options = HumanReadableStringOptions.None)
+        {
+            int cut = path == null ? -1 : path.IndexOf('/');
+            return options == HumanReadableStringOptions.OmitDevice && cut >= 0 ? path.Substring(cut + 1) : path;
+        }
+    }
 
     public class InputDevice { }
     public sealed class Keyboard : InputDevice
     {
+        public KeyControl leftArrowKey => this[Key.LeftArrow];
+        public KeyControl rightArrowKey => this[Key.RightArrow];
         readonly Dictionary<Key, KeyControl> _keys = new Dictionary<Key, KeyControl>();
         public static Keyboard current { get; set; } = new Keyboard();
         public KeyControl this[Key k] { get { if (!_keys.TryGetValue(k, out var c)) _keys[k] = c = new KeyControl { path = "<Keyboard>/" + k }; return c; } }
@@ -45,6 +63,7 @@ namespace UnityEngine.InputSystem
     {
         public static Mouse current { get; set; } = new Mouse();
         public InputControl leftButton { get; } = new InputControl { path = "<Mouse>/leftButton" };
+        public Vector2Control position { get; } = new Vector2Control();
     }
     public sealed class Gamepad : InputDevice
     {
@@ -111,6 +130,11 @@ namespace UnityEngine.InputSystem
     }
 }
 
+namespace UnityEngine.InputSystem.Controls
+{
+    public sealed class KeyControl : InputControl { }
+}
+
 namespace UnityEngine
 {
     public class ScriptableObject : UnityEngine.Object { }
@@ -126,7 +150,16 @@ namespace TMPro
     public class TMP_FontAsset : UnityEngine.Object
     {
         public List<TMP_FontAsset> fallbackFontAssetTable = new List<TMP_FontAsset>();
+        public Material material = new Material();
+        public Texture2D atlasTexture;
+        public bool isMultiAtlasTexturesEnabled;
+        public float boldStyle, boldSpacing;
+        public UnityEngine.TextCore.FaceInfo faceInfo = new UnityEngine.TextCore.FaceInfo { pointSize = 90f, lineHeight = 110f };
         public static TMP_FontAsset CreateFontAsset(Font font) => font == null ? null : new TMP_FontAsset { name = font.name };
+        /// <summary>Reads nothing from the file but its presence; glyphs are not rendered.</summary>
+        public static TMP_FontAsset CreateFontAsset(string path, int faceIndex, int samplingPointSize, int atlasPadding,
+            UnityEngine.TextCore.LowLevel.GlyphRenderMode renderMode, int atlasWidth, int atlasHeight)
+            => System.IO.File.Exists(path) && new System.IO.FileInfo(path).Length > 0 ? new TMP_FontAsset { atlasTexture = new Texture2D(atlasWidth, atlasHeight) } : null;
     }
     public static class TMP_Settings { public static TMP_FontAsset defaultFontAsset { get; set; } = new TMP_FontAsset { name = "Default" }; }
 
@@ -152,6 +185,10 @@ namespace TMPro
         public Vector2 GetPreferredValues(string t) =>
             new Vector2((t ?? "").Split('\n').Max(l => l.Length) * fontSize * 0.5f, (t ?? "").Split('\n').Length * fontSize);
         public Vector2 GetPreferredValues() => GetPreferredValues(_text);
+        public Vector2 GetPreferredValues(string t, float width, float height) => GetPreferredValues(t);
+        public Bounds textBounds => new Bounds(Vector3.zero, GetPreferredValues());
+        public float outlineWidth;
+        public Color outlineColor;
         public float preferredWidth => GetPreferredValues().x;
         public float preferredHeight => GetPreferredValues().y;
     }
@@ -170,6 +207,9 @@ namespace TMPro
         public int characterLimit;
         public Color caretColor, selectionColor;
         public bool isFocused { get; private set; }
+        public bool onFocusSelectAll = true, restoreOriginalTextOnEscape = true, customCaretColor;
+        public TMP_FontAsset fontAsset;
+        public void SetTextWithoutNotify(string v) { _text = v ?? ""; if (textComponent != null) textComponent.text = _text; }
         public OnChangeEvent onValueChanged { get; } = new OnChangeEvent();
         public SubmitEvent onSubmit { get; } = new SubmitEvent();
         public string text

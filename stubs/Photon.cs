@@ -29,6 +29,7 @@ namespace ExitGames.Client.Photon
 namespace Photon.Realtime
 {
     public enum ReceiverGroup { Others, All, MasterClient }
+    public static class EventCode { public const byte Leave = 254; }
 
     public class RaiseEventOptions
     {
@@ -129,6 +130,7 @@ namespace Photon.Pun
         public static void LeaveRoom()
         {
             if (!InRoom) return;
+            RaiseEvent(EventCode.Leave, null, new RaiseEventOptions { Receivers = ReceiverGroup.Others }, SendOptions.SendReliable);
             Shared.RemoveAll(m => m.actor == LocalPlayer.ActorNumber);
             LocalPlayer = null;
         }

@@ -15,6 +15,8 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
         public static Vector2 one => new Vector2(1, 1);
+        public float sqrMagnitude => x * x + y * y;
+        public float magnitude => MathF.Sqrt(x * x + y * y);
         public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
@@ -41,6 +43,7 @@ namespace UnityEngine
         public static Vector3 up => new Vector3(0, 1, 0);
         public static Vector3 down => new Vector3(0, -1, 0);
         public static Vector3 back => new Vector3(0, 0, -1);
+        public static Vector3 forward => new Vector3(0, 0, 1);
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
@@ -73,11 +76,33 @@ namespace UnityEngine
         public static Quaternion Euler(float x, float y, float z) => new Quaternion { w = 1, eulerAngles = new Vector3(x, y, z) };
     }
 
+    public struct Bounds
+    {
+        public Vector3 center, size;
+        public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
+        public Vector3 min => center - size / 2f;
+    }
+
     public struct Rect
     {
         public float x, y, width, height;
         public Rect(float x, float y, float w, float h) { this.x = x; this.y = y; width = w; height = h; }
     }
+
+    public struct Color32
+    {
+        public byte r, g, b, a;
+        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
+    }
+
+    public static class ColorUtility
+    {
+        static int B(float v) => (int)MathF.Round(Mathf.Clamp01(v) * 255f);
+        public static string ToHtmlStringRGB(Color c) => $"{B(c.r):X2}{B(c.g):X2}{B(c.b):X2}";
+    }
+
+    [Flags] public enum HideFlags { None = 0, DontUnloadUnusedAsset = 32 }
 
     public struct Color
     {
@@ -118,6 +143,8 @@ namespace UnityEngine
         public static float Max(params float[] v) => v.Max();
         public static int Max(int a, int b) => a > b ? a : b;
         public static float Min(float a, float b) => a < b ? a : b;
+        public static float Min(params float[] v) => v.Min();
+        public static float Atan2(float y, float x) => MathF.Atan2(y, x);
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static float InverseLerp(float a, float b, float v) => a != b ? Clamp01((v - a) / (b - a)) : 0f;
@@ -163,6 +190,7 @@ namespace UnityEngine
     public class Object
     {
         public string name;
+        public HideFlags hideFlags;
         internal bool destroyed;
         public static bool operator ==(Object a, Object b)
         {
@@ -187,6 +215,8 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object =>
             Engine.All.Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
+        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object =>
+            includeInactive ? Engine.All.SelectMany(g => g.components).OfType<T>().ToArray() : FindObjectsOfType<T>();
         public static T Instantiate<T>(T original) where T : Object => original;
         public override string ToString() => name;
     }

@@ -35,7 +35,25 @@ namespace UnityEngine
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition, sizeDelta = new Vector2(100, 100), offsetMin, offsetMax;
         public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
+        public Vector3 localEulerAngles;
         internal override void CopyFrom(Transform t) => base.CopyFrom(t);
+    }
+
+    /// <summary>Screen points map 1:1 onto a rect centred on the screen, as for an overlay canvas.</summary>
+    public static class RectTransformUtility
+    {
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = new Vector2(screenPoint.x - Screen.width / 2f, screenPoint.y - Screen.height / 2f);
+            return true;
+        }
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var p);
+            var r = rect.rect;
+            p -= rect.anchoredPosition;
+            return p.x >= r.x && p.x <= r.x + r.width && p.y >= r.y && p.y <= r.y + r.height;
+        }
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -75,6 +93,7 @@ namespace UnityEngine
         public void SetPixel(int x, int y, Color c) => _pixels[y * width + x] = c;
         public Color GetPixel(int x, int y) => _pixels[y * width + x];
         public void SetPixels(Color[] c) => _pixels = (Color[])c.Clone();
+        public void SetPixels32(Color32[] c) => _pixels = Array.ConvertAll(c, p => (Color)p);
         public Color[] GetPixels() => (Color[])_pixels.Clone();
         public void Apply() { }
         public void Apply(bool updateMips, bool makeNoLongerReadable) { }
@@ -82,7 +101,7 @@ namespace UnityEngine
     public static class ImageConversion
     {
         /// <summary>Reads the size from a PNG header; the pixels stay blank.</summary>
-        public static bool LoadImage(this Texture2D tex, byte[] data)
+        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable = false)
         {
             if (data == null || data.Length < 24 || data[0] != 0x89 || data[1] != (byte)'P') return false;
             tex.width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
@@ -97,7 +116,7 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector4 border { get; private set; }
         public static Sprite Create(Texture2D t, Rect r, Vector2 pivot) => new Sprite { texture = t, rect = r };
-        public static Sprite Create(Texture2D t, Rect r, Vector2 pivot, float ppu) => new Sprite { texture = t, rect = r };
+        public static Sprite Create(Texture2D t, Rect r, Vector2 pivot, float pixelsPerUnit) => new Sprite { texture = t, rect = r };
         public static Sprite Create(Texture2D t, Rect r, Vector2 pivot, float ppu, uint extrude, SpriteMeshType mesh, Vector4 border) =>
             new Sprite { texture = t, rect = r, border = border };
     }
@@ -134,7 +153,7 @@ namespace UnityEngine
         public void Play() => Played.Add(clip);
     }
 
-    public struct Collision { public GameObject gameObject; public Collider collider; }
+    public class Collision { public GameObject gameObject; public Collider collider; }
     public class Collider : Component { }
     public struct RaycastHit { public Vector3 point; public Vector3 normal; public Collider collider; public float distance; }
     public class Rigidbody : Component { public Vector3 velocity; }
@@ -284,4 +303,21 @@ namespace UnityEngine.UI
 namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+}
+
+namespace UnityEngine.UI
+{
+    public static class LayoutRebuilder
+    {
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+    }
+}
+
+namespace UnityEngine.TextCore
+{
+    public struct FaceInfo { public float pointSize, lineHeight; }
+}
+namespace UnityEngine.TextCore.LowLevel
+{
+    public enum GlyphRenderMode { SDF, SDFAA, SMOOTH }
 }

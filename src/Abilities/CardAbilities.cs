@@ -594,3 +594,33 @@ public sealed class Ability_HoldRefund : Ability
     /// </summary>
     public override void OnRemoved(Character me) => _climbSpent = 0;
 }
+
+// Teammates nearby take less Injury (the sender side is in Hooks); the holder takes the shared part.
+public sealed class Ability_SharedBurden : Ability
+{
+    public static void Absorb(Character local, float amount)
+    {
+        if (amount <= 0f) return;
+        CardStatus.Penalty(local, CharacterAfflictions.STATUSTYPE.Injury, amount);
+        Hud.Toast(Deck.NameOfAbility("SharedBurden") + ": you took " + Points(amount) + " Injury for the team", false);
+    }
+}
+
+// The first teammate you revive each biome, and you, gain the card's bonus as extra stamina.
+public sealed class Ability_HerosArrival : Ability
+{
+    readonly Charge _charge = new(manual: true);
+
+    public static void OnRevivedTeammate(int victimActor)
+    {
+        var owned = LocalCards.Get<Ability_HerosArrival>();
+        var me = Character.localCharacter;
+        if (owned == null || me == null || victimActor == NetSend.LocalActor || !owned._charge.TryUse(LocalCards.Biome)) return;
+        float bonus = owned.P("bonus", 1f);
+        me.AddExtraStamina(bonus);
+        NetSend.RaiseTo(new BonusStamina { amount = bonus }, victimActor);
+        Hud.Toast(owned.Card.Name.ToUpperInvariant() + "! You revived " + NetSend.NameOf(victimActor) + ": +" + Points(bonus) + " extra stamina", false);
+    }
+
+    public override AbilityStatus Status(Character me) => BiomeCharge(_charge.Available(LocalCards.Biome));
+}

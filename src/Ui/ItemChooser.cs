@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CampfireCards.Art;
-using CampfireCards.Gameplay;
 using HarmonyLib;
 using TMPro;
 using UnityEngine;
