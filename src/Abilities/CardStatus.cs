@@ -79,7 +79,7 @@ public static class SafeSpot
         return float.IsFinite(spot.x) && float.IsFinite(spot.y) && float.IsFinite(spot.z);
     }
 
-    /// <summary>The first valid spot on a ring between min and max metres out, tried at eight angles.</summary>
+    /// <summary>The spot halfway between min and max metres out from the centre, if it validates.</summary>
     public static bool Near(Vector3 center, float min, float max, out Vector3 pos) => Ring(center, (min + max) / 2f, 0, out pos);
 
     /// <summary>A spot 3 m from the fire; salt turns it, so items spawned together do not stack.</summary>
@@ -91,12 +91,7 @@ public static class SafeSpot
 
     static bool Ring(Vector3 center, float radius, int salt, out Vector3 pos)
     {
-        for (int i = 0; i < 8; i++)
-        {
-            float angle = (salt * 2.39996f) + i * Mathf.PI / 4f;
-            if (Validate(center + new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * radius, out pos)) return true;
-        }
-        pos = default;
-        return false;
+        float angle = salt * 2.39996f;
+        return Validate(center + new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle)) * radius, out pos);
     }
 }
