@@ -764,14 +764,14 @@ namespace CampfireCards.Cards
             _turnActor = int.MinValue;
             TurnStartTime = Time.unscaledTime;
             // Actors whose flag bit 1 is set get a toast that they skip this pick. Then every
-            // dealt actor has bits 1 and 2 passed to Effects.SetFlag.
+            // dealt actor has bits 1 and 2 cleared, as this session used them.
             foreach (var actor in m.order)
             {
                 if ((Effects.Flags(actor) & 1) != 0)
                     Hud.Toast(actor == NetSend.LocalActor
                         ? $"You skip this pick ({Deck.NameOfAbility("PhoenixClause")})"
                         : $"{NetSend.NameOf(actor)} skips this pick ({Deck.NameOfAbility("PhoenixClause")})");
-                Effects.SetFlag(actor, 1 | 2);
+                Effects.SetFlag(actor, 1 | 2, false);
             }
             Plugin.Log.LogInfo($"Pick session {SessionId} reason {Reason} mode {mode}: order {string.Join(",", Turns.Order)}");
             Refresh(sessionStarted: true);
