@@ -30,9 +30,17 @@ public static class Client
         Plugin = new GameObject("CampfireCards").AddComponent<Plugin>();
     }
 
+    /// <summary>Plays n frames; a room member first seen here gets its character, as the game spawns remote players.</summary>
+    public static void Leave() => PhotonNetwork.LeaveRoom();
+
     public static void Frames(int n)
     {
-        for (int i = 0; i < n; i++) Engine.Frame();
+        for (int i = 0; i < n; i++)
+        {
+            foreach (var p in PhotonNetwork.PlayerList)
+                if (!PlayerHandler.TryGetCharacter(p.ActorNumber, out _)) Character.Spawn(p.NickName, p);
+            Engine.Frame();
+        }
     }
 
     public static void Press(string key)
@@ -52,7 +60,15 @@ public static class Client
     public static bool PickerOpen => CardPicker.Instance != null && CardPicker.Instance.isOpen;
 
     /// <summary>The names of the cards the local player owns.</summary>
-    public static string Owned => string.Join(", ", System.Linq.Enumerable.Select(Effects.CardsOf(NetSend.LocalActor), id => CardSettings.Current.Card(id).Name));
+    public static string Owned => OwnedBy(NetSend.LocalActor);
+
+    /// <summary>The names of the cards this client knows actor to own.</summary>
+    public static string OwnedBy(int actor) => string.Join(", ", System.Linq.Enumerable.Select(Effects.CardsOf(actor), id => CardSettings.Current.Card(id).Name));
+
+    /// <summary>Opens a Steam lobby as the game does when this player hosts.</summary>
+    public static void HostLobby(ulong lobbyId) =>
+        typeof(SteamLobbyHandler).GetMethod("OnLobbyCreated", BindingFlags.Instance | BindingFlags.NonPublic)
+            .Invoke(new SteamLobbyHandler(), new object[] { new Steamworks.LobbyCreated_t { m_ulSteamIDLobby = lobbyId } });
 
     public static void StartRun() => UnityEngine.Object.FindObjectOfType<RunManager>().StartRun();
 
@@ -68,21 +84,43 @@ public static class Client
     }
 }
 
-/// <summary>A Client in its own load context, called by method name.</summary>
-public sealed class Side
+/// <summary>A Client in its own load context, called by method name or through a static lambda run inside it.</summary>
+public sealed class Side : IDisposable
 {
+    readonly AssemblyLoadContext _context;
     readonly Type _client;
 
     public Side(string name, string configDir)
     {
         var dir = Path.GetDirectoryName(typeof(Side).Assembly.Location);
-        var context = new SideContext(dir, name);
-        _client = context.LoadFromAssemblyPath(typeof(Side).Assembly.Location).GetType("Client");
+        _context = new SideContext(dir, name);
+        _client = _context.LoadFromAssemblyPath(typeof(Side).Assembly.Location).GetType("Client");
         Call("Boot", name, configDir);
     }
 
     public object Call(string method, params object[] args) => _client.GetMethod(method).Invoke(null, args);
     public object Get(string member) => _client.GetProperty(member)?.GetValue(null) ?? _client.GetField(member).GetValue(null);
+
+    /// <summary>Runs a static lambda's body inside this side, so it sees this side's plug-in and character.</summary>
+    public T Run<T>(Func<T> body) => (T)Invoke(body);
+
+    public void Run(Action body) => Invoke(body);
+
+    object Invoke(Delegate body)
+    {
+        var type = _context.LoadFromAssemblyPath(body.Method.DeclaringType.Assembly.Location).GetType(body.Method.DeclaringType.FullName);
+        var method = type.GetMethod(body.Method.Name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+        try { return method.Invoke(method.IsStatic ? null : Activator.CreateInstance(type, true), null); }
+        catch (TargetInvocationException e) { System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw(); throw; }
+    }
+
+    /// <summary>Plays n frames on every side in turn, one frame each at a time.</summary>
+    public static void Frames(int n, params Side[] sides)
+    {
+        for (int i = 0; i < n; i++) foreach (var side in sides) side.Call("Frames", 1);
+    }
+
+    public void Dispose() => Call("Leave");
 
     sealed class SideContext : AssemblyLoadContext
     {
@@ -90,8 +128,11 @@ public sealed class Side
         public SideContext(string dir, string name) : base(name) { _dir = dir; }
         protected override Assembly Load(AssemblyName an)
         {
+            // Harmony, its MonoMod and xunit stay shared: Harmony's generated helpers only bind in one
+            // context, and a test's asserts report as they do outside.
             var path = Path.Combine(_dir, an.Name + ".dll");
-            return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+            bool shared = an.Name == "0Harmony" || an.Name.StartsWith("Mono") || an.Name.StartsWith("xunit");
+            return File.Exists(path) && !shared ? LoadFromAssemblyPath(path) : null;
         }
     }
 }
