@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using CampfireCards.Generated;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -20,5 +22,18 @@ static class Sides
     {
         foreach (var side in sides) side.Call("StartRun");
         Side.Frames(240, sides);
+    }
+
+    /// <summary>Card settings under which only the cards with these keys are ever offered, all of them at once.</summary>
+    public static string Only(params string[] keys) =>
+        "[Cards]\nOfferCount = " + keys.Length + "\nDisabledCards = " + string.Join(", ", CardTable.Cards.Where(c => !keys.Contains(c.Key)).Select(c => c.Key)) + "\n";
+
+    /// <summary>A host alone in the room who took the card with this key at the opening pick.</summary>
+    public static Side Owning(string key, string cfg = "")
+    {
+        var host = Boot("Host", Only(key) + cfg);
+        StartRun(host);
+        host.Call("Pick", 0);
+        return host;
     }
 }
