@@ -29,8 +29,9 @@ namespace UnityEngine.InputSystem
         public bool isPressed { get; private set; }
         public bool wasPressedThisFrame => _pressedFrame == Time.frameCount;
         public bool wasReleasedThisFrame => _releasedFrame == Time.frameCount;
-        public void Press() { isPressed = true; _pressedFrame = Time.frameCount; }
-        public void Release() { isPressed = false; _releasedFrame = Time.frameCount; }
+        // Input that comes between frames is seen by the next frame, as Unity's input update does.
+        public void Press() { isPressed = true; _pressedFrame = Time.frameCount + 1; }
+        public void Release() { isPressed = false; _releasedFrame = Time.frameCount + 1; }
     }
     public sealed class Vector2Control
     {

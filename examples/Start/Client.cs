@@ -43,10 +43,17 @@ public static class Client
         }
     }
 
-    public static void Press(string key)
+    /// <summary>Presses the key for a frame and lets it go.</summary>
+    public static void Press(string key) => Hold(key, 1);
+
+    /// <summary>Holds the key down for n frames, then lets it go.</summary>
+    public static void Hold(string key, int frames)
     {
-        Keyboard.current.Press(Enum.Parse<Key>(key));
-        Engine.Frame();
+        var control = Keyboard.current[Enum.Parse<Key>(key)];
+        control.Press();
+        Frames(frames);
+        control.Release();
+        Frames(1);
     }
 
     /// <summary>Clicks the card at index in the open picker, then lets its animation play out.</summary>
@@ -56,6 +63,17 @@ public static class Client
         buttons[index].Press();
         Frames(120);
     }
+
+    /// <summary>Clicks the shown button whose object has this name, as a pointer click does.</summary>
+    public static void Click(string name)
+    {
+        System.Linq.Enumerable.First(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.gameObject.name == name && b.isActiveAndEnabled).Press();
+        Frames(2);
+    }
+
+    /// <summary>Types text into the shown input field.</summary>
+    public static void Type(string text) =>
+        System.Linq.Enumerable.First(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>(), f => f.isActiveAndEnabled).text = text;
 
     public static bool PickerOpen => CardPicker.Instance != null && CardPicker.Instance.isOpen;
 
