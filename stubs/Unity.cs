@@ -189,7 +189,9 @@ namespace UnityEngine
 
     public class Object
     {
-        public string name;
+        string _name;
+        /// <summary>A component shares its GameObject's name.</summary>
+        public string name { get => this is Component c && c.gameObject != null ? c.gameObject.name : _name; set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else _name = value; } }
         public HideFlags hideFlags;
         internal bool destroyed;
         public static bool operator ==(Object a, Object b)

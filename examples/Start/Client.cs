@@ -26,6 +26,8 @@ public static class Client
         var owner = PhotonNetwork.JoinRoom(name);
         new GameObject("GUIManager").AddComponent<GUIManager>();
         new GameObject("RunManager").AddComponent<RunManager>();
+        // The game's item database, with the items the cards hand out.
+        foreach (var item in CampfireCards.Generated.CardTable.SpawnItems) ItemDatabase.Add(item);
         Me = Character.Spawn(name, owner);
         Plugin = new GameObject("CampfireCards").AddComponent<Plugin>();
     }
@@ -64,16 +66,23 @@ public static class Client
         Frames(120);
     }
 
-    /// <summary>Clicks the shown button whose object has this name, as a pointer click does.</summary>
-    public static void Click(string name)
+    /// <summary>Clicks the first shown button whose object has this name or whose label reads it, as a pointer click does.</summary>
+    public static void Click(string nameOrLabel)
     {
-        System.Linq.Enumerable.First(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.gameObject.name == name && b.isActiveAndEnabled).Press();
+        System.Linq.Enumerable.First(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.isActiveAndEnabled
+            && (b.gameObject.name == nameOrLabel || System.Linq.Enumerable.Any(b.GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text == nameOrLabel))).Press();
         Frames(2);
     }
+
+    /// <summary>Every text on screen, one a line.</summary>
+    public static string Screen => string.Join("\n", System.Linq.Enumerable.Select(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_Text>(), t => t.text));
 
     /// <summary>Types text into the shown input field.</summary>
     public static void Type(string text) =>
         System.Linq.Enumerable.First(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>(), f => f.isActiveAndEnabled).text = text;
+
+    /// <summary>The names of the items lying in the world.</summary>
+    public static string Items => string.Join(", ", System.Linq.Enumerable.Select(UnityEngine.Object.FindObjectsOfType<Item>(), i => i.name));
 
     public static bool PickerOpen => CardPicker.Instance != null && CardPicker.Instance.isOpen;
 

@@ -1,0 +1,56 @@
+using Xunit;
+
+public class ScreenTests
+{
+    [Fact]
+    public void ThePickerShowsTheOfferedFacesAtTheOpeningAndAtACampfireAndAClickPicks()
+    {
+        using var host = Sides.Boot("Host", Sides.Only("DeepLungs", "MountainGoat"));
+        Sides.StartRun(host);
+        string screen = (string)host.Get("Screen");
+        foreach (var text in new[] { "PICK A CARD", "RARE\nCookie Addiction", "COMMON\nMini Scout Cannon", "Random pick in 59s" }) Assert.Contains(text, screen);
+        host.Call("Click", "Cookie Addiction");
+        Side.Frames(120, host);
+        Assert.False((bool)host.Get("PickerOpen"));
+        host.Call("LightCampfire", 1);
+        Side.Frames(30, host);
+        Assert.True((bool)host.Get("PickerOpen"));
+        Assert.Contains("PICK A CARD", (string)host.Get("Screen"));
+        host.Call("Pick", 0);
+        Assert.Equal("Cookie Addiction, Mini Scout Cannon", host.Get("Owned"));
+    }
+
+    [Fact]
+    public void JOpensAndClosesTheDeckScreenWithTheOwnedCards()
+    {
+        using var host = Sides.Owning("DeepLungs");
+        host.Call("Press", "J");
+        Assert.Contains("YOUR DECK", (string)host.Get("Screen"));
+        Assert.Contains("+ Your stamina bar is 30 longer.", (string)host.Get("Screen"));
+        host.Call("Press", "J");
+        Assert.DoesNotContain("YOUR DECK", (string)host.Get("Screen"));
+    }
+
+    [Fact]
+    public void TheHudBannerCountsDownWhileTeammatesPick()
+    {
+        using var host = Sides.Boot("Host", "[General]\nPickTimeoutSeconds = 30\n");
+        using var guest = Sides.Boot("Guest");
+        Sides.StartRun(host, guest);
+        host.Call("Pick", 0);
+        Assert.Matches(@"Waiting for Guest  2\ds", (string)host.Get("Screen"));
+    }
+
+    [Fact]
+    public void TheItemChooserOpensAtTheNextCampfireAndTheChosenItemSpawnsThere()
+    {
+        using var host = Sides.Owning("RopeBaron");
+        host.Call("LightCampfire", 1);
+        Side.Frames(30, host);
+        Assert.Contains("CHOOSE YOUR ITEM", (string)host.Get("Screen"));
+        host.Call("Click", "Lantern_Faerie");
+        Side.Frames(5, host);
+        Assert.Equal("Lantern_Faerie", host.Get("Items"));
+        Assert.DoesNotContain("CHOOSE YOUR ITEM", (string)host.Get("Screen"));
+    }
+}
