@@ -334,6 +334,13 @@ public class CharacterAfflictions : MonoBehaviour
         SetStatus(statusType, currentStatuses[(int)statusType] - amount);
     }
 
+    /// <summary>The frame's additions and removals are recorded until the frame ends, then cleared.</summary>
+    private void LateUpdate()
+    {
+        Array.Clear(currentIncrementalStatuses, 0, currentIncrementalStatuses.Length);
+        Array.Clear(currentDecrementalStatuses, 0, currentDecrementalStatuses.Length);
+    }
+
     public void AdjustStatus(STATUSTYPE statusType, float amount, bool fromRPC = false)
     {
         if (amount > 0f) AddStatus(statusType, amount, fromRPC);

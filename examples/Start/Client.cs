@@ -26,6 +26,16 @@ public static class Client
         var owner = PhotonNetwork.JoinRoom(name);
         new GameObject("GUIManager").AddComponent<GUIManager>();
         new GameObject("RunManager").AddComponent<RunManager>();
+        var camera = new GameObject("MainCamera");
+        Camera.main = camera.AddComponent<Camera>();
+        camera.AddComponent<MainCamera>();
+        // The game's controls, with a pad plugged in: jump, interact and the emote wheel take their buttons.
+        var gameplay = new InputActionMap("Player");
+        foreach (var (action, button) in new[] { ("Jump", "buttonSouth"), ("Interact", "buttonWest"), ("Emote", "dpad/up") })
+            gameplay.actions.Add(new InputAction(action, InputActionType.Button, "<Gamepad>/" + button));
+        InputSystem.actions = new InputActionAsset();
+        InputSystem.actions.actionMaps.Add(gameplay);
+        Gamepad.all.Add(new Gamepad());
         // The game's item database, with the items the cards hand out.
         foreach (var item in CampfireCards.Generated.CardTable.SpawnItems) ItemDatabase.Add(item);
         Me = Character.Spawn(name, owner);
@@ -66,6 +76,20 @@ public static class Client
         Frames(120);
     }
 
+    /// <summary>Presses a pad button (a path such as "dpad/down") for a frame and lets it go.</summary>
+    public static void Pad(string button)
+    {
+        var control = Gamepad.current.Button(button);
+        control.Press();
+        Frames(1);
+        control.Release();
+        Frames(1);
+    }
+
+    /// <summary>Runs a method of a game object that the game calls itself (an RPC or a callback), by name.</summary>
+    public static object Rpc(object target, string method, params object[] args) =>
+        target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
+
     /// <summary>Clicks the first shown button whose object has this name or whose label reads it, as a pointer click does.</summary>
     public static void Click(string nameOrLabel)
     {
@@ -80,6 +104,10 @@ public static class Client
     /// <summary>Types text into the shown input field.</summary>
     public static void Type(string text) =>
         System.Linq.Enumerable.First(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>(), f => f.isActiveAndEnabled).text = text;
+
+    /// <summary>Drops the named item on the ground this far in front of the character.</summary>
+    public static Item Drop(string name, float distance) =>
+        PhotonNetwork.InstantiateItemRoom(name, Me.Center + new Vector3(0f, 0f, distance), Quaternion.identity).GetComponent<Item>();
 
     /// <summary>The names of the items lying in the world.</summary>
     public static string Items => string.Join(", ", System.Linq.Enumerable.Select(UnityEngine.Object.FindObjectsOfType<Item>(), i => i.name));
