@@ -5,16 +5,14 @@ using static CharacterAfflictions.STATUSTYPE;
 /// <summary>The cards with keys, each fired from its key or its pad twin on the running plug-in.</summary>
 public class AbilityKeyTests
 {
-    static float Status(Side side, CharacterAfflictions.STATUSTYPE type) =>
-        type == Poison ? side.Run(static () => CardStatus.Get(Character.localCharacter, Poison))
-        : side.Run(static () => CardStatus.Get(Character.localCharacter, Injury));
+    static float Status(Side side, CharacterAfflictions.STATUSTYPE type) => (float)side.Call("Status", type.ToString());
 
     [Fact]
     public void BugleOnBOrItsAutoPadButtonGivesExtraStaminaForInjuryOncePerBiome()
     {
         using var host = Sides.Owning("BloodBattery");
         host.Call("Press", "B");
-        Assert.Equal(1f, host.Run(static () => Character.localCharacter.data.extraStamina), 3);
+        Assert.Equal(1f, (float)host.Get("ExtraStamina"), 3);
         Assert.Equal(0.15f, Status(host, Injury), 3);
         host.Call("Pad", "dpad/down");
         Assert.Equal(0.15f, Status(host, Injury), 3);

@@ -105,6 +105,14 @@ public static class Client
     public static void Type(string text) =>
         System.Linq.Enumerable.First(UnityEngine.Object.FindObjectsOfType<TMPro.TMP_InputField>(), f => f.isActiveAndEnabled).text = text;
 
+    /// <summary>The character's status of this type (Injury, Hunger, Poison, ...).</summary>
+    public static float Status(string type) => Me.refs.afflictions.GetCurrentStatus(Enum.Parse<CharacterAfflictions.STATUSTYPE>(type));
+
+    /// <summary>Sets the character's status of this type, as the game does.</summary>
+    public static void SetStatus(string type, float amount) => Me.refs.afflictions.SetStatus(Enum.Parse<CharacterAfflictions.STATUSTYPE>(type), amount);
+
+    public static float ExtraStamina => Me.data.extraStamina;
+
     /// <summary>Drops the named item on the ground this far in front of the character.</summary>
     public static Item Drop(string name, float distance) =>
         PhotonNetwork.InstantiateItemRoom(name, Me.Center + new Vector3(0f, 0f, distance), Quaternion.identity).GetComponent<Item>();
