@@ -220,7 +220,8 @@ public class CharacterClimbing : CharacterPart
     public float climbSpeedMod = 1f;
     public float sinceLastClimbStarted = 10f;
 
-    public void Update() { }
+    /// <summary>Hanging on a wall costs stamina every frame.</summary>
+    public void Update() { if (character.data.isClimbing) Climbing(); }
     public void Climbing() => character.UseStamina(0.05f * Time.deltaTime, true, true);
     public Vector3 GetRequestedPostition() => character.transform.position + Vector3.up * climbSpeedMod * Time.deltaTime;
     public void CheckFallDamage(RaycastHit hit) => character.refs.movement.ApplyFallDamage(character.refs.movement.fallSpeed);
