@@ -113,6 +113,14 @@ public static class Client
 
     public static float ExtraStamina => Me.data.extraStamina;
 
+    /// <summary>Lands the character from a fall at this speed, as the game checks a landing.</summary>
+    public static void Fall(float speed)
+    {
+        Me.refs.movement.fallSpeed = speed;
+        Me.refs.movement.CheckFallDamage();
+        Frames(1);
+    }
+
     /// <summary>Drops the named item on the ground this far in front of the character.</summary>
     public static Item Drop(string name, float distance) =>
         PhotonNetwork.InstantiateItemRoom(name, Me.Center + new Vector3(0f, 0f, distance), Quaternion.identity).GetComponent<Item>();
