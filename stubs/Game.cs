@@ -449,6 +449,8 @@ public class Item : MonoBehaviour
     {
         yield return null;
         if (!ignoreActions) { foreach (var a in GetComponents<ItemActionBase>()) a.RunAction(); OnConsumed?.Invoke(); }
+        // The used-up item leaves the world once the network has seen it go, a frame later.
+        yield return null;
         Destroy(gameObject);
     }
 

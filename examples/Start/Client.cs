@@ -121,6 +121,20 @@ public static class Client
         Frames(1);
     }
 
+    /// <summary>Eats a food item that restores this much Hunger, raw or cooked, as the game consumes a held item.</summary>
+    public static Item Eat(string name, float hunger, bool cooked)
+    {
+        var food = new GameObject(name);
+        var item = food.AddComponent<Item>();
+        food.AddComponent<Action_RestoreHunger>().restorationAmount = hunger;
+        item.cooking.timesCookedLocal = cooked ? 1 : 0;
+        item.itemState = ItemState.Held;
+        item.holderCharacter = Me;
+        item.StartCoroutine(item.ConsumeDelayed(false));
+        Frames(3);
+        return item;
+    }
+
     /// <summary>Drops the named item on the ground this far in front of the character.</summary>
     public static Item Drop(string name, float distance) =>
         PhotonNetwork.InstantiateItemRoom(name, Me.Center + new Vector3(0f, 0f, distance), Quaternion.identity).GetComponent<Item>();
