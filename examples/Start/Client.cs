@@ -135,6 +135,24 @@ public static class Client
         return item;
     }
 
+    /// <summary>The character of another player in the room, as this game sees it.</summary>
+    public static Character Other(int actor) => PlayerHandler.TryGetCharacter(actor, out var c) ? c : null;
+
+    /// <summary>Passes out, then is fed a food item by the player with this actor number, who wakes them, as the game does.</summary>
+    public static void FedBy(int actor)
+    {
+        Rpc(Me, "RPCA_PassOut");
+        var food = new GameObject("Apple");
+        var item = food.AddComponent<Item>();
+        food.AddComponent<Action_RestoreHunger>();
+        item.photonView = food.AddComponent<PhotonView>();
+        item.photonView.ViewID = 900000 + actor;
+        item.holderCharacter = Other(actor);
+        Me.GetFedItemRPC(item.photonView.ViewID);
+        Rpc(Me, "RPCA_UnPassOut");
+        Frames(2);
+    }
+
     /// <summary>Drops the named item on the ground this far in front of the character.</summary>
     public static Item Drop(string name, float distance) =>
         PhotonNetwork.InstantiateItemRoom(name, Me.Center + new Vector3(0f, 0f, distance), Quaternion.identity).GetComponent<Item>();
