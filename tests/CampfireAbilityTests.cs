@@ -80,4 +80,36 @@ public class CampfireAbilityTests
         Side.Frames(30, down);
         Assert.Equal(2, down.Run(static () => CampfireCards.Cards.PickSession.Turns.HandOf(1).Length));
     }
+
+    [Fact]
+    public void FinePrintTakesTheCardYouGiveUpForMaximumStaminaAndCurse()
+    {
+        using var host = Sides.Boot("Host", Sides.Only("DeepLungs", "MountainsBargain"));
+        Sides.StartRun(host);
+        host.Call("Click", "Cookie Addiction");
+        Side.Frames(120, host);
+        host.Call("LightCampfire", 1);
+        Side.Frames(30, host);
+        host.Call("Pick", 0);
+        Assert.Contains("Cookie Addiction", (string)host.Get("Screen"));
+        host.Call("Click", "Cookie Addiction");
+        Side.Frames(120, host);
+        Assert.Equal("Fine Print", host.Get("Owned"));
+        float curse = (float)host.Call("Status", "Curse");
+        Assert.True(curse > 0f);
+        Assert.Equal(1.35f - curse, host.Run(static () => Character.localCharacter.GetMaxStamina()), 3);
+    }
+
+    [Fact]
+    public void BingBongsBaggageKeepsTheThirdPocketShut()
+    {
+        using var host = Sides.Owning("PackRat");
+        Assert.True(host.Run(static () =>
+        {
+            var player = Character.localCharacter.player;
+            ItemDatabase.TryGetItem("RopeSpool", out var rope);
+            for (int i = 0; i < 3; i++) player.AddItem(rope.itemID, null, out _);
+            return player.itemSlots[2].IsEmpty() && !player.itemSlots[1].IsEmpty();
+        }));
+    }
 }
