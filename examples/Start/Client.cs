@@ -90,6 +90,14 @@ public static class Client
     public static object Rpc(object target, string method, params object[] args) =>
         target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
 
+    /// <summary>Presses the game's pause button for a frame.</summary>
+    public static void Pause()
+    {
+        Me.input.pauseWasPressed = true;
+        Frames(1);
+        Me.input.pauseWasPressed = false;
+    }
+
     /// <summary>Clicks the first shown button whose object has this name or whose label reads it, as a pointer click does.</summary>
     public static void Click(string nameOrLabel)
     {
