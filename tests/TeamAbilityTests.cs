@@ -30,7 +30,7 @@ public class TeamAbilityTests
     }
 
     [Fact]
-    public void OttoMaticClutchRewardsTheHolderAndTheTeammateTheyFedBackToTheirFeet()
+    public void OttoMaticClutchRewardsTheHolderAndTheTeammateTheyFedOrRaisedAtAStatue()
     {
         var (host, guest) = Team("HerosArrival");
         using (host) using (guest)
@@ -39,6 +39,16 @@ public class TeamAbilityTests
             Side.Frames(5, host, guest);
             Assert.Equal(1f, (float)host.Get("ExtraStamina"), 3);
             Assert.Equal(1f, (float)guest.Get("ExtraStamina"), 3);
+
+            host.Run(static () => { Character.localCharacter.data.extraStamina = 0f; });
+            host.Call("LightCampfire", 1);
+            Side.Frames(10, host, guest);
+            host.Run(static () =>
+            {
+                Client.Other(2).data.dead = true;
+                Client.Rpc(new UnityEngine.GameObject("Statue").AddComponent<RespawnChest>(), "Interact_CastFinished", Character.localCharacter);
+            });
+            Assert.Equal(1f, (float)host.Get("ExtraStamina"), 3);
         }
     }
 
