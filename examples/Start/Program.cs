@@ -3,6 +3,7 @@
 // frames, a run start with its opening pick, a campfire, bug reports and a restart with the run restored.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using CampfireCards;
@@ -87,3 +88,60 @@ Console.WriteLine("   before F8: host owns: " + host.Get("Owned") + " | guest ow
 host.Call("Press", "F8");
 Side.Frames(10, host, guest);
 Console.WriteLine("   after F8:  host owns: " + host.Get("Owned") + " | guest owns: " + guest.Get("Owned"));
+
+host.Dispose();
+guest.Dispose();
+Console.WriteLine("== a scout alone takes the cards with keys, one a fire (config in " + Path.Combine(configDir, "scout") + ")");
+string[] keyed = { "BloodBattery", "SecondWind", "EmergencyPurge", "SafetyNet", "ScavengersInstinct", "RopeBaron" };
+string scoutDir = Path.Combine(configDir, "scout");
+Directory.CreateDirectory(scoutDir);
+File.WriteAllText(Path.Combine(scoutDir, Plugin.Guid + ".cfg"), "[Cards]\nOfferCount = 1\nDisabledCards = "
+    + string.Join(", ", Array.FindAll(CampfireCards.Generated.CardTable.Cards, c => Array.IndexOf(keyed, c.Key) < 0).Select(c => c.Key)) + "\n");
+var scout = new Side("Scout", scoutDir);
+scout.Call("StartRun");
+Side.Frames(240, scout);
+scout.Call("Pick", 0);
+for (int fire = 1; fire < keyed.Length; fire++)
+{
+    scout.Call("LightCampfire", fire);
+    Side.Frames(30, scout);
+    scout.Call("Pick", 0);
+}
+Console.WriteLine("   scout owns: " + scout.Get("Owned"));
+string Line(string text) => Array.Find(((string)scout.Get("Screen")).Split('\n'), l => l.Contains(text)) ?? "(nothing on screen)";
+scout.Call("Press", "B");
+Console.WriteLine("   B (Bugle): extra stamina " + scout.Get("ExtraStamina") + ", Injury " + scout.Call("Status", "Injury"));
+scout.Run(static () => { Character.localCharacter.data.currentStamina = 0.2f; });
+scout.Call("Pad", "dpad/left");
+Console.WriteLine("   pad dpad/left (Nic of Time): stamina 0.2 -> " + scout.Run(static () => Character.localCharacter.data.currentStamina) + "; " + Line("recovered"));
+scout.Call("SetStatus", "Poison", 0.4f);
+scout.Call("Press", "K");
+Console.WriteLine("   K (Cure-All): Poison 0.4 -> " + scout.Call("Status", "Poison"));
+scout.Call("Press", "N");
+scout.Run(static () => { Client.Rpc(Character.localCharacter, "RPCA_PassOut"); });
+Side.Frames(120, scout);
+Console.WriteLine("   N (Checkpoint Flag), then passed out: " + Line("woke up"));
+scout.Run(static () => { Client.Drop("Bandages", 3f); UnityEngine.InputSystem.Keyboard.current[UnityEngine.InputSystem.Key.I].Press(); });
+Side.Frames(3, scout);
+Console.WriteLine("   hold I (TSA): " + Line("Bandages"));
+scout.Run(static () => { UnityEngine.InputSystem.Keyboard.current[UnityEngine.InputSystem.Key.I].Release(); });
+scout.Call("Press", "J");
+Console.WriteLine("   J opens the deck screen: " + Line("YOUR DECK"));
+scout.Call("Pause");
+Console.WriteLine("   pause closes it first: deck open = " + ((string)scout.Get("Screen")).Contains("YOUR DECK") + ", game paused = " + scout.Run(static () => GUIManager.instance.wasPaused));
+scout.Call("LightCampfire", keyed.Length);
+Side.Frames(30, scout);
+Console.WriteLine("   next campfire (Balright): " + Line("CHOOSE YOUR ITEM"));
+scout.Call("Click", "Lantern_Faerie");
+Side.Frames(5, scout);
+Console.WriteLine("   chosen item lies by the fire: " + scout.Get("Items"));
+object before = scout.Call("Status", "Injury");
+scout.Call("Fall", 30f);
+Console.WriteLine("   a fall at 30 m/s: Injury " + before + " -> " + scout.Call("Status", "Injury"));
+scout.Call("SetStatus", "Hunger", 0.5f);
+before = scout.Call("Status", "Hunger");
+scout.Call("Eat", "Apple", 0.25f, true);
+Console.WriteLine("   eats a cooked apple: Hunger " + before + " -> " + scout.Call("Status", "Hunger"));
+scout.Run(static () => { Character.localCharacter.RPCEndGame(); });
+Console.WriteLine("== the run ends: run memory kept = " + File.Exists(Path.Combine(scoutDir, "selremex.campfirecards.run.txt")));
+scout.Dispose();
