@@ -53,4 +53,26 @@ public class ScreenTests
         Assert.Equal("Lantern_Faerie", host.Get("Items"));
         Assert.DoesNotContain("CHOOSE YOUR ITEM", (string)host.Get("Screen"));
     }
+
+    [Fact]
+    public void TheSoundsSettingMutesTheCardsAndCanvasFitAppliesUiScaleWhileRunning()
+    {
+        using (var host = Sides.Boot("Host"))
+        {
+            Sides.StartRun(host);
+            Assert.True(host.Run(static () => UnityEngine.Object.FindObjectOfType<UnityEngine.AudioSource>().Played.Count) > 0);
+        }
+        using (var host = Sides.Boot("Host", "[General]\nSounds = false\nUiScale = 1.5\n"))
+        {
+            Sides.StartRun(host);
+            Assert.Null(host.Run(static () => UnityEngine.Object.FindObjectOfType<UnityEngine.AudioSource>()));
+            Assert.Equal(1.5f, host.Run(static () => ReferenceOverScaled()), 3);
+            host.Run(static () => { CampfireCards.Plugin.UiScale.Value = 0.75f; });
+            Side.Frames(1, host);
+            Assert.Equal(0.75f, host.Run(static () => ReferenceOverScaled()), 3);
+        }
+    }
+
+    static float ReferenceOverScaled() =>
+        CampfireCards.Generated.UiTiming.ReferenceResolution.x / UnityEngine.Object.FindObjectOfType<UnityEngine.UI.CanvasScaler>().referenceResolution.x;
 }
