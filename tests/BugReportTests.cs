@@ -46,4 +46,17 @@ public class BugReportTests
         Report(host, "saved, not sent");
         Assert.Contains("saved, not sent", File.ReadAllText(Directory.GetFiles(reports).Single()));
     }
+
+    [Fact]
+    public void AnEmptyReportIsRefusedAndTheNextOneWaitsOutTheCooldown()
+    {
+        using var host = Sides.Owning("DeepLungs", "[Reporting]\nEndpoint = local\n");
+        host.Call("Press", "F9");
+        host.Call("Click", "Send");
+        Assert.Contains("Nothing to send yet", (string)host.Get("Screen"));
+        host.Call("Type", "first");
+        host.Call("Click", "Send");
+        Report(host, "second");
+        Assert.Contains("Easy there - give it", (string)host.Get("Screen"));
+    }
 }

@@ -35,4 +35,17 @@ public class RunMemoryTests
             Assert.Equal("Mini Scout Cannon, Cookie Addiction", guest.Get("Owned"));
         }
     }
+
+    [Fact]
+    public void AnUnreadableRunFileRestoresNothing()
+    {
+        string dir = Sides.ConfigDir(Sides.Only("DeepLungs"));
+        using var host = new Side("Host", dir);
+        Sides.StartRun(host);
+        host.Call("Pick", 0);
+        File.WriteAllText(Path.Combine(dir, "selremex.campfirecards.run.txt"), "\u0000not a run\n=;=");
+        host.Call("Press", "F8");
+        Assert.Contains("Card restore: no saved run found", (string)host.Get("Screen"));
+        Assert.Equal("Cookie Addiction", host.Get("Owned"));
+    }
 }
