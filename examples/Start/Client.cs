@@ -181,7 +181,12 @@ public static class Client
         typeof(SteamLobbyHandler).GetMethod("OnLobbyCreated", BindingFlags.Instance | BindingFlags.NonPublic)
             .Invoke(new SteamLobbyHandler(), new object[] { new Steamworks.LobbyCreated_t { m_ulSteamIDLobby = lobbyId } });
 
-    public static void StartRun() => UnityEngine.Object.FindObjectOfType<RunManager>().StartRun();
+    /// <summary>Loads the island and starts the run there, as the game does from the airport.</summary>
+    public static void StartRun()
+    {
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Level_0");
+        UnityEngine.Object.FindObjectOfType<RunManager>().StartRun();
+    }
 
     /// <summary>Lights a campfire next to the character, as the game's RPC does.</summary>
     public static Campfire LightCampfire(int segment)

@@ -17,7 +17,10 @@ Directory.CreateDirectory(guestDir);
 const string receiver = "http://127.0.0.1:18090/";
 if (!File.Exists(Path.Combine(hostDir, Plugin.Guid + ".cfg")))
     File.WriteAllText(Path.Combine(hostDir, Plugin.Guid + ".cfg"),
-        "[General]\nPickTimeoutSeconds = 5\n\n[Cards]\nAllowDuplicates = true\nDrawbacks = false\n\n[Reporting]\nEndpoint = " + receiver + "report\n");
+        "[General]\nPickTimeoutSeconds = 5\n\n[Cards]\nAllowDuplicates = true\nDrawbacks = false\n"
+        // Cards that open a screen of their own (bonus draws, a sacrifice, an item choice) are left out here;
+        // the scout below shows the item chooser.
+        + "DisabledCards = DoubleDeal, DoubleDown, MountainsBargain, RopeBaron\n\n[Reporting]\nEndpoint = " + receiver + "report\n");
 
 Console.WriteLine("== host starts the plug-in (config in " + hostDir + ") and opens a lobby");
 var host = new Side("Host", hostDir);
