@@ -34,11 +34,8 @@ public class HookTests
     [Fact]
     public void TheRunsEndClearsItsMemoryAndLeavingTheIslandClosesTheScreens()
     {
-        string dir = Sides.ConfigDir(Sides.Only("DeepLungs"));
-        using var host = new Side("Host", dir);
-        Sides.StartRun(host);
-        host.Call("Pick", 0);
-        string memory = Path.Combine(dir, "selremex.campfirecards.run.txt");
+        using var host = Sides.Owning("DeepLungs");
+        string memory = Path.Combine(host.Run(static () => BepInEx.Paths.ConfigPath), "selremex.campfirecards.run.txt");
         Assert.True(File.Exists(memory));
         host.Run(static () => { Character.localCharacter.RPCEndGame(); });
         Assert.False(File.Exists(memory));

@@ -39,11 +39,8 @@ public class RunMemoryTests
     [Fact]
     public void AnUnreadableRunFileRestoresNothing()
     {
-        string dir = Sides.ConfigDir(Sides.Only("DeepLungs"));
-        using var host = new Side("Host", dir);
-        Sides.StartRun(host);
-        host.Call("Pick", 0);
-        File.WriteAllText(Path.Combine(dir, "selremex.campfirecards.run.txt"), "\u0000not a run\n=;=");
+        using var host = Sides.Owning("DeepLungs");
+        File.WriteAllText(Path.Combine(host.Run(static () => BepInEx.Paths.ConfigPath), "selremex.campfirecards.run.txt"), "\u0000not a run\n=;=");
         host.Call("Press", "F8");
         Assert.Contains("Card restore: no saved run found", (string)host.Get("Screen"));
         Assert.Equal("Cookie Addiction", host.Get("Owned"));

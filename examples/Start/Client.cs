@@ -42,9 +42,9 @@ public static class Client
         Plugin = new GameObject("CampfireCards").AddComponent<Plugin>();
     }
 
-    /// <summary>Plays n frames; a room member first seen here gets its character, as the game spawns remote players.</summary>
     public static void Leave() => PhotonNetwork.LeaveRoom();
 
+    /// <summary>Plays n frames; a room member first seen here gets its character, as the game spawns remote players.</summary>
     public static void Frames(int n)
     {
         for (int i = 0; i < n; i++)
@@ -59,9 +59,10 @@ public static class Client
     public static void Press(string key) => Hold(key, 1);
 
     /// <summary>Holds the key down for n frames, then lets it go.</summary>
-    public static void Hold(string key, int frames)
+    public static void Hold(string key, int frames) => Tap(Keyboard.current[Enum.Parse<Key>(key)], frames);
+
+    static void Tap(InputControl control, int frames)
     {
-        var control = Keyboard.current[Enum.Parse<Key>(key)];
         control.Press();
         Frames(frames);
         control.Release();
@@ -77,14 +78,7 @@ public static class Client
     }
 
     /// <summary>Presses a pad button (a path such as "dpad/down") for a frame and lets it go.</summary>
-    public static void Pad(string button)
-    {
-        var control = Gamepad.current.Button(button);
-        control.Press();
-        Frames(1);
-        control.Release();
-        Frames(1);
-    }
+    public static void Pad(string button) => Tap(Gamepad.current.Button(button), 1);
 
     /// <summary>Runs a method of a game object that the game calls itself (an RPC or a callback), by name.</summary>
     public static object Rpc(object target, string method, params object[] args) =>
