@@ -670,7 +670,8 @@ public static class GlobalEvents
 public class GUIManager : MonoBehaviour
 {
     public static GUIManager instance;
-    public bool wasPaused, windowBlockingInput, wheelActive;
+    public bool wasPaused, wheelActive;
+    public bool windowBlockingInput => MenuWindow.AllActiveWindows.Exists(w => w.isOpen && w.blocksPlayerInput);
     public StaminaBar bar;
     public int grasps;
     public void Grasp() => grasps++;

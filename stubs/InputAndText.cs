@@ -101,9 +101,16 @@ namespace UnityEngine.InputSystem
                 bindings.Add(new InputBinding { path = binding });
             }
         }
-        /// <summary>The gamepad buttons that the bindings resolve to on connected pads.</summary>
-        public IReadOnlyList<InputControl> controls => bindings.Where(b => b.effectivePath.StartsWith("<Gamepad>/", StringComparison.OrdinalIgnoreCase))
-            .SelectMany(b => Gamepad.all.Select(g => g.Button(b.effectivePath.Substring("<Gamepad>/".Length)))).ToList();
+        /// <summary>The keys and the gamepad buttons that the bindings resolve to on the keyboard and connected pads.</summary>
+        public IReadOnlyList<InputControl> controls => bindings.SelectMany(b => Resolve(b.effectivePath)).ToList();
+        static IEnumerable<InputControl> Resolve(string path)
+        {
+            const string pad = "<Gamepad>/", keys = "<Keyboard>/";
+            if (path.StartsWith(pad, StringComparison.OrdinalIgnoreCase)) return Gamepad.all.Select(g => g.Button(path.Substring(pad.Length)));
+            if (path.StartsWith(keys, StringComparison.OrdinalIgnoreCase) && Keyboard.current != null && Enum.TryParse(path.Substring(keys.Length), true, out Key k))
+                return new InputControl[] { Keyboard.current[k] };
+            return Enumerable.Empty<InputControl>();
+        }
         public void Enable() => enabled = true;
         public void Disable() => enabled = false;
         public void Dispose() => enabled = false;

@@ -32,6 +32,24 @@ public class ScreenTests
     }
 
     [Fact]
+    public void JStepsToTheTeamDecksWhereAClickOpensATeammatesDeckAndEscGoesBack()
+    {
+        using var host = Sides.Boot("Host", Sides.Only("DeepLungs"));
+        using var guest = Sides.Boot("Guest");
+        Sides.StartRun(host, guest);
+        host.Call("Pick", 0);
+        guest.Call("Pick", 0);
+        host.Call("Press", "J");
+        host.Call("Press", "J");
+        string team = (string)host.Get("Screen");
+        foreach (var text in new[] { "TEAM DECKS", "<b>Guest</b>", "1 card" }) Assert.Contains(text, team);
+        host.Call("Click", "Hit");
+        Assert.Contains("ALL CARDS ADDED UP", (string)host.Get("Screen"));
+        host.Call("Press", "Escape");
+        Assert.Contains("TEAM DECKS", (string)host.Get("Screen"));
+    }
+
+    [Fact]
     public void TheHudBannerCountsDownWhileTeammatesPick()
     {
         using var host = Sides.Boot("Host", "[General]\nPickTimeoutSeconds = 30\n");

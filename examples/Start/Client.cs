@@ -36,6 +36,10 @@ public static class Client
         InputSystem.actions = new InputActionAsset();
         InputSystem.actions.actionMaps.Add(gameplay);
         Gamepad.all.Add(new Gamepad());
+        // The game's UI cancel: Escape or the pad's east button.
+        UIInputHandler.action_cancel = new InputAction("Cancel", InputActionType.Button, "<Keyboard>/escape");
+        UIInputHandler.action_cancel.bindings.Add(new InputBinding { path = "<Gamepad>/buttonEast" });
+        UIInputHandler.action_cancel.Enable();
         // The game's item database, with the items the cards hand out.
         foreach (var item in CampfireCards.Generated.CardTable.SpawnItems) ItemDatabase.Add(item);
         Me = Character.Spawn(name, owner);
@@ -92,10 +96,10 @@ public static class Client
         Me.input.pauseWasPressed = false;
     }
 
-    /// <summary>Clicks the first shown button whose object has this name or whose label reads it, as a pointer click does.</summary>
+    /// <summary>Clicks the topmost (last made) shown button whose object has this name or whose label reads it, as a pointer click does.</summary>
     public static void Click(string nameOrLabel)
     {
-        System.Linq.Enumerable.First(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.isActiveAndEnabled
+        System.Linq.Enumerable.Last(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>(), b => b.isActiveAndEnabled
             && (b.gameObject.name == nameOrLabel || System.Linq.Enumerable.Any(b.GetComponentsInChildren<TMPro.TMP_Text>(), t => t.text == nameOrLabel))).Press();
         Frames(2);
     }

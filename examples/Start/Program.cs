@@ -104,14 +104,19 @@ var scout = new Side("Scout", scoutDir);
 scout.Call("StartRun");
 Side.Frames(240, scout);
 scout.Call("Pick", 0);
+string Line(string text) => Array.Find(((string)scout.Get("Screen")).Split('\n'), l => l.Contains(text)) ?? "(nothing on screen)";
 for (int fire = 1; fire < keyed.Length; fire++)
 {
     scout.Call("LightCampfire", fire);
     Side.Frames(30, scout);
     scout.Call("Pick", 0);
+    // Balright's item chooser opens at each fire after its pick and holds the keys while it is open.
+    string chooser = Line("CHOOSE YOUR ITEM");
+    if (chooser == "(nothing on screen)") continue;
+    scout.Call("Press", "Escape");
+    Console.WriteLine("   fire " + fire + ", Esc on " + chooser + ": " + Line("CHOOSE YOUR ITEM"));
 }
 Console.WriteLine("   scout owns: " + scout.Get("Owned"));
-string Line(string text) => Array.Find(((string)scout.Get("Screen")).Split('\n'), l => l.Contains(text)) ?? "(nothing on screen)";
 scout.Call("Press", "B");
 Console.WriteLine("   B (Bugle): extra stamina " + scout.Get("ExtraStamina") + ", Injury " + scout.Call("Status", "Injury"));
 scout.Run(static () => { Character.localCharacter.data.currentStamina = 0.2f; });
