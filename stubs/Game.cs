@@ -671,7 +671,7 @@ public class GUIManager : MonoBehaviour
 {
     public static GUIManager instance;
     public bool wasPaused, wheelActive;
-    public bool windowBlockingInput => MenuWindow.AllActiveWindows.Exists(w => w.isOpen && w.blocksPlayerInput);
+    public bool windowBlockingInput => MenuWindow.AllActiveWindows.Exists(w => w.blocksPlayerInput);
     public StaminaBar bar;
     public int grasps;
     public void Grasp() => grasps++;
