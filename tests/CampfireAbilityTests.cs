@@ -62,7 +62,7 @@ public class CampfireAbilityTests
     }
 
     [Fact]
-    public void ClownLuggageDealsTwoBonusCardsAndScoutsDishonorShrinksTheNextOffer()
+    public void ClownLuggageDealsTwoBonusCardsAndScoutsDishonorShrinksOnlyTheNextOffer()
     {
         using var deal = Sides.Boot("Host", Sides.Only("DoubleDeal", "DeepLungs", "MountainGoat"));
         Sides.StartRun(deal);
@@ -71,7 +71,7 @@ public class CampfireAbilityTests
         Assert.Equal(3, ((string)deal.Get("Owned")).Split(", ").Length);
         deal.Dispose();
 
-        using var down = Sides.Boot("Host", Sides.Only("DoubleDown", "DeepLungs", "MountainGoat", "FastFingers", "Featherfall", "LedgeDancer"));
+        using var down = Sides.Boot("Host", Sides.Only("DoubleDown", "DeepLungs", "MountainGoat", "FastFingers", "Featherfall", "LedgeDancer", "SecondWind", "BloodBattery"));
         Sides.StartRun(down);
         down.Call("Click", "Scout's Dishonor");
         Side.Frames(120, down);
@@ -79,6 +79,11 @@ public class CampfireAbilityTests
         down.Call("LightCampfire", 1);
         Side.Frames(30, down);
         Assert.Equal(2, down.Run(static () => CampfireCards.Cards.PickSession.Turns.HandOf(1).Length));
+        down.Call("Pick", 0);
+        Side.Frames(120, down);
+        down.Call("LightCampfire", 2);
+        Side.Frames(30, down);
+        Assert.Equal(4, down.Run(static () => CampfireCards.Cards.PickSession.Turns.HandOf(1).Length));
     }
 
     [Fact]

@@ -53,10 +53,10 @@ public sealed class Ability_SafetyNet : Ability
     System.Collections.IEnumerator ReviveSoon(Character me, Vector3 pos)
     {
         yield return new WaitForSeconds(1.5f);
-        // Revives only if the player is still down after the wait. The Injury cost applies only
-        // with drawbacks on.
-        if (me != null) { if (me.data.passedOut || me.data.dead) Revival.ReviveAt(me, pos, S.DrawbacksEnabled ? P("injury", 0.4f) : 0f); }
-        Ui.Hud.Toast(Card.Name.ToUpperInvariant() + "! You woke up at your anchor.");
+        // Revives only if the player is still down after the wait; otherwise the anchor is kept.
+        // The Injury cost applies only with drawbacks on.
+        if (me != null && (me.data.passedOut || me.data.dead)) { Revival.ReviveAt(me, pos, S.DrawbacksEnabled ? P("injury", 0.4f) : 0f); Ui.Hud.Toast(Card.Name.ToUpperInvariant() + "! You woke up at your anchor."); }
+        else _hasAnchor = true;
     }
 
     public override void OnBiomeStarted(Character me, int biome)

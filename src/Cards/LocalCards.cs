@@ -96,7 +96,7 @@ public static class LocalCards
         Resetting = true;
         // Resetting stays true while abilities are removed, so their OnRemoved can tell a full
         // reset from a single loss; the finally clears it even if enumeration throws.
-        try { foreach (var a in _abilities.Values.ToList()) { try { if (c != null) a.OnRemoved(c); } catch { } } }
+        try { foreach (var a in _abilities.Values.ToList()) { try { if (c != null) a.OnRemoved(c); } catch (Exception e) { Plugin.Log.LogError($"{a.Card.Name} OnRemoved: {e}"); } } }
         finally { Resetting = false; }
         // Clearing _retired makes the next run create fresh ability instances.
         _abilities.Clear(); _retired.Clear();
