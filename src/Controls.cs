@@ -134,8 +134,7 @@ public static class Controls
 			{
 				try
 				{
-					var bindings = pad.bindings;
-					return InputControlPath.ToHumanReadableString(bindings[0].effectivePath, InputControlPath.HumanReadableStringOptions.OmitDevice);
+					return InputControlPath.ToHumanReadableString(pad.bindings[0].effectivePath, InputControlPath.HumanReadableStringOptions.OmitDevice);
 				}
 				catch { }
 			}

@@ -192,7 +192,7 @@ namespace CampfireCards
             RunState.OnIsland = true;
             // The tick count is XORed with LocalActor * 7919 (the multiplication binds first), so
             // players starting on the same tick still get different seeds.
-            LocalCards.OnRunStarted((Environment.TickCount ^ CampfireCards.Net.NetSend.LocalActor * 7919));
+            LocalCards.OnRunStarted(Environment.TickCount ^ NetSend.LocalActor * 7919);
             RunMemoryFile.OnRunStarted(LocalCards.RunSeed);
             PickSession.OnRunStarted();
             Hud.Ensure();
@@ -282,7 +282,7 @@ namespace CampfireCards
                     if (!NetSend.IsHost && !Effects.HasAnyState)
                     {
                         NetSend.RaiseToMaster(NetHandlers.MakeHello());
-                        NetSend.RaiseToMaster(new StateRequest { modVersion = "0.9.7" });
+                        NetSend.RaiseToMaster(new StateRequest { modVersion = Plugin.Version });
                     }
                 }
                 else if (NetSend.IsHost)
@@ -813,7 +813,7 @@ namespace CampfireCards
             }
             // A care package adds two rolled items next to the fire; each is skipped if no name
             // comes back.
-            if (spawned != null & carePackage)
+            if (spawned != null && carePackage)
             {
                 string first = CarePackageRolls.RandomItemName(true);
                 if (first != null)
@@ -863,7 +863,7 @@ namespace CampfireCards
             if (!SafeSpot.NearCampfire(fire, salt, out pos, out ignored))
             {
                 if (!SafeSpot.Near(firePos, 2.5f, 6f, out pos)) return false;
-                pos -= Vector3.up * 1f;
+                pos -= Vector3.up;
             }
             Vector2 flat = new Vector2(pos.x - firePos.x, pos.z - firePos.z);
             // A spot 6 m out and 3 m up passes; one 8 m out fails even when level.
@@ -973,7 +973,7 @@ namespace CampfireCards
         /// Runs whether or not the game's lighting threw. If it threw before the postfix but the
         /// fire is lit anyway, the postfix body runs here so cards are still dealt.
         /// </summary>
-        public static System.Exception OnCampfireLitFinalizer(System.Exception __exception, Campfire __instance, bool updateSegment, float burningFor, Campfire.FireState __state)
+        public static Exception OnCampfireLitFinalizer(Exception __exception, Campfire __instance, bool updateSegment, float burningFor, Campfire.FireState __state)
         {
             // No exception, or the postfix already ran: nothing to recover.
             if (__exception == null || _campfireLitHandled) return __exception;
@@ -1213,8 +1213,8 @@ namespace CampfireCards
         /// Field accessors and method delegates for private game members, resolved once when the
         /// class initializes.
         /// </summary>
-        private static readonly HarmonyLib.AccessTools.FieldRef<ItemActionBase, Item> ActionItem =
-            HarmonyLib.AccessTools.FieldRefAccess<ItemActionBase, Item>("item");
+        private static readonly AccessTools.FieldRef<ItemActionBase, Item> ActionItem =
+            AccessTools.FieldRefAccess<ItemActionBase, Item>("item");
         private static readonly AccessTools.FieldRef<CharacterClimbing, Character> ClimbingCharacter =
             AccessTools.FieldRefAccess<CharacterClimbing, Character>("character");
         private static readonly AccessTools.FieldRef<CharacterRopeHandling, Character> RopeCharacter =
@@ -2464,7 +2464,7 @@ namespace CampfireCards
                 float scale = Effects.Local[Channel.healReceived];
                 Character origin;
                 if (item.TryGetFeeder(out origin) && origin != null && origin != user)
-                    scale *= Effects.ActorChannel(CampfireCards.Net.NetSend.ActorOf(origin), Channel.healGiven);
+                    scale *= Effects.ActorChannel(NetSend.ActorOf(origin), Channel.healGiven);
                 else
                     scale *= Effects.Local[Channel.healSelfUse];
                 if (Mathf.Abs(scale - 1f) > 1e-4f)
@@ -2697,7 +2697,7 @@ namespace CampfireCards
         /// Runs even if the source threw: it restores the previous depth and tags every AOE created
         /// during the call.
         /// </summary>
-        public static System.Exception OnDynamiteSourceFinalizer(System.Exception __exception, DynamiteSpawnState __state)
+        public static Exception OnDynamiteSourceFinalizer(Exception __exception, DynamiteSpawnState __state)
         {
             if (__state == null) return __exception;
             _dynamiteSpawnDepth = __state.PreviousDepth;
@@ -2719,7 +2719,7 @@ namespace CampfireCards
             __state = _dynamiteBlast;
             _dynamiteBlast = true;
         }
-        public static System.Exception OnDynamiteFuseFinalizer(System.Exception __exception, bool __state)
+        public static Exception OnDynamiteFuseFinalizer(Exception __exception, bool __state)
         {
             _dynamiteBlast = __state;
             return __exception;
@@ -2735,7 +2735,7 @@ namespace CampfireCards
             _dynamiteBlast = _dynamiteSpawnDepth > 0
                 || __instance.GetComponent<DynamiteCardBlast>() != null;
         }
-        public static System.Exception OnBlastContextFinalizer(System.Exception __exception, bool __state)
+        public static Exception OnBlastContextFinalizer(Exception __exception, bool __state)
         {
             _dynamiteBlast = __state;
             return __exception;
@@ -2759,7 +2759,7 @@ namespace CampfireCards
         {
             // Times outside a run, non-thorn objects and zero or negative times pass through.
             if (!RunState.RunStarted || thorn == null || !thorn.isThorn || thorn.character == null || time <= 0f) return;
-            time *= Effects.ActorChannel(CampfireCards.Net.NetSend.ActorOf(thorn.character), Channel.thornRemovalTime);
+            time *= Effects.ActorChannel(NetSend.ActorOf(thorn.character), Channel.thornRemovalTime);
         }
 
         /// <summary>
@@ -2779,9 +2779,9 @@ namespace CampfireCards
         public static void OnPostReviveStatus(CharacterAfflictions afflictions, float __state)
         {
             if (__state < 0f || afflictions == null || !Mine(afflictions.character)) return;
-            float summand = Effects.ActorChannel(CampfireCards.Net.NetSend.ActorOf(afflictions.character), Channel.reviveCurse);
+            float summand = Effects.ActorChannel(NetSend.ActorOf(afflictions.character), Channel.reviveCurse);
             float after = afflictions.GetCurrentStatus(CharacterAfflictions.STATUSTYPE.Curse);
-            float target = ReviewedEffectMath.RevivalCurse(__state, after, summand);
+            float target = EffectMath.RevivalCurse(__state, after, summand);
             if (Mathf.Abs(target - after) > 1e-5f)
                 afflictions.SetStatus(CharacterAfflictions.STATUSTYPE.Curse, target, true);
         }
@@ -2806,9 +2806,9 @@ namespace CampfireCards
 
             Character carrier = __instance.data.carrier;
             if (carrier == null || carrier.data.dead) return;
-            float multiplier = Effects.ActorChannel(CampfireCards.Net.NetSend.ActorOf(carrier), Channel.carriedDeathRate);
+            float multiplier = Effects.ActorChannel(NetSend.ActorOf(carrier), Channel.carriedDeathRate);
             // The step is the fixed timestep divided by 60.
-            __instance.data.deathTimer = ReviewedEffectMath.CarriedDeathTimer(__state, __instance.data.deathTimer, multiplier, Time.fixedDeltaTime / 60f);
+            __instance.data.deathTimer = EffectMath.CarriedDeathTimer(__state, __instance.data.deathTimer, multiplier, Time.fixedDeltaTime / 60f);
         }
 
         /// <summary>
@@ -2892,7 +2892,7 @@ namespace CampfireCards
             {
                 // Bots and null victims never cause a hold.
                 if (victim == null || victim.isBot) return false;
-                int actor = CampfireCards.Net.NetSend.ActorOf(victim);
+                int actor = NetSend.ActorOf(victim);
                 CardSettings s = CardSettings.Current;
                 foreach (KeyValuePair<int, List<byte>> kv in Effects.CardsByActor)
                 {
@@ -2934,7 +2934,7 @@ namespace CampfireCards
                 Character feeder = item != null ? item.trueHolderCharacter : null;
                 // Self-feeding is ignored.
                 if (feeder == null || feeder == __instance) return true;
-                _lastFeederActor = CampfireCards.Net.NetSend.ActorOf(feeder);
+                _lastFeederActor = NetSend.ActorOf(feeder);
                 _lastFedTime = Time.time;
             }
             catch { }
@@ -2974,7 +2974,7 @@ namespace CampfireCards
                 if (revived == null || revived == interactor || revived.isBot || revived.data == null) continue;
                 if (revived.data.dead || revived.data.fullyPassedOut)
                 {
-                    Ability_HerosArrival.OnRevivedTeammate(CampfireCards.Net.NetSend.ActorOf(revived));
+                    Ability_HerosArrival.OnRevivedTeammate(NetSend.ActorOf(revived));
                     return;
                 }
             }

@@ -265,7 +265,7 @@ public class Plugin : BaseUnityPlugin
                 // trimming and a case-insensitive compare, and adds "Fine Print".
                 foreach (var kv in orphans)
                     if (kv.Key.Section.StartsWith("Card - ") && kv.Key.Key == "Enabled"
-                        && string.Equals(kv.Value.Trim(), "false", System.StringComparison.OrdinalIgnoreCase))
+                        && string.Equals(kv.Value.Trim(), "false", StringComparison.OrdinalIgnoreCase))
                         lost.Add(kv.Key.Section.Substring("Card - ".Length));
                 if (lost.Count > 0)
                 {
@@ -284,20 +284,20 @@ public class Plugin : BaseUnityPlugin
                 cfg.Save();
             }
         }
-        catch (System.Exception e) { Log.LogWarning("Stale config cleanup: " + e.Message); }
+        catch (Exception e) { Log.LogWarning("Stale config cleanup: " + e.Message); }
 
         // Splits on commas and semicolons. This runs after the merge above, so recovered names
         // take effect on this launch. RemoveEmptyEntries drops "a,,b" gaps, but whitespace-only
         // parts remain, hence the length check.
-        foreach (var part in disabled.Value.Split(new[] { ',', ';' }, System.StringSplitOptions.RemoveEmptyEntries))
+        foreach (var part in disabled.Value.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
         {
             var key = part.Trim();
             if (key.Length == 0) continue;
             // Matches either the card key or its name, ignoring case, and the first match wins.
             // "fine print" finds the card named "Fine Print", and listing a card twice just
             // disables it twice.
-            int index = System.Array.FindIndex(CardTable.Cards, c => System.String.Equals(c.Key, key, System.StringComparison.OrdinalIgnoreCase)
-                                              || System.String.Equals(c.Name, key, System.StringComparison.OrdinalIgnoreCase));
+            int index = Array.FindIndex(CardTable.Cards, c => string.Equals(c.Key, key, StringComparison.OrdinalIgnoreCase)
+                                              || string.Equals(c.Name, key, StringComparison.OrdinalIgnoreCase));
             if (index >= 0) s.Enabled[index] = false;
             else Log.LogWarning("DisabledCards: no card called \"" + key + "\"");
         }
@@ -312,7 +312,7 @@ public class Plugin : BaseUnityPlugin
     private void Update()
     {
         try { Hooks.Tick(); }
-        catch (System.Exception e) { if (Time.frameCount % 300 == 0) Log.LogError("Tick: " + e); }
+        catch (Exception e) { if (Time.frameCount % 300 == 0) Log.LogError("Tick: " + e); }
     }
 
     private void OnDestroy()

@@ -15,7 +15,6 @@ using System.Text.RegularExpressions;
 using CampfireCards.Generated;
 
 namespace CampfireCards.Core
-// @file ModResult.cs
 {
     /// <summary>
     /// Keeps normal and mythic modifiers in separate accumulators so that only normal cards go
@@ -139,7 +138,6 @@ namespace CampfireCards.Core
         public float this[Channel c] => _final[(byte)c];
     }
 }
-// @file PickTiming.cs
 namespace CampfireCards.Core
 {
     /// <summary>
@@ -165,7 +163,6 @@ namespace CampfireCards.Core
             seconds > 0f && elapsed >= seconds;
     }
 }
-// @file PickTurns.cs
 namespace CampfireCards.Core
 {
     /// <summary>
@@ -341,7 +338,6 @@ namespace CampfireCards.Core
         }
     }
 }
-// @file SessionQueue.cs
 namespace CampfireCards.Core
 {
     /// <summary>
@@ -405,7 +401,6 @@ namespace CampfireCards.Core
         }
     }
 }
-// @file PngImageInfo.cs
 namespace CampfireCards.Core
 {
     // Reads only the PNG signature and IHDR dimensions. It never inflates image
@@ -446,7 +441,6 @@ namespace CampfireCards.Core
             ((uint)data[offset + 2] << 8) | data[offset + 3];
     }
 }
-// @file LogScrub.cs
 namespace CampfireCards.Core
 {
     /// <summary>
@@ -573,7 +567,6 @@ namespace CampfireCards.Core
         }
     }
 }
-// @file ReportJson.cs
 namespace CampfireCards.Core
 {
     /// <summary>
@@ -686,7 +679,6 @@ namespace CampfireCards.Core
         }
     }
 }
-// @file PenaltyLedger.cs
 namespace CampfireCards.Core
 {
     /// <summary>
@@ -770,7 +762,6 @@ namespace CampfireCards.Core
         }
     }
 }
-// @file PeriodicPowerClock.cs
 namespace CampfireCards.Core
 {
     public sealed class PeriodicPowerClock
@@ -797,10 +788,9 @@ namespace CampfireCards.Core
         public void Consume() => _elapsed = 0f;
     }
 }
-// @file ReviewedEffectMath.cs
 namespace CampfireCards.Core
 {
-    public static class ReviewedEffectMath
+    public static class EffectMath
     {
         public static float CarriedDeathTimer(float before, float after,
                                               float multiplier, float normalTick = 0f)
@@ -829,7 +819,6 @@ namespace CampfireCards.Core
         }
     }
 }
-// @file RunMemory.cs
 namespace CampfireCards.Core
 {
     /// <summary>

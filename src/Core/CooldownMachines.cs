@@ -350,8 +350,8 @@ namespace CampfireCards.Core
         };
         /// <summary>The per-card override first, then the name; unknown names stay fixed.</summary>
         public static ParamKind KindOf(string cardKey, string param)
-            => ByCard.TryGetValue(cardKey + "/" + param, out ParamKind k2) ? k2
-             : ByName.TryGetValue(param, out ParamKind k) ? k : ParamKind.Fixed;
+            => ByCard.TryGetValue(cardKey + "/" + param, out ParamKind byCard) ? byCard
+             : ByName.TryGetValue(param, out ParamKind byName) ? byName : ParamKind.Fixed;
 
         public static float CardStrength(CardDef card, float strength)
         {
@@ -518,15 +518,15 @@ namespace CampfireCards.Core
             if (amount <= 0f) return;
             pending += amount;
             // Amounts under one 0.025 step stay pending and add nothing yet.
-            if (pending < 0.025f) return;
-            const float step = 0.025f;
+            if (pending < StatusCarry.Step) return;
+            const float step = StatusCarry.Step;
             float bin = (float)Math.Floor(pending / step) * step;
             // With total 0.9, injury 0.1 and amount 0.06, the bin is 0.05, the room is 1.1, and
             // the target is 0.15; the total becomes 0.95 and the 0.01 remainder is dropped when
             // pending resets.
             bin = Math.Min(bin, Math.Max(0f, 2f - total));
             float target = Math.Max(0f, Math.Min(cap, injury + bin));
-            target = (float)Math.Round((target * 40f), MidpointRounding.ToEven) / 40f;
+            target = (float)Math.Round(target * 40f, MidpointRounding.ToEven) / 40f;
             total += target - injury;
             injury = target;
             pending = 0f;
