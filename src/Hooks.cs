@@ -768,7 +768,7 @@ namespace CampfireCards
                 {
                     // Bit 8 in the sender's flags records the BoneBook reward; it is set below
                     // only after a spawn succeeds.
-                    flag = 8;
+                    flag = Effects.FlagBoneBook;
                     allowed = (Effects.Flags(sender) & flag) == 0;
                     break;
                 }
@@ -777,7 +777,7 @@ namespace CampfireCards
                 if (card.Ability == "MythicChoice" && m.item < CardTable.SpawnItems.Length
                     && Array.IndexOf(CardTable.MythicItems, CardTable.SpawnItems[m.item]) >= 0)
                 {
-                    flag = 4;
+                    flag = Effects.FlagMythicServed;
                     allowed = (Effects.Flags(sender) & flag) == 0;
                     break;
                 }

@@ -35,7 +35,7 @@ public static class Deck
     public static bool TryGet(byte id, out CardDef def) { def = CardSettings.Current.Card(id); return def != null; }
     public static string NameOf(byte id) => TryGet(id, out var d) ? d.Name : "card " + id;
     public static string NameOfAbility(string ability)
-        => System.Array.Find(CardTable.Cards, c => c.Ability == ability) is { } cd ? cd.Name : ability;
+        => Array.Find(CardTable.Cards, c => c.Ability == ability) is { } cd ? cd.Name : ability;
     /// <summary>
     /// A theme index outside the table falls back to the first theme.
     /// </summary>
@@ -47,7 +47,7 @@ public static class Deck
     public static Color RarityColor(CardRarity r) => CardTable.RarityColors[(byte)r].ToColor();
     public static string RarityName(CardRarity r) => r.ToString().ToUpperInvariant();
 
-    public static byte[] Deal(System.Random rng, ICollection<byte> owned, int count, bool solo, System.Collections.Generic.HashSet<byte> claimedMythics = null)
+    public static byte[] Deal(System.Random rng, ICollection<byte> owned, int count, bool solo, HashSet<byte> claimedMythics = null)
     {
         var s = CardSettings.Current;
         // The offer rules are told whether any owned card can be sacrificed.
@@ -81,7 +81,7 @@ public static class Deck
     }
 
     /// A drawn Mythic is noted as taken in the given set. Nothing is noted when the set is null.
-    private static void NoteMythics(byte[] hand, System.Collections.Generic.HashSet<byte> claimed)
+    private static void NoteMythics(byte[] hand, HashSet<byte> claimed)
     {
         if (claimed == null) return;
         foreach (var id in hand)

@@ -74,7 +74,7 @@ namespace CampfireCards.Cards
         /// Bit values that share one byte per actor. For example, SkipNext and BoneBook together
         /// give 9.
         /// </summary>
-        public const byte FlagSkipNext = 1, FlagOfferOne = 2, FlagBalloonUsed = 4, FlagBoneBook = 8;
+        public const byte FlagSkipNext = 1, FlagOfferOne = 2, FlagMythicServed = 4, FlagBoneBook = 8;
 
         /// <summary>
         /// A missing actor reads as 0 and no entry is added.

@@ -34,8 +34,8 @@ public static class LocalCards
     public static int IncapEvent;
     public static Campfire LastCampfire;
     static bool _downHandled, _deathHandled, _revivePending;
-    private static readonly System.Func<Character, bool>
-        IsSliding = HarmonyLib.AccessTools.MethodDelegate<System.Func<Character, bool>>(HarmonyLib.AccessTools.Method(typeof(Character), "IsSliding"));
+    private static readonly Func<Character, bool>
+        IsSliding = AccessTools.MethodDelegate<Func<Character, bool>>(AccessTools.Method(typeof(Character), "IsSliding"));
 
     /// <summary>
     /// Pairs of sample time and position, oldest first.

@@ -657,12 +657,12 @@ namespace CampfireCards.Cards
             Arrivals.TryGetValue(segment, out var arr);
             // Sorts by arrival time, latest first, with no-arrival actors counted as latest. Ties
             // fall back to actor number: arrivals a=10, b=20 and none for c give c, b, a.
-            actors.Sort((a2, b2) =>
+            actors.Sort((a, b) =>
             {
-                double ta = arr != null && arr.ContainsKey(a2) ? arr[a2] : double.MaxValue;
-                double tb = arr != null && arr.ContainsKey(b2) ? arr[b2] : double.MaxValue;
+                double ta = arr != null && arr.ContainsKey(a) ? arr[a] : double.MaxValue;
+                double tb = arr != null && arr.ContainsKey(b) ? arr[b] : double.MaxValue;
                 int cmp = tb.CompareTo(ta);
-                return cmp == 0 ? a2.CompareTo(b2) : cmp;
+                return cmp == 0 ? a.CompareTo(b) : cmp;
             });
             // Post-increment, so the first session this host deals uses counter 1.
             int session = _nextSessionId++ + NetSend.LocalActor * 10000;
@@ -680,7 +680,7 @@ namespace CampfireCards.Cards
                     CardSettings.Current.Param(Effects.DoubleDownCard(), "nextOffer", 1f))));
                 // Flag bit 1 gives an empty hand, bit 2 gives the DoubleDown size, and neither
                 // gives a full hand.
-                int size = (fx & 1) != 0 ? 0 : (fx & 2) != 0 ? doubleDown : handSize;
+                int size = (fx & Effects.FlagSkipNext) != 0 ? 0 : (fx & Effects.FlagOfferOne) != 0 ? doubleDown : handSize;
                 byte[] dealt = size > 0 ? Deck.Deal(DealRandom.Shared, Effects.CardsOf(actor), size, solo, claimed) : new byte[0];
                 var row = new byte[handSize]; // already zeroed
                 // Each row is padded to handSize with 0, so the flat hands array has order.Length
@@ -767,11 +767,11 @@ namespace CampfireCards.Cards
             // dealt actor has bits 1 and 2 cleared, as this session used them.
             foreach (var actor in m.order)
             {
-                if ((Effects.Flags(actor) & 1) != 0)
+                if ((Effects.Flags(actor) & Effects.FlagSkipNext) != 0)
                     Hud.Toast(actor == NetSend.LocalActor
                         ? $"You skip this pick ({Deck.NameOfAbility("PhoenixClause")})"
                         : $"{NetSend.NameOf(actor)} skips this pick ({Deck.NameOfAbility("PhoenixClause")})");
-                Effects.SetFlag(actor, 1 | 2, false);
+                Effects.SetFlag(actor, Effects.FlagSkipNext | Effects.FlagOfferOne, false);
             }
             Plugin.Log.LogInfo($"Pick session {SessionId} reason {Reason} mode {mode}: order {string.Join(",", Turns.Order)}");
             Refresh(sessionStarted: true);
@@ -841,7 +841,7 @@ namespace CampfireCards.Cards
             // Rounded up and never negative, so 3.2 seconds left shows as 4.
             int remaining = Math.Max(0, (int)Math.Ceiling(TimeoutSeconds - (Time.unscaledTime - TurnStartTime)));
             string prefix = Turns.Mode == PickMode.Turns ? "Pick order: " : "Dealt in this order: ";
-            var age = new global::System.Text.StringBuilder(prefix);
+            var order = new System.Text.StringBuilder(prefix);
             // Lists the session order, leaving out actors with empty hands, and colours each one
             // as done, choosing now, or still queued.
             for (int i = 0; i < Turns.Order.Count; i++)
@@ -854,12 +854,12 @@ namespace CampfireCards.Cards
                     : current ? Generated.Ui_WaitingBanner.PickingColor : Generated.Ui_WaitingBanner.QueuedColor;
                 // The separator goes only between names, since the builder starts out holding just
                 // the prefix.
-                if (age.Length > prefix.Length) age.Append("  ·  ");
-                age.Append(UiKit.ColorTag(color)).Append(actor == me ? "You" : NetSend.NameOf(actor)).Append("</color>");
+                if (order.Length > prefix.Length) order.Append("  ·  ");
+                order.Append(UiKit.ColorTag(color)).Append(actor == me ? "You" : NetSend.NameOf(actor)).Append("</color>");
             }
             Hud.ShowWaiting(
                 TimeoutSeconds > 0f ? $"{headline}  {remaining}s" : headline,
-                age.ToString());
+                order.ToString());
         }
 
         /// <summary>

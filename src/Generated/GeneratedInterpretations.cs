@@ -37,7 +37,7 @@ static class Patch_addItem {
 /// The Type array selects the HasEmptySlot overload taking one ushort, so other overloads stay
 /// unpatched.
 /// </summary>
-[HarmonyPatch(typeof(Player), nameof(Player.HasEmptySlot), new System.Type[]{typeof(ushort)})]
+[HarmonyPatch(typeof(Player), nameof(Player.HasEmptySlot), new Type[]{typeof(ushort)})]
 static class Patch_hasEmptySlot {
     // Prefix + __result: true runs the original (vanilla); false skips it, with __result preset.
     [HarmonyPrefix]
@@ -61,7 +61,7 @@ static class Patch_heatEmission {
 /// The Type array picks the handler that takes the Steamworks LobbyCreated_t callback struct. The
 /// postfix runs only after that handler returns.
 /// </summary>
-[HarmonyPatch(typeof(SteamLobbyHandler), "OnLobbyCreated", new System.Type[]{typeof(Steamworks.LobbyCreated_t)})]
+[HarmonyPatch(typeof(SteamLobbyHandler), "OnLobbyCreated", new Type[]{typeof(Steamworks.LobbyCreated_t)})]
 static class Patch_lobbyCreated {
     // Side effects only, nothing to change.
     [HarmonyPostfix]
@@ -83,7 +83,7 @@ static class Patch_endGame {
 /// The Character parameter type pins the overload. A postfix sees the vanilla result already in
 /// __result and can rewrite it before the caller gets it.
 /// </summary>
-[HarmonyPatch(typeof(ThornOnMe), "GetInteractTime", new System.Type[]{typeof(Character)})]
+[HarmonyPatch(typeof(ThornOnMe), "GetInteractTime", new Type[]{typeof(Character)})]
 static class Patch_thornInteractTime {
     // __result is the seconds to pop the thorn.
     [HarmonyPostfix]
@@ -94,7 +94,7 @@ static class Patch_thornInteractTime {
 /// Same postfix pattern as the interact time: the incoming __result holds the game's own value, and
 /// whatever Hooks leaves there is what GetPopOutTime returns.
 /// </summary>
-[HarmonyPatch(typeof(ThornOnMe), "GetPopOutTime", new System.Type[]{typeof(bool)})]
+[HarmonyPatch(typeof(ThornOnMe), "GetPopOutTime", new Type[]{typeof(bool)})]
 static class Patch_thornPopOutTime {
     [HarmonyPostfix]
     static void Postfix(ThornOnMe __instance, ref float __result) { Hooks.OnThornPopOutTime(__instance, ref __result); }
@@ -105,7 +105,7 @@ static class Patch_thornPopOutTime {
 /// float captured before ApplyPostReviveStatus reaches the postfix, which lets Hooks compare the
 /// state before and after the revive.
 /// </summary>
-[HarmonyPatch(typeof(Character), nameof(Character.ApplyPostReviveStatus), new System.Type[]{typeof(CharacterAfflictions)})]
+[HarmonyPatch(typeof(Character), nameof(Character.ApplyPostReviveStatus), new Type[]{typeof(CharacterAfflictions)})]
 static class Patch_reviveCurse {
     [HarmonyPrefix]
     static void Prefix(CharacterAfflictions afflictions, out float __state) { Hooks.OnPostReviveStatusPrefix(afflictions, out __state); }
@@ -188,7 +188,7 @@ static class Patch_passOutThreshold {
 /// The STATUSTYPE parameter reaches Hooks, so the cap can be rewritten per status type after the
 /// game computes it.
 /// </summary>
-[HarmonyPatch(typeof(CharacterAfflictions), "GetStatusCap", new System.Type[]{typeof(CharacterAfflictions.STATUSTYPE)})]
+[HarmonyPatch(typeof(CharacterAfflictions), "GetStatusCap", new Type[]{typeof(CharacterAfflictions.STATUSTYPE)})]
 static class Patch_injuryCap {
     [HarmonyPostfix]
     static void Postfix(CharacterAfflictions __instance, CharacterAfflictions.STATUSTYPE type, ref float __result) { Hooks.OnGetStatusCap(__instance, type, ref __result); }
@@ -219,7 +219,7 @@ static class Patch_zombifyDied {
 /// Harmony binds character by name to the original's parameter. Returning false stops InflictAttack
 /// for that target.
 /// </summary>
-[HarmonyPatch(typeof(Scorpion), "InflictAttack", new System.Type[]{typeof(Character)})]
+[HarmonyPatch(typeof(Scorpion), "InflictAttack", new Type[]{typeof(Character)})]
 static class Patch_scorpionSting {
     [HarmonyPrefix]
     static bool Prefix(Scorpion __instance, Character character) { return Hooks.OnScorpionAttackPrefix(__instance, character); }
