@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Card log #28: count up to three Bandages in quick slots, the temporary slot and the
+// Count up to three Bandages in quick slots, the temporary slot and the
 // carried backpack. Every qualifying fall is reduced by 20 + 20 * count percent.
 public sealed class Ability_BandageBrace : Ability
 {

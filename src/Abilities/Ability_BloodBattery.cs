@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Card log #55: on key press, once per biome, grant 60% extra stamina and then
+// On key press, once per biome, grant 60% extra stamina and then
 // charge 15% Injury.
 public sealed class Ability_BloodBattery : Ability
 {

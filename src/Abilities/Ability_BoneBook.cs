@@ -12,11 +12,11 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Card log #50: on acquiring and at every campfire, asks the host to spawn the
+// On acquiring and at every campfire, asks the host to spawn the
 // Book of Bones at the last campfire until it has been received.
 public sealed class Ability_BoneBook : Ability
 {
-    const int BookServed = 8;
+    const int BookServed = Effects.FlagBoneBook;
 
     public override void OnAcquired(Character me) { if (me != null && !me.data.dead) TryRequest(); }
     public override void OnCampfireLit(Character me, bool acquiredThisFire)

@@ -3,7 +3,7 @@
  */
 namespace CampfireCards.Abilities;
 
-// Campfire Bonus (REROLL5 #15): "Gain stamina when lighting a campfire."
+// Campfire Bonus: "Gain stamina when lighting a campfire."
 public sealed class Ability_CampfireBonus : Ability
 {
     public override void OnCampfireLit(Character me, bool acquiredThisFire)

@@ -3,7 +3,7 @@
  */
 namespace CampfireCards.Abilities;
 
-// Campfire Meal (GATHER1 #03 A13): "Each campfire gives Well-Fed."
+// Campfire Meal: "Each campfire gives Well-Fed."
 // Every lit campfire clears Hunger; dead players are skipped.
 public sealed class Ability_CampfireMeal : Ability
 {

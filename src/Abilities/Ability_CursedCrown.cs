@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Card log #32: +30% extra stamina now and +20% at each later campfire. With drawbacks
+// +30% extra stamina now and +20% at each later campfire. With drawbacks
 // on, Curse is charged (5% now, 1% per fire) up to one combined 10% budget.
 public sealed class Ability_CursedCrown : Ability
 {

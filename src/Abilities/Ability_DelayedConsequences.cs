@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Card log #39: 75% of an injury is deferred; 20 s later 80% of the deferred part lands.
+// 75% of an injury is deferred; 20 s later 80% of the deferred part lands.
 public sealed class Ability_DelayedConsequences : Ability
 {
     readonly DelayedInjuryQueue _q = new();

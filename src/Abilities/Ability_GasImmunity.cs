@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Card log #26: poison doses below 0.02 points per 1/60 s are ignored; stronger
+// Poison doses below 0.02 points per 1/60 s are ignored; stronger
 // doses deal 20% more Poison when drawbacks are enabled.
 public sealed class Ability_GasImmunity : Ability
 {

@@ -10,7 +10,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Card log #36: per-player, independent, deterministic 65/35 roll at biome start.
+// Per-player, independent, deterministic 65/35 roll at biome start.
 // Success grants +25% extra stamina; failure inflicts 20% Injury.
 public sealed class Ability_LoadedDice : Ability
 {

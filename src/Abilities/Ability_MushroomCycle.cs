@@ -12,7 +12,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Card log #25: each 5 real minutes, briefly gain Infinite Stamina, Invincibility,
+// Each 5 real minutes, briefly gain Infinite Stamina, Invincibility,
 // or low gravity, picked from the powers not already active.
 public sealed class Ability_MushroomCycle : Ability
 {

@@ -16,11 +16,11 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Card log #52: at a later campfire, offers a chooser of mythic items; the host spawns
+// At a later campfire, offers a chooser of mythic items; the host spawns
 // the chosen one at that fire. Only one mythic item per run.
 public sealed class Ability_MythicChoice : Ability
 {
-    const int MythicServed = 4;
+    const int MythicServed = Effects.FlagMythicServed;
 
     bool _pendingChoice;  // set on campfireLit, served in Tick
     /// <summary>
@@ -33,7 +33,7 @@ public sealed class Ability_MythicChoice : Ability
     {
         if (acquiredThisFire || me.data.dead) return;
         // Already received a Mythic this run?
-        if ((Effects.Flags(Net.NetSend.LocalActor) & MythicServed) != 0) return;
+        if ((Effects.Flags(NetSend.LocalActor) & MythicServed) != 0) return;
         var fire = LocalCards.LastCampfire;
         if (fire == null) return;
         _pendingChoice = true;
@@ -43,7 +43,7 @@ public sealed class Ability_MythicChoice : Ability
     public override void Tick(Character me, float dt)
     {
         if (!_pendingChoice) return;
-        if ((Effects.Flags(Net.NetSend.LocalActor) & MythicServed) != 0) { _pendingChoice = false; return; }
+        if ((Effects.Flags(NetSend.LocalActor) & MythicServed) != 0) { _pendingChoice = false; return; }
         // A dead player keeps the pending choice, and it is offered once they are alive again.
         if (me.data.dead) return;
         // Wait until every other interruption layer empties. This card never preempts another reward sequence.
@@ -63,7 +63,7 @@ public sealed class Ability_MythicChoice : Ability
         // later.
         byte segment = _fireSegment;
         ItemChooser.Show($"{Card.Name}: CHOOSE YOUR ITEM", CardTable.MythicItems,
-            chosen => { Net.NetSend.RaiseToMaster(new Net.SpawnItem { item = chosen, segment = segment }); },
+            chosen => { NetSend.RaiseToMaster(new SpawnItem { item = chosen, segment = segment }); },
             _ => { });
     }
 
@@ -71,7 +71,7 @@ public sealed class Ability_MythicChoice : Ability
 
     public override AbilityStatus Status(Character me)
     {
-        if ((Effects.Flags(Net.NetSend.LocalActor) & MythicServed) == 0)
+        if ((Effects.Flags(NetSend.LocalActor) & MythicServed) == 0)
             return AbilityStatus.Wait(Line(null, "choose a mythic item at the next fire"));
         return AbilityStatus.Wait(Line(null, "mythic item received"));
     }

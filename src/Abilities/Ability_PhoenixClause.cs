@@ -14,7 +14,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Card log #38: when a fall would pass you out, or you hit the kill plane, you are moved to
+// When a fall would pass you out, or you hit the kill plane, you are moved to
 // the footing held over the last 2 s (or near base camp) instead. One use; 4-s shield after.
 public sealed class Ability_PhoenixClause : Ability
 {
@@ -40,12 +40,12 @@ public sealed class Ability_PhoenixClause : Ability
             Ascents.etcDamageMultiplier);
         // Injury already queued, from the incremental status and the pending carry, counts toward
         // the prediction.
-        float player14Offset = afflictions.GetIncrementalStatus(injuryType)
+        float queuedInjury = afflictions.GetIncrementalStatus(injuryType)
             + Hooks.PendingInjuryCarry;
         if (!NativeInjuryRules.WouldPassOut(
                 afflictions.statusSum,
                 afflictions.GetCurrentStatus(injuryType),
-                player14Offset,
+                queuedInjury,
                 afflictions.GetStatusCap(injuryType),
                 multiplier,
                 injury,

@@ -12,7 +12,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Second Spring (REROLL5 #23): one extra jump that recharges 15 s after it is used.
+// Second Spring: one extra jump that recharges 15 s after it is used.
 public sealed class Ability_SecondSpring : Ability
 {
     Cooldown _cd;

@@ -142,7 +142,7 @@ public sealed class Ability_DoubleDown : Ability
         CardStatus.Penalty(me, CharacterAfflictions.STATUSTYPE.Curse, P("curse", 0.05f));
         if (!S.DrawbacksEnabled) return;
         // Math.Round rounds halves to even, so 2.5 gives 2, and anything below 1 is raised to 1.
-        int offer = Math.Max(1, (int)Math.Round((double)P("nextOffer", 2f)));
+        int offer = Math.Max(1, (int)Math.Round(P("nextOffer", 2f)));
         Hud.Toast(Card.Name + ": only " + offer + " " + (offer == 1 ? "card" : "cards") + " to choose from at the next campfire", false);
     }
 }

@@ -54,11 +54,7 @@ namespace CampfireCards.Net
     /// </summary>
     public struct Hello : INetEvent
     {
-        /// <summary>
-        /// Same value as NetCodes.Hello and as the EventCode literal below; all three must change
-        /// together.
-        /// </summary>
-        public const byte Code = 90;
+        public const byte Code = NetCodes.Hello;
         public const bool Reliable = true;
         public const string Receivers = "Others (the host answers the sender with its own Hello, targeted)";
         public string modVersion;
@@ -68,7 +64,7 @@ namespace CampfireCards.Net
         public int[] weights;                 // positional
         public int[] cards;                   // per card, positional
 
-        public byte EventCode { get { return 90; } }
+        public byte EventCode { get { return Code; } }
 
         /// <summary>
         /// Layout: the version string, cardCount and deckHash, then rules, weights and cards, each
@@ -128,7 +124,7 @@ namespace CampfireCards.Net
     /// </summary>
     public struct PickSessionStart : INetEvent
     {
-        public const byte Code = 91;
+        public const byte Code = NetCodes.PickSessionStart;
         public const bool Reliable = true;
         public const string Receivers = "All";
         public int sessionId;             // new per round
@@ -140,7 +136,7 @@ namespace CampfireCards.Net
         public byte mode;
         public byte segment;
 
-        public byte EventCode { get { return 91; } }
+        public byte EventCode { get { return Code; } }
 
         /// <summary>
         /// Layout: sessionId (4), reason (1), order as a count plus ints, hands as a count plus raw
@@ -198,7 +194,7 @@ namespace CampfireCards.Net
     /// </summary>
     public struct PickMade : INetEvent
     {
-        public const byte Code = 92;
+        public const byte Code = NetCodes.PickMade;
         public const bool Reliable = true;
         public const string Receivers = "All";
         public int sessionId;
@@ -206,7 +202,7 @@ namespace CampfireCards.Net
         public byte cardId;               // index into CardTable.CardIds
         public bool auto;
 
-        public byte EventCode { get { return 92; } }
+        public byte EventCode { get { return Code; } }
 
         public byte[] Write()
         {

@@ -18,12 +18,9 @@ public static class NetDispatcher
     {
         switch (code)
         {
-            // Codes 90 to 92 are written as literals, while the other cases use each struct's Code
-            // constant; together they form one unbroken run from 90 up to SessionMirror's 0x6E,
-            // which is 110.
-            case 90: NetHandlers.OnHello(Hello.Read(data), sender); return true;
-            case 91: NetHandlers.OnPickSessionStart(PickSessionStart.Read(data), sender); return true;
-            case 92: NetHandlers.OnPickMade(PickMade.Read(data), sender); return true;
+            case Hello.Code: NetHandlers.OnHello(Hello.Read(data), sender); return true;
+            case PickSessionStart.Code: NetHandlers.OnPickSessionStart(PickSessionStart.Read(data), sender); return true;
+            case PickMade.Code: NetHandlers.OnPickMade(PickMade.Read(data), sender); return true;
             case StateSync.Code: NetHandlers.OnStateSync(StateSync.Read(data), sender); return true;
             case Arrival.Code: NetHandlers.OnArrival(Arrival.Read(data), sender); return true;
             case StateRequest.Code: NetHandlers.OnStateRequest(StateRequest.Read(data), sender); return true;

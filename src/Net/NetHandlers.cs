@@ -82,7 +82,7 @@ namespace CampfireCards.Net
             SettingsFingerprint fp = Deck.Fingerprint;
             return new Hello
             {
-                modVersion = "0.9.7",
+                modVersion = Plugin.Version,
                 cardCount = Deck.Count,
                 deckHash = Deck.Hash,
                 rules = fp != null ? fp.Rules : new int[0],
@@ -100,11 +100,11 @@ namespace CampfireCards.Net
             List<string> diff = new List<string>();
             // A version mismatch is reported alone; field-by-field differences are computed only
             // when versions match, hashes differ and a local fingerprint exists.
-            if (m.modVersion != "0.9.7") diff.Add($"mod version {m.modVersion} (yours 0.9.7)");
+            if (m.modVersion != Plugin.Version) diff.Add($"mod version {m.modVersion} (yours {Plugin.Version})");
             else if (m.deckHash != Deck.Hash && Deck.Fingerprint != null) diff.AddRange(SettingsFingerprint.Differences(Deck.Fingerprint, m.rules, m.weights, m.cards));
             // Covers a hash mismatch that produced no listed difference, for example when there is
             // no local fingerprint or Differences returns nothing.
-            if (m.modVersion == "0.9.7" && m.deckHash != Deck.Hash && diff.Count == 0) diff.Add("card settings");
+            if (m.modVersion == Plugin.Version && m.deckHash != Deck.Hash && diff.Count == 0) diff.Add("card settings");
             if (diff.Count > 0 && _warned.Add((sender, m.deckHash)))
             {
                 string name = NetSend.NameOf(sender);
@@ -260,8 +260,8 @@ namespace CampfireCards.Net
         public static void OnSkipNextPick(SkipNextPick m, int sender)
         {
             if (m.actor != sender) return;
-            // Sets flag 1 for the sender's own actor; no ability check is made here.
-            Effects.SetFlag(m.actor, 1, true);
+            // Sets the skip flag for the sender's own actor; no ability check is made here.
+            Effects.SetFlag(m.actor, Effects.FlagSkipNext, true);
         }
 
         public static void OnReviveRequest(ReviveRequest m, int sender)

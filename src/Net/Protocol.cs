@@ -25,7 +25,7 @@ public struct StateSync : INetEvent
     /// Event codes must differ across all structs because NetDispatcher uses them as case labels,
     /// and a duplicate value fails to compile there.
     /// </summary>
-    public const byte Code = 0x5D;
+    public const byte Code = NetCodes.StateSync;
     /// <summary>
     /// Neither Write nor Read consults Reliable or Receivers, so changing them leaves the byte
     /// layout untouched.
@@ -112,7 +112,7 @@ public struct StateSync : INetEvent
 /// </summary>
 public struct Arrival : INetEvent
 {
-    public const byte Code = 0x5E;
+    public const byte Code = NetCodes.Arrival;
     public const bool Reliable = true;
     public const string Receivers = "MasterClient";
     public byte segment;
@@ -144,7 +144,7 @@ public struct Arrival : INetEvent
 /// </summary>
 public struct StateRequest : INetEvent
 {
-    public const byte Code = 0x5F;
+    public const byte Code = NetCodes.StateRequest;
     public const bool Reliable = true;
     public const string Receivers = "MasterClient";
     public string modVersion;
@@ -175,7 +175,7 @@ public struct StateRequest : INetEvent
 /// </summary>
 public struct CardsGranted : INetEvent
 {
-    public const byte Code = 0x60;
+    public const byte Code = NetCodes.CardsGranted;
     public const bool Reliable = true;
     public const string Receivers = "All";
     public int sessionId, actor;
@@ -216,7 +216,7 @@ public struct CardsGranted : INetEvent
 /// </summary>
 public struct SessionEnd : INetEvent
 {
-    public const byte Code = 0x61;
+    public const byte Code = NetCodes.SessionEnd;
     public const bool Reliable = true;
     public const string Receivers = "All";
     public int sessionId;
@@ -244,7 +244,7 @@ public struct SessionEnd : INetEvent
 /// </summary>
 public struct CardSacrificed : INetEvent
 {
-    public const byte Code = 0x62;
+    public const byte Code = NetCodes.CardSacrificed;
     public const bool Reliable = true;
     public const string Receivers = "All";
     public int actor;
@@ -275,7 +275,7 @@ public struct CardSacrificed : INetEvent
 /// </summary>
 public struct SkipNextPick : INetEvent
 {
-    public const byte Code = 0x63;
+    public const byte Code = NetCodes.SkipNextPick;
     public const bool Reliable = true;
     public const string Receivers = "All";
     public int actor;
@@ -303,7 +303,7 @@ public struct SkipNextPick : INetEvent
 /// </summary>
 public struct ReviveRequest : INetEvent
 {
-    public const byte Code = 0x64;
+    public const byte Code = NetCodes.ReviveRequest;
     public const bool Reliable = true;
     public const string Receivers = "MasterClient";
     public int ownerActor, biome, incapEvent;
@@ -336,7 +336,7 @@ public struct ReviveRequest : INetEvent
 /// </summary>
 public struct ReviveGranted : INetEvent
 {
-    public const byte Code = 0x65;
+    public const byte Code = NetCodes.ReviveGranted;
     public const bool Reliable = true;
     public const string Receivers = "target";
     public int ownerActor, incapEvent;
@@ -367,7 +367,7 @@ public struct ReviveGranted : INetEvent
 /// </summary>
 public struct InjuryShare : INetEvent
 {
-    public const byte Code = 0x66;
+    public const byte Code = NetCodes.InjuryShare;
     public const bool Reliable = true;
     public const string Receivers = "target";
     public float amount;
@@ -395,7 +395,7 @@ public struct InjuryShare : INetEvent
 /// </summary>
 public struct BonusStamina : INetEvent
 {
-    public const byte Code = 0x67;
+    public const byte Code = NetCodes.BonusStamina;
     public const bool Reliable = true;
     public const string Receivers = "target";
     public float amount;
@@ -426,7 +426,7 @@ public struct BonusStamina : INetEvent
 /// </summary>
 public struct SpawnItem : INetEvent
 {
-    public const byte Code = 0x68;
+    public const byte Code = NetCodes.SpawnItem;
     public const bool Reliable = true;
     public const string Receivers = "MasterClient";
     public byte item, segment;
@@ -456,7 +456,7 @@ public struct SpawnItem : INetEvent
 /// </summary>
 public struct RevivedBy : INetEvent
 {
-    public const byte Code = 0x69;
+    public const byte Code = NetCodes.RevivedBy;
     public const bool Reliable = true;
     public const string Receivers = "target";
     public int victimActor;
@@ -484,7 +484,7 @@ public struct RevivedBy : INetEvent
 /// </summary>
 public struct PickRequest : INetEvent
 {
-    public const byte Code = 0x6A;
+    public const byte Code = NetCodes.PickRequest;
     public const bool Reliable = true;
     public const string Receivers = "MasterClient";
     public int sessionId;
@@ -515,7 +515,7 @@ public struct PickRequest : INetEvent
 /// </summary>
 public struct PickSkipped : INetEvent
 {
-    public const byte Code = 0x6B;
+    public const byte Code = NetCodes.PickSkipped;
     public const bool Reliable = true;
     public const string Receivers = "All";
     public int sessionId, actor;
@@ -545,7 +545,7 @@ public struct PickSkipped : INetEvent
 /// </summary>
 public struct CardPenalty : INetEvent
 {
-    public const byte Code = 0x6C;
+    public const byte Code = NetCodes.CardPenalty;
     public const bool Reliable = true;
     public const string Receivers = "All";
     public int actor;
@@ -578,7 +578,7 @@ public struct CardPenalty : INetEvent
 /// </summary>
 public struct CardRewardUsed : INetEvent
 {
-    public const byte Code = 0x6D;
+    public const byte Code = NetCodes.CardRewardUsed;
     public const bool Reliable = true;
     public const string Receivers = "All";
     public int actor;
@@ -611,7 +611,7 @@ public struct CardRewardUsed : INetEvent
 /// </summary>
 public struct SessionMirror : INetEvent
 {
-    public const byte Code = 0x6E;
+    public const byte Code = NetCodes.SessionMirror;
     public const bool Reliable = true;
     public const string Receivers = "All after each session start; target when answering a late joiner's Hello or StateRequest";
     public byte[] segments;
