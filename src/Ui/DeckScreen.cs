@@ -1029,8 +1029,8 @@ namespace CampfireCards.Ui
 
                 // The channel's definition tells whether its value is a multiplier, which changes
                 // how Say words it.
-                var def2 = ChannelTable.Defs[(int)(byte)mod.Channel];
-                string what = BuildStats.Say(settings.ModValue(def, m), def2.IsMul, BuildStats.UnitOf(mod.Channel), StatWords.Of(mod.Channel));
+                var channel = ChannelTable.Defs[(byte)mod.Channel];
+                string what = BuildStats.Say(settings.ModValue(def, m), channel.IsMul, BuildStats.UnitOf(mod.Channel), StatWords.Of(mod.Channel));
                 if (what == null) continue;
 
                 string line;
@@ -1399,7 +1399,7 @@ namespace CampfireCards.Ui
                     if (mod.When == Condition.always && mod.Target != ModTarget.team) continue;
                     // Counted once per mod on every card, so two copies of one card count twice.
                     // Neutral values are skipped.
-                    if (!BuildStats.IsNeutral(settings.ModValue(def, m), ChannelTable.Defs[(int)(byte)mod.Channel].IsMul)) count++;
+                    if (!BuildStats.IsNeutral(settings.ModValue(def, m), ChannelTable.Defs[(byte)mod.Channel].IsMul)) count++;
                 }
             }
             return count;
