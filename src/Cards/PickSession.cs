@@ -850,8 +850,8 @@ namespace CampfireCards.Cards
                 if (Turns.HandOf(actor).Length == 0) continue;
                 bool done = Turns.HasPicked(actor);
                 bool current = !done && Turns.CanChoose(actor);
-                var color = done ? Generated.Ui_WaitingBanner.DoneColor
-                    : current ? Generated.Ui_WaitingBanner.PickingColor : Generated.Ui_WaitingBanner.QueuedColor;
+                var color = done ? Ui_WaitingBanner.DoneColor
+                    : current ? Ui_WaitingBanner.PickingColor : Ui_WaitingBanner.QueuedColor;
                 // The separator goes only between names, since the builder starts out holding just
                 // the prefix.
                 if (order.Length > prefix.Length) order.Append("  ·  ");
