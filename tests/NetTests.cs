@@ -56,6 +56,6 @@ public class NetTests
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Sides.ConfigDir(""));
         using var host = Sides.Boot("Host");
         host.Call("HostLobby", 4242UL);
-        Assert.Contains("Hosting at 4242", File.ReadAllText(host.Run(static () => HostLog.Path_)));
+        Assert.Contains("Hosting at 4242", File.ReadAllText(host.Run(static () => HostLog.LogPath)));
     }
 }

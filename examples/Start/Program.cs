@@ -52,7 +52,7 @@ guest.Call("Pick", 0);
 Side.Frames(60, host, guest);
 Console.WriteLine("   host owns: " + host.Get("Owned") + " | guest owns: " + guest.Get("Owned"));
 Console.WriteLine("   guest sees the host's cards: " + guest.Call("OwnedBy", 1));
-Console.WriteLine("== host log: " + File.ReadAllText(host.Run(static () => CampfireCards.Net.HostLog.Path_)).Trim());
+Console.WriteLine("== host log: " + File.ReadAllText(host.Run(static () => CampfireCards.Net.HostLog.LogPath)).Trim());
 
 Console.WriteLine("== the host sends a bug report (F9) to the receiver at " + receiver);
 using (var listener = new HttpListener())

@@ -11,7 +11,7 @@ using System.IO;
 public static class HostLog
 {
     public static string Dir => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CampfireCards");
-    public static string Path_ => Path.Combine(Dir, "net.log");
+    public static string LogPath => Path.Combine(Dir, "net.log");
 
     public static void WriteHosting(ulong lobbyId)
     {
@@ -20,8 +20,8 @@ public static class HostLog
         try
         {
             Directory.CreateDirectory(Dir);
-            File.AppendAllText(Path_, $"[{DateTime.UtcNow:yyyy-MM-dd HH:mm:ss}Z] Hosting at {lobbyId}{Environment.NewLine}");
-            Plugin.Log.LogInfo($"Hosting at {lobbyId} (written to {Path_})");
+            File.AppendAllText(LogPath, $"[{DateTime.UtcNow:yyyy-MM-dd HH:mm:ss}Z] Hosting at {lobbyId}{Environment.NewLine}");
+            Plugin.Log.LogInfo($"Hosting at {lobbyId} (written to {LogPath})");
         }
         catch (Exception e)
         {

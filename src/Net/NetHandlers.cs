@@ -69,8 +69,8 @@ namespace CampfireCards.Net
         private static bool FromHost(int sender)
         {
             if (PhotonNetwork.OfflineMode || !PhotonNetwork.InRoom) return true;
-            Photon.Realtime.Player m = PhotonNetwork.MasterClient;
-            return m != null && m.ActorNumber == sender;
+            Photon.Realtime.Player master = PhotonNetwork.MasterClient;
+            return master != null && master.ActorNumber == sender;
         }
 
         /// <summary>
@@ -233,9 +233,9 @@ namespace CampfireCards.Net
         public static void OnCardRewardUsed(CardRewardUsed m, int sender)
         {
             if (!FromHost(sender)) return;
-            // Only flags 4 and 8 are applied; any other value is logged in verbose mode and
-            // dropped.
-            if (m.flag == 4 || m.flag == 8)
+            // Only the Mythic and Book of Bones reward flags are applied; any other value is logged
+            // in verbose mode and dropped.
+            if (m.flag == Effects.FlagMythicServed || m.flag == Effects.FlagBoneBook)
             {
                 Effects.SetFlag(m.actor, m.flag, true);
             }
