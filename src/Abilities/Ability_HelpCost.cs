@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Help Me, Help!, Helpy Boy and Cry for Help: pulling another climber costs
+// Help Cost: pulling another climber costs
 // 10% stamina, once per reach. Only charged when drawbacks are enabled.
 public sealed class Ability_HelpCost : Ability
 {

@@ -11,15 +11,15 @@ namespace CampfireCards.Abilities;
 // Climbing builds up a climb-speed pulse.
 public sealed class Ability_PulseClimber : Ability
 {
-    readonly PulseMachine _m = new();
+    readonly PulseMachine _pulse = new();
 
     public override void Tick(Character me, float dt)
     {
-        _m.Buildup = P("buildup", 3f);
-        _m.Boost = P("boost", 1f);
-        _m.Update(dt, me.data.isClimbingAnything);
+        _pulse.Buildup = P("buildup", 3f);
+        _pulse.Boost = P("boost", 1f);
+        _pulse.Update(dt, me.data.isClimbingAnything);
     }
 
-    public override bool ConditionFlag(Generated.Condition c) => c == Generated.Condition.pulseActive && _m.Active;
-    public override void OnRemoved(Character me) => _m.Reset();
+    public override bool ConditionFlag(Generated.Condition c) => c == Generated.Condition.pulseActive && _pulse.Active;
+    public override void OnRemoved(Character me) => _pulse.Reset();
 }

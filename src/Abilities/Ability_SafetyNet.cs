@@ -11,7 +11,7 @@ using UnityEngine;
 
 namespace CampfireCards.Abilities;
 
-// Panic Button: press the key while grounded on flat, clear ground to
+// Safety Net: press the key while grounded on flat, clear ground to
 // place one anchor per biome. When you go down, you wake up at the anchor 1.5 s later.
 public sealed class Ability_SafetyNet : Ability
 {

@@ -15,7 +15,7 @@ namespace CampfireCards.Abilities;
 // Second Spring: one extra jump that recharges 15 s after it is used.
 public sealed class Ability_SecondSpring : Ability
 {
-    Cooldown _cd;
+    Cooldown _cooldown;
     bool _granted; // we granted a jump that the player hasn't used (or had taken away)
     public static Ability_SecondSpring Active; // run-scoped; cleared in OnRemoved
 
@@ -23,7 +23,7 @@ public sealed class Ability_SecondSpring : Ability
 
     void Ensure()
     {
-        if (_cd == null) _cd = new Cooldown(P("cooldown", 15f));
+        if (_cooldown == null) _cooldown = new Cooldown(P("cooldown", 15f));
         Active = this;
     }
 
@@ -32,7 +32,7 @@ public sealed class Ability_SecondSpring : Ability
         Ensure();
         var d = me.data;
         int cap = me.refs.afflictions.totalExtraJumps;
-        if (_cd.Ready(Now))
+        if (_cooldown.Ready(Now))
         {
             // This only ever raises the count, so a higher value set elsewhere is kept. With cap
             // 1, the count becomes 2.
@@ -50,7 +50,7 @@ public sealed class Ability_SecondSpring : Ability
         if (me.data.extraJumps >= cap + 1)
             return;
         _granted = false;
-        _cd.Trigger(Now);
+        _cooldown.Trigger(Now);
     }
 
     public override void OnRemoved(Character me)
@@ -65,8 +65,8 @@ public sealed class Ability_SecondSpring : Ability
     public override AbilityStatus Status(Character me)
     {
         Ensure();
-        if (!_cd.Ready(Now))
-            return AbilityStatus.Wait(Line(null, "cooldown " + CardCopy.Countdown(_cd.Remaining(Now))));
+        if (!_cooldown.Ready(Now))
+            return AbilityStatus.Wait(Line(null, "cooldown " + CardCopy.Countdown(_cooldown.Remaining(Now))));
         return AbilityStatus.Ok(Card.Name + " (double jump): ready");
     }
 }
