@@ -180,14 +180,14 @@ namespace CampfireCards.Ui
         {
             // The full-screen backdrop sits behind the panel. As a raycast target it catches
             // clicks outside the form, and its handler closes the form while it is open.
-            var scrim = UiKit.Panel(transform, "Backdrop", Vector2.zero, CampfireCards.Generated.Ui_BugReport.Backdrop);
+            var scrim = UiKit.Panel(transform, "Backdrop", Vector2.zero, Ui_BugReport.Backdrop);
             UiKit.Stretch(scrim.rectTransform);
             scrim.raycastTarget = true;
             scrim.gameObject.AddComponent<BackdropClick>().OnClick = () => { if (isOpen) CloseFromInput(); };
 
-            var size = CampfireCards.Generated.Ui_BugReport.Size;
+            var size = Ui_BugReport.Size;
             _panelRoot = UiKit.Rect(UiKit.Node(transform, "Panel", size));
-            var frame = UiKit.Panel(_panelRoot, "Back", size, CampfireCards.Generated.Ui_BugReport.Panel, CampfireCards.Art.Shapes.Panel);
+            var frame = UiKit.Panel(_panelRoot, "Back", size, Ui_BugReport.Panel, CampfireCards.Art.Shapes.Panel);
             // Sliced drawing keeps the panel shape's corners unstretched at any size.
             frame.type = Image.Type.Sliced;
             frame.raycastTarget = true;
@@ -200,13 +200,13 @@ namespace CampfireCards.Ui
             float cursor = -margin;
 
             var title = UiKit.Text(_panelRoot, "Title", new Vector2(innerW, 44.2f),
-                34, CampfireCards.Generated.Ui_BugReport.TitleColor, TextAlignmentOptions.Top, FontStyles.Bold);
+                34, Ui_BugReport.TitleColor, TextAlignmentOptions.Top, FontStyles.Bold);
             UiKit.Place(title.rectTransform, new Vector2(0.5f, 1), new Vector2(0, cursor));
             title.text = "REPORT A PROBLEM";
             cursor -= 44.2f + 4;
 
             var privacy = UiKit.Text(_panelRoot, "Privacy", new Vector2(innerW, 22.5f),
-                15, CampfireCards.Generated.Ui_BugReport.PrivacyColor, TextAlignmentOptions.Top, FontStyles.Normal);
+                15, Ui_BugReport.PrivacyColor, TextAlignmentOptions.Top, FontStyles.Normal);
             UiKit.Place(privacy.rectTransform, new Vector2(0.5f, 1), new Vector2(0, cursor));
             privacy.text = "Goes straight to the mod author. No names, accounts or system info are sent.";
             cursor -= 22.5f + gap;
@@ -223,13 +223,13 @@ namespace CampfireCards.Ui
                 float y = cursor - row * 50f;
 
                 var chip = UiKit.Panel(_panelRoot, "Chip" + i, new Vector2(chipW, 40),
-                    CampfireCards.Generated.Ui_BugReport.ChipColor, CampfireCards.Art.Shapes.Panel);
+                    Ui_BugReport.ChipColor, CampfireCards.Art.Shapes.Panel);
                 chip.type = Image.Type.Sliced;
                 UiKit.Place(chip.rectTransform, new Vector2(0.5f, 1), new Vector2(x, y));
                 chip.raycastTarget = true;
 
                 var label = UiKit.Text(chip.transform, "Label", new Vector2(chipW - 32f, 40),
-                    17, CampfireCards.Generated.Ui_BugReport.ChipTextColor, TextAlignmentOptions.Center, FontStyles.Normal);
+                    17, Ui_BugReport.ChipTextColor, TextAlignmentOptions.Center, FontStyles.Normal);
                 UiKit.Place(label.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
                 UiKit.AutoSize(label, 12);
                 label.text = cats[i];
@@ -249,7 +249,7 @@ namespace CampfireCards.Ui
             cursor -= 90f + gap;
 
             var commentLabel = UiKit.Text(_panelRoot, "CommentLabel", new Vector2(innerW, 23.8f),
-                17, CampfireCards.Generated.Ui_BugReport.TitleColor, TextAlignmentOptions.TopLeft, FontStyles.Normal);
+                17, Ui_BugReport.TitleColor, TextAlignmentOptions.TopLeft, FontStyles.Normal);
             UiKit.Place(commentLabel.rectTransform, new Vector2(0.5f, 1), new Vector2(0, cursor));
             commentLabel.text = "What happened?";
             cursor -= 23.8f + 4;
@@ -264,14 +264,14 @@ namespace CampfireCards.Ui
             // Send and Cancel are 180 wide, centered 100 either side of the middle, which leaves a
             // 20-unit gap between them. The 60 step below is the 52 button height plus 8.
             float offset = 100f;
-            BuildButton("Send", "SEND", CampfireCards.Generated.Ui_BugReport.SendColor, new Vector2(-offset, cursor), () => Submit(), true);
-            BuildButton("Cancel", "CANCEL", CampfireCards.Generated.Ui_BugReport.CancelColor, new Vector2(offset, cursor), () => CloseFromInput(), false);
+            BuildButton("Send", "SEND", Ui_BugReport.SendColor, new Vector2(-offset, cursor), () => Submit(), true);
+            BuildButton("Cancel", "CANCEL", Ui_BugReport.CancelColor, new Vector2(offset, cursor), () => CloseFromInput(), false);
             cursor -= 60f;
 
             // Empty until Submit reports a validation, cooldown or failure message; OpenWindow
             // clears it again.
             _status = UiKit.Text(_panelRoot, "Status", new Vector2(innerW, 24), 15,
-                CampfireCards.Generated.Ui_CardEffects.BadColor, TextAlignmentOptions.Top, FontStyles.Normal);
+                Ui_CardEffects.BadColor, TextAlignmentOptions.Top, FontStyles.Normal);
             UiKit.Place(_status.rectTransform, new Vector2(0.5f, 1), new Vector2(0, cursor));
             _status.text = "";
 
@@ -283,7 +283,7 @@ namespace CampfireCards.Ui
         {
             const float height = 170f, inset = 10f;
             var box = UiKit.Panel(_panelRoot, "CommentBox", new Vector2(width, height),
-                CampfireCards.Generated.Ui_BugReport.FieldColor, CampfireCards.Art.Shapes.Panel);
+                Ui_BugReport.FieldColor, CampfireCards.Art.Shapes.Panel);
             box.type = Image.Type.Sliced;
             UiKit.Place(box.rectTransform, new Vector2(0.5f, 1), new Vector2(0, top));
             box.raycastTarget = true;
@@ -295,13 +295,13 @@ namespace CampfireCards.Ui
             viewport.AddComponent<RectMask2D>();
 
             var text = UiKit.Text(viewport.transform, "Text", new Vector2(width - inset * 2, height - inset * 2),
-                19, CampfireCards.Generated.Ui_BugReport.TextColor, TextAlignmentOptions.TopLeft, FontStyles.Normal);
+                19, Ui_BugReport.TextColor, TextAlignmentOptions.TopLeft, FontStyles.Normal);
             // Rich text is off, so typed angle brackets show literally instead of being read as
             // markup.
             text.richText = false;
             text.overflowMode = TextOverflowModes.Overflow;
             var placeholder = UiKit.Text(viewport.transform, "Placeholder", new Vector2(width - inset * 2, height - inset * 2),
-                19, CampfireCards.Generated.Ui_BugReport.PrivacyColor, TextAlignmentOptions.TopLeft, FontStyles.Italic);
+                19, Ui_BugReport.PrivacyColor, TextAlignmentOptions.TopLeft, FontStyles.Italic);
             placeholder.richText = false;
             placeholder.text = "What went wrong, where, and what you expected instead...";
 
@@ -317,7 +317,7 @@ namespace CampfireCards.Ui
             _input.onFocusSelectAll = false;
             _input.restoreOriginalTextOnEscape = false;
             _input.customCaretColor = true;
-            _input.caretColor = CampfireCards.Generated.Ui_BugReport.TextColor;
+            _input.caretColor = Ui_BugReport.TextColor;
             _input.selectionColor = new Color(1f, 1f, 1f, 0.25f);
             // The field's font asset follows the text component's font when one is set.
             if (text.font != null) _input.fontAsset = text.font;
@@ -336,17 +336,17 @@ namespace CampfireCards.Ui
             UiKit.Place(row.rectTransform, new Vector2(0.5f, 1), new Vector2(0, top));
             row.raycastTarget = true;
 
-            var box = UiKit.Panel(row.transform, "Box", Vector2.one * 26, CampfireCards.Generated.Ui_BugReport.FieldColor, CampfireCards.Art.Shapes.Panel);
+            var box = UiKit.Panel(row.transform, "Box", Vector2.one * 26, Ui_BugReport.FieldColor, CampfireCards.Art.Shapes.Panel);
             box.type = Image.Type.Sliced;
             UiKit.Place(box.rectTransform, new Vector2(0, 0.5f), new Vector2(13, 0));
 
-            _check = UiKit.Text(box.transform, "Mark", Vector2.one * 26, 20.8f, CampfireCards.Generated.Ui_BugReport.ChipOnColor,
+            _check = UiKit.Text(box.transform, "Mark", Vector2.one * 26, 20.8f, Ui_BugReport.ChipOnColor,
                 TextAlignmentOptions.Center, FontStyles.Bold);
             UiKit.Place(_check.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(0, 1f));
             _check.text = "x";
 
             var label = UiKit.Text(row.transform, "Label", new Vector2(width - 26 - 12, height),
-                16, CampfireCards.Generated.Ui_BugReport.ChipTextColor, TextAlignmentOptions.Left, FontStyles.Normal);
+                16, Ui_BugReport.ChipTextColor, TextAlignmentOptions.Left, FontStyles.Normal);
             UiKit.Place(label.rectTransform, new Vector2(0, 0.5f), new Vector2(38, 0));
             label.text = "Attach the mod log (player names and usernames are removed)";
 
@@ -371,7 +371,7 @@ namespace CampfireCards.Ui
 
             // bold picks both the on-text color and the bold style; only Send uses it.
             var text = UiKit.Text(button.transform, "Label", new Vector2(180, 52),
-                22, bold ? CampfireCards.Generated.Ui_BugReport.ChipOnTextColor : CampfireCards.Generated.Ui_BugReport.ChipTextColor,
+                22, bold ? Ui_BugReport.ChipOnTextColor : Ui_BugReport.ChipTextColor,
                 TextAlignmentOptions.Center, bold ? FontStyles.Bold : FontStyles.Normal);
             UiKit.Place(text.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
             text.text = label;
@@ -393,7 +393,7 @@ namespace CampfireCards.Ui
             _openedFrame = Time.frameCount;
 
             var screen = UiKit.CanvasSize;
-            var size = CampfireCards.Generated.Ui_BugReport.Size;
+            var size = Ui_BugReport.Size;
             // Shrinks the panel to fit the canvas with 40 units spare on each side, and never
             // enlarges it. With a 700-high panel on a 600-high canvas, for example, the scale is
             // (600 - 80) / 700 ≈ 0.74.
@@ -415,8 +415,8 @@ namespace CampfireCards.Ui
         void StyleChip(int i)
         {
             bool on = _draftCats[i];
-            _chipImages[i].color = on ? CampfireCards.Generated.Ui_BugReport.ChipOnColor : CampfireCards.Generated.Ui_BugReport.ChipColor;
-            _chipTexts[i].color = on ? CampfireCards.Generated.Ui_BugReport.ChipOnTextColor : CampfireCards.Generated.Ui_BugReport.ChipTextColor;
+            _chipImages[i].color = on ? Ui_BugReport.ChipOnColor : Ui_BugReport.ChipColor;
+            _chipTexts[i].color = on ? Ui_BugReport.ChipOnTextColor : Ui_BugReport.ChipTextColor;
         }
 
         protected override void Update()

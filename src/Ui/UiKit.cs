@@ -278,15 +278,15 @@ namespace CampfireCards.Ui
             bool any = !string.IsNullOrEmpty(text.text) && b.size.x > 0f && b.size.y > 0f;
             panel.gameObject.SetActive(any);           // an empty line draws nothing
             if (!any) return;
-            var bt = panel.rectTransform; var tt = text.rectTransform;
+            var plate = panel.rectTransform; var textRect = text.rectTransform;
             // The plate covers the text exactly, so force it to the text's own anchor box
             // with a bottom-left pivot: it then sits wherever the text does.
-            bt.anchorMin = tt.anchorMin; bt.anchorMax = tt.anchorMax; bt.pivot = Vector2.zero;
-            bt.sizeDelta = new Vector2(b.size.x + pad * 2f, b.size.y + pad * 2f);
+            plate.anchorMin = textRect.anchorMin; plate.anchorMax = textRect.anchorMax; plate.pivot = Vector2.zero;
+            plate.sizeDelta = new Vector2(b.size.x + pad * 2f, b.size.y + pad * 2f);
             // Bounds are relative to the text's pivot. With pad 6 and bounds starting at (−50,
             // −12) sized 100×24, the plate is 112×36 and starts at the text position plus (−56,
             // −18).
-            bt.anchoredPosition = tt.anchoredPosition + new Vector2(b.min.x - pad, b.min.y - pad);
+            plate.anchoredPosition = textRect.anchoredPosition + new Vector2(b.min.x - pad, b.min.y - pad);
         }
 
         // RRGGBB in uppercase hex for rich-text colours.
