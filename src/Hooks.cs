@@ -2351,8 +2351,8 @@ namespace CampfireCards
         public static void OnCharacterJumped(Character character, bool doubleJump)
         {
             if (!doubleJump || !Mine(character)) return;
-            Ability_SecondSpring a = Ability_SecondSpring.Active;
-            if (a != null) a.OnExtraJumpUsed(character);
+            Ability_SecondSpring spring = Ability_SecondSpring.Active;
+            if (spring != null) spring.OnExtraJumpUsed(character);
         }
 
         /// <summary>
@@ -2430,7 +2430,7 @@ namespace CampfireCards
             batch.Food = true;
             batch.Cooked = cooked;
             // Hunger adds up if the same item restores more than once in a frame.
-            batch.Hunger = batch.Hunger + __instance.restorationAmount;
+            batch.Hunger += __instance.restorationAmount;
         }
 
         public static void OnRestoreHunger(Action_RestoreHunger __instance, float __state)
@@ -2488,7 +2488,7 @@ namespace CampfireCards
             _itemScaled = false;
         }
 
-        private static bool WarmsCold(Peak.Afflictions.Affliction a)
+        private static bool WarmsCold(Affliction a)
         {
             return a is Affliction_AdjustColdOverTime;
         }
@@ -2904,12 +2904,12 @@ namespace CampfireCards
                         if (Ability_EternalCampfire.Arbiter.UsedInBiome(kv.Key, LocalCards.Biome)) continue;
                         // The victim's own card counts at any distance.
                         if (kv.Key == actor) return true;
-                        Character revivee;
+                        Character holder;
                         // Another holder must be alive within the card's radius (15 m if unset)
                         // plus 2 m.
-                        if (PlayerHandler.TryGetCharacter(kv.Key, out revivee)
-                            && revivee != null && revivee.data != null && !revivee.data.dead
-                            && Vector3.Distance(revivee.Center, victim.Center) <= s.Param(d, "radius", 15f) + 2f)
+                        if (PlayerHandler.TryGetCharacter(kv.Key, out holder)
+                            && holder != null && holder.data != null && !holder.data.dead
+                            && Vector3.Distance(holder.Center, victim.Center) <= s.Param(d, "radius", 15f) + 2f)
                         {
                             return true;
                         }

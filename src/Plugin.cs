@@ -233,8 +233,8 @@ public class Plugin : BaseUnityPlugin
         // depends on.
         var s = new CardSettings();
         // The clamp affects only the loaded copy, not the file: 0 becomes 1 and 12 becomes 10.
-        s.OfferCount = Mathf.Clamp(cfg.Bind("Cards", "OfferCount", 3,
-            "Cards offered at each pick (choose 1), from 1 to 10. The host's value is used for everyone.").Value, 1, 10);
+        s.OfferCount = Mathf.Clamp(cfg.Bind("Cards", "OfferCount", CardTable.OfferCount,
+            "Cards offered at each pick (choose 1), from 1 to 10. The host's value is used for everyone.").Value, 1, CardSettings.MaxOfferCount);
         s.DrawbacksEnabled = cfg.Bind("Cards", "Drawbacks", true,
             "false = cards lose their drawbacks: drawback stats do not apply and there are no Curse, Drowsy, " +
             "Poison or Injury costs, no Clown Luggage penalty, no skipped pick, no pull cost. Benefits are " +

@@ -194,7 +194,7 @@ internal static class CustomCardImages
             {
                 // Size gates before decoding: a PNG's header can promise far larger dimensions than the file holds,
                 // and Texture2D.LoadImage allocates width times height when it decompresses.
-                if (new System.IO.FileInfo(path).Length > 8L * 1024 * 1024)
+                if (new System.IO.FileInfo(path).Length > Core.PngImageInfo.MaxBytes)
                     throw new System.IO.InvalidDataException("PNG must be 8 MiB or smaller");
                 // Gates run in order: file size at most 8 MiB, then the header check, then Unity's
                 // decode, and the first failure gives the logged fallback.

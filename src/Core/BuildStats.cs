@@ -257,11 +257,10 @@ namespace CampfireCards.Core
                 Channel.petrifyRate
             })
             {
-                Channel sc = c;
                 // Each rate row takes its label and words from the rate channel, which is listed
-                // first, and sc gives each lambda its own channel.
-                rows.Add(Mul(ChannelTable.Defs[(int)sc].Label,
-                    r => StatComposites.StatusGain(r, sc), sc, Channel.negativeStatusRate));
+                // first.
+                rows.Add(Mul(ChannelTable.Defs[(int)c].Label,
+                    r => StatComposites.StatusGain(r, c), c, Channel.negativeStatusRate));
             }
             Row st = Mul("Other negative statuses", r => r[Channel.negativeStatusRate],
                 Channel.negativeStatusRate);
@@ -412,7 +411,7 @@ namespace CampfireCards.Core
         public static string Points(float amount)
         {
             // 0.345 gives 34.5, with at most one decimal.
-            return (amount * 100f).ToString("0.#", global::System.Globalization.CultureInfo.InvariantCulture);
+            return (amount * 100f).ToString("0.#", CultureInfo.InvariantCulture);
         }
 
         // Whole seconds rounded up as m:ss.
@@ -421,8 +420,8 @@ namespace CampfireCards.Core
             // Negative time clamps to 0 and fractions round up, so 61.2 gives 1:02; minutes don't
             // wrap, so 3600 gives 60:00.
             int total = (int)Math.Ceiling(Math.Max(0f, seconds));
-            return (total / 60).ToString(global::System.Globalization.CultureInfo.InvariantCulture) + ":" +
-                   (total % 60).ToString("00", global::System.Globalization.CultureInfo.InvariantCulture);
+            return (total / 60).ToString(CultureInfo.InvariantCulture) + ":" +
+                   (total % 60).ToString("00", CultureInfo.InvariantCulture);
         }
     }
 }

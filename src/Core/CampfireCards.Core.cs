@@ -25,15 +25,15 @@ namespace CampfireCards.Core
     {
         /// <summary>
         /// Each array has one slot per channel, indexed by the channel's byte value; Reset and Fold
-        /// read ChannelTable.Defs at the same 47 indices.
+        /// read ChannelTable.Defs at the same ChannelTable.Count indices.
         /// </summary>
-        readonly float[] _normalMul = new float[47];
-        readonly float[] _mythicMul = new float[47];
-        readonly float[] _normalAdd = new float[47];
-        readonly float[] _mythicAdd = new float[47];
-        readonly bool[] _hasSet = new bool[47];
-        readonly float[] _set = new float[47];
-        readonly float[] _final = new float[47];
+        readonly float[] _normalMul = new float[ChannelTable.Count];
+        readonly float[] _mythicMul = new float[ChannelTable.Count];
+        readonly float[] _normalAdd = new float[ChannelTable.Count];
+        readonly float[] _mythicAdd = new float[ChannelTable.Count];
+        readonly bool[] _hasSet = new bool[ChannelTable.Count];
+        readonly float[] _set = new float[ChannelTable.Count];
+        readonly float[] _final = new float[ChannelTable.Count];
 
         /// <summary>
         /// Card ids of the mods seen by the last Fold; the set collapses repeats of the same card.
@@ -47,7 +47,7 @@ namespace CampfireCards.Core
 
         public void Reset()
         {
-            for (int i = 0; i < 47; i++)
+            for (int i = 0; i < ChannelTable.Count; i++)
             {
                 _normalMul[i] = 1f; _mythicMul[i] = 1f;
                 _normalAdd[i] = 0f; _mythicAdd[i] = 0f;
@@ -70,8 +70,8 @@ namespace CampfireCards.Core
             Reset();
             foreach (var m in mods)
             {
-                // The byte value of the channel picks the slot, so a channel whose value is 47 or
-                // more would index past the arrays.
+                // The byte value of the channel picks the slot, so a channel whose value is
+                // ChannelTable.Count or more would index past the arrays.
                 int ch = (byte)m.Channel;
                 bool myth = m.Rarity == CardRarity.Mythic;
                 Sources.Add(m.CardId);
@@ -96,7 +96,7 @@ namespace CampfireCards.Core
                 }
             }
 
-            for (int i = 0; i < 47; i++)
+            for (int i = 0; i < ChannelTable.Count; i++)
             {
                 ChannelDef d = ChannelTable.Defs[i];
                 float result;

@@ -20,7 +20,7 @@ namespace CampfireCards.Core
             // Cloned so edits to these settings leave the catalog's own arrays untouched.
             RarityWeights = (float[])CardTable.RarityWeights.Clone();
             DifficultyStrength = (float[])CardTable.DifficultyStrength.Clone();
-            OfferCount = 3;
+            OfferCount = CardTable.OfferCount;
             Enabled = new bool[cs.Length];
             ModValues = new float[cs.Length][];
             Params = new Dictionary<string, float>[cs.Length];
