@@ -301,7 +301,7 @@ public class CharacterHeatEmission : CharacterPart
 
 public class CharacterAfflictions : MonoBehaviour
 {
-    public enum STATUSTYPE { Injury, Hunger, Cold, Poison, Crab, Curse, Drowsy, Weight, Hot, Thorns, Spores, Web, Sticky, Petrified, Heat, GroupEffect }
+    public enum STATUSTYPE { Injury, Hunger, Cold, Poison, Crab, Curse, Drowsy, Weight, Hot, Thorns, Spores, Web, Sticky, Petrified, GroupEffect }
 
     public Character character;
     public bool isWebbed, canGetHungry = true;

@@ -525,7 +525,7 @@ namespace CampfireCards.Cards
                 case CharacterAfflictions.STATUSTYPE.Injury: return StatComposites.Injury(Local, isFall);
                 case CharacterAfflictions.STATUSTYPE.Hunger: return StatComposites.StatusGain(Local, Channel.hungerRate);
                 case CharacterAfflictions.STATUSTYPE.Cold: return StatComposites.StatusGain(Local, Channel.coldRate);
-                case CharacterAfflictions.STATUSTYPE.Heat: return StatComposites.StatusGain(Local, Channel.heatRate);
+                case CharacterAfflictions.STATUSTYPE.Hot: return StatComposites.StatusGain(Local, Channel.heatRate);
                 case CharacterAfflictions.STATUSTYPE.Poison: return StatComposites.StatusGain(Local, Channel.poisonRate);
                 case CharacterAfflictions.STATUSTYPE.Spores: return StatComposites.StatusGain(Local, Channel.sporesRate);
                 case CharacterAfflictions.STATUSTYPE.Drowsy: return StatComposites.StatusGain(Local, Channel.drowsyRate);
@@ -544,7 +544,7 @@ namespace CampfireCards.Cards
             switch (type)
             {
                 case CharacterAfflictions.STATUSTYPE.Cold: return Local[Channel.coldDecay];
-                case CharacterAfflictions.STATUSTYPE.Heat: return Local[Channel.heatDecay];
+                case CharacterAfflictions.STATUSTYPE.Hot: return Local[Channel.heatDecay];
                 case CharacterAfflictions.STATUSTYPE.Poison: return Local[Channel.poisonDecay];
                 case CharacterAfflictions.STATUSTYPE.Spores: return Local[Channel.sporesDecay];
                 default: return 1f;
