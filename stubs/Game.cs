@@ -487,7 +487,7 @@ public class ItemSlot
     public void SetItem(Item item, ItemInstanceData instanceData) { prefab = item; data = instanceData; }
 }
 
-public enum DataEntryKey { CookedAmount, BackpackData, BackpackItems }
+public enum DataEntryKey { CookedAmount, BackpackData }
 public abstract class DataEntryValue { }
 public class IntItemData : DataEntryValue { public int Value; }
 public class BackpackData : DataEntryValue { public ItemSlot[] itemSlots = { new ItemSlot(), new ItemSlot(), new ItemSlot(), new ItemSlot() }; }

@@ -28,6 +28,17 @@ public class AfflictionAbilityTests
         });
         host.Call("Fall", 22.5f);
         Assert.Equal(0.35f, Injury(host), 3);
+        host.Run(static () =>
+        {
+            ItemDatabase.TryGetItem("Bandages", out var bandage);
+            var pack = new BackpackData();
+            pack.itemSlots[0].SetItem(bandage, null);
+            var bag = new ItemInstanceData();
+            bag.data[DataEntryKey.BackpackData] = pack;
+            Character.localCharacter.player.backpackSlot.SetItem(ItemDatabase.Add("Backpack"), bag);
+        });
+        host.Call("Fall", 22.5f);
+        Assert.Equal(0.45f, Injury(host), 3);
     }
 
     [Fact]

@@ -41,7 +41,7 @@ public sealed class Ability_BandageBrace : Ability
             if (backpack != null && !backpack.IsEmpty() && backpack.data != null)
             {
                 BackpackData data;
-                if (backpack.data.TryGetDataEntry(DataEntryKey.BackpackItems, out data))
+                if (backpack.data.TryGetDataEntry(DataEntryKey.BackpackData, out data))
                     foreach (var slot in data.itemSlots)
                         if (slot != null && !slot.IsEmpty() && slot.GetPrefabName() == "Bandages") count++;
             }
