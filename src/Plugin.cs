@@ -161,7 +161,7 @@ public class Plugin : BaseUnityPlugin
             "Applies right away.",
             new AcceptableValueRange<float>(0f, 1.5f)));
         // No value range is attached to this entry, so it is stored exactly as the user writes it.
-        PickTimeoutSeconds = Config.Bind("General", "PickTimeoutSeconds", 60f,
+        PickTimeoutSeconds = Config.Bind("General", "PickTimeoutSeconds", PickTiming.DefaultSeconds,
             "Seconds to choose a card (default 60). Set to 0 for unlimited time, with no automatic pick. " +
             "Positive values have a minimum of 5. The host's value is used for everyone.");
         PickModeSetting = Config.Bind("General", "PickMode", PickMode.Simultaneous,

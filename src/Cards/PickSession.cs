@@ -39,7 +39,7 @@ namespace CampfireCards.Cards
         /// Replaced in OnStart by the timeout carried in each session start, so it can differ from
         /// the configured value during a catch-up session.
         /// </summary>
-        public static float TimeoutSeconds = 60f;
+        public static float TimeoutSeconds = PickTiming.DefaultSeconds;
 
         /// <summary>
         /// Used in two places: how long an actor who missed the opening must stay ready before a
@@ -111,7 +111,7 @@ namespace CampfireCards.Cards
         /// The timeout from settings, kept apart from TimeoutSeconds so catch-up sessions and later
         /// sessions start from it.
         /// </summary>
-        static float _configuredTimeout = 60f;
+        static float _configuredTimeout = PickTiming.DefaultSeconds;
         /// <summary>
         /// Keeps the empty-deck warning to one log line until the next Reset.
         /// </summary>
@@ -166,7 +166,7 @@ namespace CampfireCards.Cards
             _runStartTime = PhotonNetwork.Time;
             // Falls back to 60 when the setting is not bound; the normalized value becomes both
             // the live and the configured timeout.
-            TimeoutSeconds = PickTiming.Normalize(Plugin.PickTimeoutSeconds?.Value ?? 60f);
+            TimeoutSeconds = PickTiming.Normalize(Plugin.PickTimeoutSeconds?.Value ?? PickTiming.DefaultSeconds);
             _configuredTimeout = TimeoutSeconds;
         }
 
@@ -724,7 +724,7 @@ namespace CampfireCards.Cards
             _queue.MarkStarted(m.segment);
             if (m.segment == 255) _openingPending = false;
             // Requires a hand size from 1 to 10 and enough entries for every actor in the order.
-            if (m.order == null || m.hands == null || m.handSize == 0 || m.handSize > 10
+            if (m.order == null || m.hands == null || m.handSize == 0 || m.handSize > CardSettings.MaxOfferCount
                 || m.hands.Length < m.order.Length * m.handSize)
             {
                 Plugin.Log.LogWarning($"Ignored malformed session start {m.sessionId}");
@@ -929,7 +929,7 @@ namespace CampfireCards.Cards
                     // the picked card.
                     if (Effects.AddCard(m.actor, m.cardId) && NetSend.IsHost) HostGrantBonus(m.actor, m.cardId, m.sessionId);
                     string who = m.actor == NetSend.LocalActor ? "You" : NetSend.NameOf(m.actor);
-                    Hud.Toast((m.auto ? $"{who} ran out of time and got {Deck.NameOf(m.cardId)}" : $"{who} took {Deck.NameOf(m.cardId)}"));
+                    Hud.Toast(m.auto ? $"{who} ran out of time and got {Deck.NameOf(m.cardId)}" : $"{who} took {Deck.NameOf(m.cardId)}");
                     if (m.actor == NetSend.LocalActor) HidePickFan();
                     Refresh();
                     break;

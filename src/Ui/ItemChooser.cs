@@ -175,7 +175,7 @@ namespace CampfireCards.Ui
             foreach (var button in _buttons) if (button != null) Destroy(button.gameObject);
             _buttons.Clear();
 
-            float buttonHeight = 56f, step = 68f;
+            float buttonHeight = Generated.Ui_ItemChooser.ButtonHeight, step = buttonHeight + Generated.Ui_ItemChooser.ButtonGap;
             // Buttons are 56 high on a 68 step, so the last gap is dropped. Three choices give 3 ×
             // 68 − 12 = 192, and the panel becomes the larger of its constant height and 192 + 130
             // = 322.
@@ -189,7 +189,7 @@ namespace CampfireCards.Ui
             for (int i = 0; i < choices.Count; i++)
             {
                 var data = choices[i];
-                var go = UiKit.Node(_panel.transform, "Choice", new Vector2(460f, buttonHeight));
+                var go = UiKit.Node(_panel.transform, "Choice", new Vector2(Generated.Ui_ItemChooser.ButtonWidth, buttonHeight));
                 UiKit.Place(UiKit.Rect(go), new Vector2(0.5f, 1f), new Vector2(0f, y));
                 var img = go.AddComponent<Image>();
                 img.sprite = Shapes.Panel;
