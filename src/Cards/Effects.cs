@@ -627,20 +627,20 @@ namespace CampfireCards.Cards
             if (!CardSettings.Current.DrawbacksEnabled) return;
             var penalties = Penalties.Of(actor);
             if (penalties.Count == 0) return;
-            var dd = DoubleDealCard();
-            if (dd == null) return;
+            var doubleDeal = DoubleDealCard();
+            if (doubleDeal == null) return;
             foreach (var variant in penalties)
             {
                 var penaltyChannel = CardPenaltyRules.ChannelFor(variant);
                 if (channel != null && penaltyChannel != channel.Value) continue;
                 mods.Add(new ActiveMod
                 {
-                    CardId = dd.Id,
+                    CardId = doubleDeal.Id,
                     ModIndex = -1,
                     Channel = penaltyChannel,
                     Op = ModOp.mul,
-                    Value = PenaltyValue(dd, variant),
-                    Rarity = dd.Rarity
+                    Value = PenaltyValue(doubleDeal, variant),
+                    Rarity = doubleDeal.Rarity
                 });
             }
         }

@@ -178,7 +178,7 @@ public static class RunMemoryFile
                 Plugin.Log.LogInfo($"Card restore: {name} gets {string.Join(", ", missing.ConvertAll(Deck.NameOf))}");
                 // Sent to all receivers, one event per player, carrying the current pick session
                 // id.
-                NetSend.Raise(new Net.CardsGranted
+                NetSend.Raise(new CardsGranted
                 {
                     sessionId = PickSession.SessionId,
                     actor = actor,
