@@ -103,8 +103,8 @@ namespace CampfireCards.Ui
         /// Open and Close are found by name through Harmony's AccessTools and invoked with no
         /// arguments by OpenWindow and HideNow.
         /// </summary>
-        static readonly MethodInfo OpenM = AccessTools.Method(typeof(MenuWindow), "Open");
-        static readonly MethodInfo CloseM = AccessTools.Method(typeof(MenuWindow), "Close");
+        static readonly MethodInfo OpenMethod = AccessTools.Method(typeof(MenuWindow), "Open");
+        static readonly MethodInfo CloseMethod = AccessTools.Method(typeof(MenuWindow), "Close");
         /// <summary>
         /// Keys written into the report's Categories list, in the same order as the chip labels in
         /// Build.
@@ -389,7 +389,7 @@ namespace CampfireCards.Ui
         {
             // Open runs only when closed, but the rest runs on every call and refreshes layout and
             // state.
-            if (!isOpen) OpenM.Invoke(this, null);
+            if (!isOpen) OpenMethod.Invoke(this, null);
             _openedFrame = Time.frameCount;
 
             var screen = UiKit.CanvasSize;
@@ -470,7 +470,7 @@ namespace CampfireCards.Ui
         {
             // Does nothing when already closed, so repeated calls have no effect.
             if (!isOpen) return;
-            CloseM.Invoke(this, null);
+            CloseMethod.Invoke(this, null);
         }
 
         // ------------------------------------------------------------------

@@ -35,8 +35,8 @@ namespace CampfireCards.Ui
         public static CardPicker Instance { get; private set; }
 
         // MenuWindow.Open/Close are protected; cache them once to open and close this window.
-        private static readonly MethodInfo OpenM = AccessTools.Method(typeof(MenuWindow), "Open");
-        private static readonly MethodInfo CloseM = AccessTools.Method(typeof(MenuWindow), "Close");
+        private static readonly MethodInfo OpenMethod = AccessTools.Method(typeof(MenuWindow), "Open");
+        private static readonly MethodInfo CloseMethod = AccessTools.Method(typeof(MenuWindow), "Close");
 
         private TextMeshProUGUI _title, _subtitle;
         private TextMeshProUGUI _brandName;
@@ -139,7 +139,7 @@ namespace CampfireCards.Ui
             Instance._onSacrifice = null;
             // Goes straight to Close instead of HideNow; the pending fields were cleared above, so
             // nothing would be reopened either way.
-            if (Instance.isOpen) CloseM.Invoke(Instance, null);   // MenuWindow close path
+            if (Instance.isOpen) CloseMethod.Invoke(Instance, null);   // MenuWindow close path
         }
 
         /// <summary>
@@ -261,7 +261,7 @@ namespace CampfireCards.Ui
             _cards.Clear();
             _buttons.Clear();
             // one Open covers cursor, canvas, input block, and single-player pause for every card.
-            if (!isOpen) OpenM.Invoke(this, null);
+            if (!isOpen) OpenMethod.Invoke(this, null);
 
             // BuildCard appends each button in hand order, keeping _cards and _buttons aligned.
             foreach (var id in hand) _cards.Add(BuildCard(id));
@@ -344,14 +344,14 @@ namespace CampfireCards.Ui
             if (!isOpen) return;
             // Closing first means that ShowSacrifice below sees a closed window and opens directly
             // instead of parking the prompt again.
-            CloseM.Invoke(this, null);   // MenuWindow lifecycle: cursor, input, and in-game pause resume here
+            CloseMethod.Invoke(this, null);   // MenuWindow lifecycle: cursor, input, and in-game pause resume here
             // A Mountain ultimatum that raced an open pick waits until this window closes.
             if (_pendingSacrifice != null)
             {
-                var hand = _pendingSacrifice; var cb = _pendingSacrificeCallback;
+                var hand = _pendingSacrifice; var callback = _pendingSacrificeCallback;
                 // Cleared before the call, so the reopened prompt can't find itself still pending.
                 _pendingSacrifice = null; _pendingSacrificeCallback = null;
-                ShowSacrifice(hand, cb);
+                ShowSacrifice(hand, callback);
             }
         }
 
@@ -383,12 +383,12 @@ namespace CampfireCards.Ui
                     // The callback is taken and cleared and the window closed before it runs, so
                     // the callback can open a new prompt without this one getting in the way.
                     _picked = true;
-                    var cb = _onSacrifice; _onSacrifice = null;
+                    var callback = _onSacrifice; _onSacrifice = null;
                     Current = Mode.Reveal;   // RPC delivery can take frames: don't re-pick or restash meanwhile
                     HideNow();
                     Art.Sfx.Play("cardPick", 1f);
                     // The random pick in Update reaches the callback through this same path.
-                    cb?.Invoke(id);
+                    callback?.Invoke(id);
                     break;
                 default:
                     // Clicking any card in a reveal just closes it.
@@ -566,7 +566,7 @@ namespace CampfireCards.Ui
                 // out.
                 default:
                     _subtitle.text = _hasTimer
-                        ? _retry ? $"No answer from the host. Pick again. Random pick in {timeLeft}s." : $"Keep one for the whole run. Random pick in {{timeLeft}}s.".Replace("{timeLeft}", timeLeft)
+                        ? _retry ? $"No answer from the host. Pick again. Random pick in {timeLeft}s." : $"Keep one for the whole run. Random pick in {timeLeft}s."
                         : _retry ? "No answer from the host. Pick again." : "Keep one for the whole run. Take your time.";
                     break;
             }
@@ -600,7 +600,7 @@ namespace CampfireCards.Ui
     internal static class CardPresentation
     {
         /// <summary>Ability text with the current rebinding substituted in.</summary>
-        public static string Text(CampfireCards.Generated.CardDef card, string template)
+        public static string Text(Generated.CardDef card, string template)
         {
             // Picks the key label by ability name; Scavenger's Instinct joins its three bindings
             // with " / ", and abilities not listed get "?".
@@ -619,11 +619,11 @@ namespace CampfireCards.Ui
         }
 
         /// <summary>Bonus text at the current settings and difficulty tier.</summary>
-        public static string Benefit(CampfireCards.Generated.CardDef card, out string note)
+        public static string Benefit(Generated.CardDef card, out string note)
         {
             // The note stays null when DifficultyScale reports that the benefit is disclosed.
             note = null;
-            var settings = CampfireCards.Core.CardSettings.Current;
+            var settings = Core.CardSettings.Current;
             string text = Core.DifficultyScale.Benefit(card, settings, card.Positive, out bool disclosed);
             if (!disclosed)
                 note = $"Benefits at {(settings.BenefitStrength * 100f):0}% on {TierName()}.";

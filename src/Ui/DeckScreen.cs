@@ -95,8 +95,8 @@ namespace CampfireCards.Ui
         int _teamFocus = int.MinValue;
 
         // MenuWindow's Open and Close are not reachable from here.
-        static readonly MethodInfo OpenM = AccessTools.Method(typeof(MenuWindow), "Open", null, null);
-        static readonly MethodInfo CloseM = AccessTools.Method(typeof(MenuWindow), "Close", null, null);
+        static readonly MethodInfo OpenMethod = AccessTools.Method(typeof(MenuWindow), "Open");
+        static readonly MethodInfo CloseMethod = AccessTools.Method(typeof(MenuWindow), "Close");
 
         /// <summary>
         /// One ModResult reused as the fold target, filled by RefreshTotals through FoldAlways and
@@ -249,7 +249,7 @@ namespace CampfireCards.Ui
         void OpenFan()
         {
             // Runs the base Open only when the screen is not already open.
-            if (!isOpen) OpenM.Invoke(this, null);
+            if (!isOpen) OpenMethod.Invoke(this, null);
             _openedFrame = Time.frameCount;
             // Resets the totals height each time the screen opens, because RefreshTotals only ever
             // grows it while the screen stays open.
@@ -665,7 +665,7 @@ namespace CampfireCards.Ui
             if (!isOpen) return;
             // Run the real close, so the base window's blocks let go.
             StopAllCoroutines();
-            CloseM.Invoke(this, null);
+            CloseMethod.Invoke(this, null);
         }
 
         // ---------------------------------------------------- layout --

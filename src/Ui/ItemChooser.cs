@@ -30,8 +30,8 @@ namespace CampfireCards.Ui
         public static ItemChooser Instance { get; private set; }
 
         // MenuWindow state machine calls via reflection (non-public members).
-        static readonly System.Reflection.MethodInfo OpenM = AccessTools.Method(typeof(MenuWindow), "Open");
-        static readonly System.Reflection.MethodInfo CloseM = AccessTools.Method(typeof(MenuWindow), "Close");
+        static readonly System.Reflection.MethodInfo OpenMethod = AccessTools.Method(typeof(MenuWindow), "Open");
+        static readonly System.Reflection.MethodInfo CloseMethod = AccessTools.Method(typeof(MenuWindow), "Close");
 
         Image _panel;
         TextMeshProUGUI _title;
@@ -220,7 +220,7 @@ namespace CampfireCards.Ui
                 _buttons[i].navigation = nav;
             }
 
-            if (!isOpen) OpenM.Invoke(this, null);
+            if (!isOpen) OpenMethod.Invoke(this, null);
 
             Sfx.Play("cardsAppear", 1f);
             try { UIInputHandler.SetSelectedObject(_buttons[0].gameObject); }
@@ -244,7 +244,7 @@ namespace CampfireCards.Ui
         {
             // Returns at once when the window is not open, so a repeated close does nothing.
             if (!isOpen) return;
-            CloseM.Invoke(this, null);
+            CloseMethod.Invoke(this, null);
             var done = _onClosed;
             _onClosed = null;
             _onChosen = null;
