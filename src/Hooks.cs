@@ -476,7 +476,7 @@ namespace CampfireCards
             // The ability bar and banner refresh at most five times a second, on unscaled time.
             if (Time.unscaledTime >= _nextAbilityBar)
             {
-                _nextAbilityBar = Time.unscaledTime + 0.2f;
+                _nextAbilityBar = Time.unscaledTime + UiTiming.HudRefreshSeconds;
                 Hud.RefreshAbilityBar(local);
                 PickSession.UpdateBanner();
             }

@@ -157,9 +157,9 @@ public class Plugin : BaseUnityPlugin
         // within 0 to 1.5.
         UiScale = Config.Bind("General", "UiScale", 0f, new ConfigDescription(
             "Size of all Campfire Cards UI. 0 = automatic (a little larger on small screens such as a " +
-            $"Steam Deck); otherwise {0.75f} to {1.5f}, where 1 is the size at 1080p. " +
+            $"Steam Deck); otherwise {UiTiming.MinUiScale} to {UiTiming.MaxUiScale}, where 1 is the size at 1080p. " +
             "Applies right away.",
-            new AcceptableValueRange<float>(0f, 1.5f)));
+            new AcceptableValueRange<float>(0f, UiTiming.MaxUiScale)));
         // No value range is attached to this entry, so it is stored exactly as the user writes it.
         PickTimeoutSeconds = Config.Bind("General", "PickTimeoutSeconds", PickTiming.DefaultSeconds,
             "Seconds to choose a card (default 60). Set to 0 for unlimited time, with no automatic pick. " +

@@ -202,7 +202,7 @@ public class CardHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
 	private void Raise(bool sound)
 	{
 		if (_locked) return;
-		transform.localScale = Vector3.one * 1.08f;
+		transform.localScale = Vector3.one * UiTiming.HoverScale;
 		if (Frame != null) Frame.color = Raised;
 		if (sound) Sfx.Play("cardSwitch", 0.8f);
 	}
@@ -240,11 +240,11 @@ public class CardHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
 	private IEnumerator Flash()
 	{
 		float start = Time.unscaledTime;
-		while (Frame != null && Time.unscaledTime - start < 0.5f)
+		while (Frame != null && Time.unscaledTime - start < UiTiming.SelectedFlashSeconds)
 		{
 			// t runs from 0 to 1 over half a second. The ease-out curve 1-(1-t)^3 is already 0.875
 			// at t=0.5, so the white fades quickly at first.
-			float t = (Time.unscaledTime - start) / 0.5f;
+			float t = (Time.unscaledTime - start) / UiTiming.SelectedFlashSeconds;
 			Frame.color = Color.Lerp(Color.white, Raised, 1f - (1f - t) * (1f - t) * (1f - t));
 			yield return null;
 		}

@@ -236,7 +236,7 @@ namespace CampfireCards.Ui
             if (isOpen && Current != Mode.Reveal) return;
             _title.text = "BONUS CARDS";
             // Reveals always close on their own after eight seconds.
-            Open(cards, 8f, Mode.Reveal);
+            Open(cards, Generated.UiTiming.RevealSeconds, Mode.Reveal);
         }
 
         private void Open(byte[] hand, float timeoutSeconds, Mode mode)
@@ -323,7 +323,7 @@ namespace CampfireCards.Ui
             float topZone = canvas.y * 0.5f - 200f, bottomZone = -canvas.y * 0.5f + 40f;
             // The 1.08 factor keeps an 8% margin on the fan; the scale is never above 1, so small
             // hands keep their natural size.
-            float scale = Mathf.Min(1f, (canvas.x - 80f) / (w * 1.08f), (topZone - bottomZone) / (h * 1.08f));
+            float scale = Mathf.Min(1f, (canvas.x - 80f) / (w * Generated.UiTiming.HoverScale), (topZone - bottomZone) / (h * Generated.UiTiming.HoverScale));
             _fan.localScale = Vector3.one * scale;
             float halfH = h * scale * 0.5f;
             // one-row fans keep their established low presentation; two-row fans must fit between both bands
@@ -374,7 +374,7 @@ namespace CampfireCards.Ui
                         _retry = false;
                         // The host has five seconds to confirm before Update unlocks the cards for
                         // another try.
-                        _pendingUntil = Time.unscaledTime + 5f;
+                        _pendingUntil = Time.unscaledTime + Generated.UiTiming.PickPendingRetrySeconds;
                         SetPending(id);
                         _subtitle.text = $"Taking {Deck.NameOf(id)}...";
                         break;
@@ -404,12 +404,12 @@ namespace CampfireCards.Ui
             float start = Time.unscaledTime;
             // Total length is 0.35 s plus 0.08 s per card: five cards run for 0.75 s, and card i
             // starts 0.08·i s late.
-            while (Time.unscaledTime - start < 0.35f + 0.08f * _cards.Count)
+            while (Time.unscaledTime - start < Generated.UiTiming.FanSlideInSeconds + Generated.UiTiming.CardStaggerSeconds * _cards.Count)
             {
                 for (int i = 0; i < _cards.Count; i++)
                 {
                     if (_cards[i] == null) continue;
-                    float k = Mathf.Clamp01((Time.unscaledTime - start - i * 0.08f) / 0.35f);
+                    float k = Mathf.Clamp01((Time.unscaledTime - start - i * Generated.UiTiming.CardStaggerSeconds) / Generated.UiTiming.FanSlideInSeconds);
                     // Quadratic ease-out: at k = 0.5 the card has covered 0.75 of its path.
                     float y = 1f - (1f - k) * (1f - k);   // ease-out, no overshoot: cards over the outline must never stick out
                     // Only the first child of the slot moves, so the grid cell itself keeps its

@@ -159,7 +159,7 @@ namespace CampfireCards.Ui
             // Uses unscaled time so the refresh keeps running while game time is slowed or paused.
             // It refreshes at most once every 0.25 s.
             if (now < Instance._nextRefresh) return;
-            Instance._nextRefresh = now + 0.25f;
+            Instance._nextRefresh = now + UiTiming.BuildRefreshSeconds;
             // Only the count is compared. If the fan shows 3 cards and Effects now reports 4, the
             // whole fan is rebuilt, which also redoes the totals and puts the selection back on
             // the first card.
@@ -281,8 +281,7 @@ namespace CampfireCards.Ui
             _title.text = "YOUR DECK";
             // Snapshots the ids as an array. Pull, RefreshDetail, the subtitle and Tick's count
             // check all read this snapshot rather than the live list.
-            var sorted = Effects.CardsOf(NetSend.LocalActor);
-            _deck = sorted.ToArray();
+            _deck = Effects.CardsOf(NetSend.LocalActor).ToArray();
 
             // Destroy takes effect at the end of the frame. Detaching first takes the old cards
             // out of the grid, and out of its layout, while the new cards are added in the same
@@ -353,7 +352,7 @@ namespace CampfireCards.Ui
             // _totalsH tall.
             float top = canvas.y * 0.5f - 200f;
             float bottom = -canvas.y * 0.5f + 36f + _totalsH + 20f;
-            float hover = 1.08f;
+            float hover = UiTiming.HoverScale;
             // The fan's size is inflated by 8% before fitting, and the scale never goes above 1.
             // On a 1920 by 1080 canvas with _totalsH = 232, the room is 340 - (-252) = 592 high.
             float scale = Mathf.Min(1f, (canvas.x - 80f) / (w * hover), (top - bottom) / Mathf.Max(1f, h * hover));
@@ -424,7 +423,7 @@ namespace CampfireCards.Ui
             float begin = Time.unscaledTime;
             // The last card starts 0.08 s per card after the first and runs for 0.3 s. Five cards
             // therefore animate for 0.3 + 0.4 = 0.7 s.
-            float total = 0.3f + 0.08f * _cards.Count;
+            float total = 0.3f + UiTiming.CardStaggerSeconds * _cards.Count;
             while (Time.unscaledTime - begin < total)
             {
                 for (int i = 0; i < _cards.Count && i < starts.Length; i++)
@@ -432,7 +431,7 @@ namespace CampfireCards.Ui
                     if (_cards[i] == null) continue;
                     // Each card is delayed by 0.08 s per index, and a quadratic ease-out is
                     // applied. At t = 0.5 the ease is 1 - 0.25 = 0.75.
-                    float t = Mathf.Clamp01((Time.unscaledTime - begin - i * 0.08f) / 0.3f);
+                    float t = Mathf.Clamp01((Time.unscaledTime - begin - i * UiTiming.CardStaggerSeconds) / 0.3f);
                     float ease = 1f - (1f - t) * (1f - t);
                     var face = _cards[i].transform.GetChild(0) as RectTransform;
                     if (face == null) continue;
@@ -507,7 +506,7 @@ namespace CampfireCards.Ui
             float halfWidth = canvas.x * 0.5f - 40f;
             // The distance from the center to the outer edge of the left arrow: 430 + half the
             // 1.35x card + 24 gap + 72 arrow.
-            float left = -(-430f - Ui_Card.Size.x * 1.35f * 0.5f - 24f - 72f);
+            float left = 430f + Ui_Card.Size.x * 1.35f * 0.5f + 24f + 72f;
             // The distance to the outer edge of the right arrow: 430 + 320 (half the panel) + 24 +
             // 72 = 846.
             float right = 430f + 640f * 0.5f + 24f + 72f;

@@ -202,7 +202,7 @@ public static class Hud
         _toastPanel.gameObject.SetActive(true);
         // Warnings stay 8 seconds and others 3. A new toast replaces the text and restarts the
         // timer.
-        _toastUntil = Time.unscaledTime + (warning ? 8f : 3f);
+        _toastUntil = Time.unscaledTime + (warning ? UiTiming.WarningToastSeconds : UiTiming.ToastSeconds);
         Plugin.Verbose("Toast: " + message);
     }
 

@@ -40,7 +40,7 @@ namespace CampfireCards.Ui
                 _canvas = go.AddComponent<Canvas>();
                 _canvas.renderMode = RenderMode.ScreenSpaceOverlay;
                 // Draws above overlay canvases that have a lower sorting order.
-                _canvas.sortingOrder = 500;
+                _canvas.sortingOrder = Generated.UiTiming.SortingOrder;
                 var scaler = go.AddComponent<CanvasScaler>();
                 scaler.uiScaleMode = CanvasScaler.ScaleMode.ScaleWithScreenSize;
                 scaler.matchWidthOrHeight = 0.5f;
@@ -63,8 +63,8 @@ namespace CampfireCards.Ui
                 // A missing config entry counts as 0, the automatic mode. A configured value above
                 // 0 but below 0.75 is still raised to 0.75 by the clamp.
                 float configured = Plugin.UiScale != null ? Plugin.UiScale.Value : 0f;
-                if (configured <= 0f) return Screen.height <= 900 ? 1.15f : 1f;
-                return Mathf.Clamp(configured, 0.75f, 1.5f);
+                if (configured <= 0f) return Screen.height <= Generated.UiTiming.SmallScreenHeight ? Generated.UiTiming.SmallScreenScale : 1f;
+                return Mathf.Clamp(configured, Generated.UiTiming.MinUiScale, Generated.UiTiming.MaxUiScale);
             }
         }
 
@@ -107,7 +107,7 @@ namespace CampfireCards.Ui
                     _customTried = true;
                     // Path.Combine with an empty folder yields the bare file name, which is
                     // resolved against the working directory.
-                    _custom = LoadFont(Path.Combine(Plugin.PluginDir ?? "", "DarumadropOne-Regular.ttf"), gameFont);
+                    _custom = LoadFont(Path.Combine(Plugin.PluginDir ?? "", Generated.UiTiming.FontFile), gameFont);
                 }
                 _font = _custom ?? gameFont;
                 Plugin.Log.LogInfo("UI font: " + (_font != null ? _font.name : "none"));
@@ -147,7 +147,7 @@ namespace CampfireCards.Ui
                 if (f == null) { Plugin.Log.LogWarning("UI font could not be read (" + path + "); using the game's font."); return null; }
                 f.name = Path.GetFileNameWithoutExtension(path);
                 f.isMultiAtlasTexturesEnabled = true;                 // new atlas pages when one fills up
-                f.boldStyle = 0.3f; f.boldSpacing = 2f;               // bold from the regular weight
+                f.boldStyle = Generated.UiTiming.FontBoldStyle; f.boldSpacing = Generated.UiTiming.FontBoldSpacing;               // bold from the regular weight
                 if (fallback != null) f.fallbackFontAssetTable = new List<TMP_FontAsset> { fallback };  // the game's font keeps missing glyphs
                 // Marked so that unloading unused assets does not free the font, its material or
                 // its atlas while text still uses them.
