@@ -162,20 +162,20 @@ namespace CampfireCards.Ui
             };
             BuildBranding();
 
-            _title = UiKit.Text(transform, "Title", Generated.Ui_Title.Size, 56f, Generated.Ui_Title.Color, TextAlignmentOptions.Center, FontStyles.Bold | FontStyles.UpperCase);
-            UiKit.Place(_title.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -70f));
-            UiKit.AutoSize(_title, 32f);
-            _subtitle = UiKit.Text(transform, "Subtitle", Generated.Ui_Subtitle.Size, 26f, Generated.Ui_Subtitle.Color, TextAlignmentOptions.Center, FontStyles.Normal);
-            UiKit.Place(_subtitle.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -150f));
+            _title = UiKit.Text(transform, "Title", Generated.Ui_Title.Size, Generated.Ui_Title.FontSize, Generated.Ui_Title.Color, TextAlignmentOptions.Center, FontStyles.Bold | FontStyles.UpperCase);
+            UiKit.Place(_title.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, Generated.Ui_Title.Y));
+            UiKit.AutoSize(_title, Generated.Ui_Title.MinFontSize);
+            _subtitle = UiKit.Text(transform, "Subtitle", Generated.Ui_Subtitle.Size, Generated.Ui_Subtitle.FontSize, Generated.Ui_Subtitle.Color, TextAlignmentOptions.Center, FontStyles.Normal);
+            UiKit.Place(_subtitle.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, Generated.Ui_Subtitle.Y));
 
             // card strip, laid out every pick
             var fan = UiKit.Node(transform, "Fan", Generated.Ui_Fan.Size);
             _fan = UiKit.Rect(fan);
-            _fan.anchoredPosition = new Vector2(0f, -20f);
+            _fan.anchoredPosition = new Vector2(0f, Generated.Ui_Fan.OneRowY);
             _grid = fan.AddComponent<GridLayoutGroup>();
             _grid.cellSize = Generated.Ui_Card.Size;
             // This 24-unit spacing must match the constant that LayoutFan uses in its size math.
-            _grid.spacing = new Vector2(24f, 24f);
+            _grid.spacing = new Vector2(Generated.Ui_Fan.Spacing, Generated.Ui_Fan.Spacing);
             _grid.childAlignment = TextAnchor.MiddleCenter;
             // The column count itself is set on each pick by LayoutFan.
             _grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
@@ -197,7 +197,7 @@ namespace CampfireCards.Ui
                 _onSacrifice = null;
             }
             // the window header names what triggered it
-            _title.text = reason == 0 ? "PICK A CARD" : "CAMPFIRE LIT: PICK A CARD";
+            _title.text = reason == 0 ? Generated.Ui_Title.OpeningTitle : Generated.Ui_Title.CampfireTitle;
             Open(hand, timeoutSeconds, mode);
         }
 
@@ -214,11 +214,11 @@ namespace CampfireCards.Ui
                 // ultimatum is stashed and shown once the pick closes.
                 _pendingSacrifice = cards;
                 _pendingSacrificeCallback = onChosen;
-                Hud.ShowPrompt(Deck.NameOfAbility("MountainsBargain") + ": after this pick, you give up one of your cards.");
+                Hud.ShowPrompt(string.Format(Generated.Ui_Prompt.GiveUpLaterTemplate, Deck.NameOfAbility("MountainsBargain")));
                 return;
             }
             _onSacrifice = onChosen;
-            _title.text = Deck.NameOfAbility("MountainsBargain") + ": GIVE UP A CARD";
+            _title.text = string.Format(Generated.Ui_Title.SacrificeTitle, Deck.NameOfAbility("MountainsBargain"));
             // A zero or negative timeout makes Open treat the prompt as untimed.
             float timeout = PickSession.TimeoutSeconds;
             Open(cards, timeout, Mode.Sacrifice);
@@ -234,7 +234,7 @@ namespace CampfireCards.Ui
             // An open pick or ultimatum owns the window until answered: a hunt found mid-prompt
             // still counts, but its popup must not hijack the input.
             if (isOpen && Current != Mode.Reveal) return;
-            _title.text = "BONUS CARDS";
+            _title.text = Generated.Ui_Title.BonusTitle;
             // Reveals always close on their own after eight seconds.
             Open(cards, Generated.UiTiming.RevealSeconds, Mode.Reveal);
         }
@@ -315,19 +315,19 @@ namespace CampfireCards.Ui
             int rows = (n + MaxPerRow - 1) / MaxPerRow;
             int cols = (n + rows - 1) / rows;
             _grid.constraintCount = cols;
-            float w = cols * Generated.Ui_Card.Size.x + (cols - 1) * 24f;   // 24 = grid spacing
-            float h = rows * Generated.Ui_Card.Size.y + (rows - 1) * 24f;
+            float w = cols * Generated.Ui_Card.Size.x + (cols - 1) * Generated.Ui_Fan.Spacing;
+            float h = rows * Generated.Ui_Card.Size.y + (rows - 1) * Generated.Ui_Fan.Spacing;
             _fan.sizeDelta = new Vector2(w, h);
             var canvas = UiKit.CanvasSize;
             // title/subtitle zone above, a small margin below; cards live between them
-            float topZone = canvas.y * 0.5f - 200f, bottomZone = -canvas.y * 0.5f + 40f;
+            float topZone = canvas.y * 0.5f - Generated.Ui_Fan.TitleBand, bottomZone = -canvas.y * 0.5f + 40f;
             // The 1.08 factor keeps an 8% margin on the fan; the scale is never above 1, so small
             // hands keep their natural size.
             float scale = Mathf.Min(1f, (canvas.x - 80f) / (w * Generated.UiTiming.HoverScale), (topZone - bottomZone) / (h * Generated.UiTiming.HoverScale));
             _fan.localScale = Vector3.one * scale;
             float halfH = h * scale * 0.5f;
             // one-row fans keep their established low presentation; two-row fans must fit between both bands
-            float baseY = rows > 1 ? -90f : -20f;
+            float baseY = rows > 1 ? Generated.Ui_Fan.RowsY : Generated.Ui_Fan.OneRowY;
             // The fan is centred between the bands when they can't hold it; otherwise the
             // preferred height is clamped so that the scaled fan stays inside both bands.
             if (topZone - bottomZone < 2f * halfH)
@@ -376,7 +376,7 @@ namespace CampfireCards.Ui
                         // another try.
                         _pendingUntil = Time.unscaledTime + Generated.UiTiming.PickPendingRetrySeconds;
                         SetPending(id);
-                        _subtitle.text = $"Taking {Deck.NameOf(id)}...";
+                        _subtitle.text = string.Format(Generated.Ui_Subtitle.PendingTemplate, Deck.NameOf(id));
                         break;
                     }
                 case Mode.Sacrifice:
@@ -416,7 +416,7 @@ namespace CampfireCards.Ui
                     // place in the layout.
                     var inner = _cards[i].transform.GetChild(0) as RectTransform;
                     // Each card rises from 400 units below its resting place.
-                    if (inner != null) inner.anchoredPosition = new Vector2(0f, Mathf.Lerp(-400f, 0f, y));
+                    if (inner != null) inner.anchoredPosition = new Vector2(0f, Mathf.Lerp(Generated.Ui_Fan.SlideFromY, 0f, y));
                 }
                 yield return null;
             }
@@ -444,7 +444,7 @@ namespace CampfireCards.Ui
                 bool isChosen = hover != null && chosen.HasValue && hover.CardId == chosen.Value;
                 // With a choice made, every other card fades to 0.35 alpha; clearing the choice
                 // restores all cards to full alpha.
-                cg.alpha = chosen.HasValue && !isChosen ? 0.35f : 1f;
+                cg.alpha = chosen.HasValue && !isChosen ? Generated.Ui_PickerWindow.DimAlpha : 1f;
                 if (hover == null) continue;
                 // Unlock asks to keep the hover only when the choice is being cleared and the card
                 // is selected or under the mouse.
@@ -476,51 +476,51 @@ namespace CampfireCards.Ui
             _brandPlaced = true;
             // The 14-unit gap plus half the logo's width of 46 (23) or half the sticker's width of
             // 74 (37) puts each edge 14 units from the text.
-            if (_brandLogo != null) _brandLogo.anchoredPosition = new Vector2(-half - 14f - 23f, 0f);
-            if (_brandSticker != null) _brandSticker.anchoredPosition = new Vector2(half + 14f + 37f, 10f);
+            if (_brandLogo != null) _brandLogo.anchoredPosition = new Vector2(-half - Generated.Ui_Branding.LogoGap - Generated.Ui_Branding.LogoSize * 0.5f, 0f);
+            if (_brandSticker != null) _brandSticker.anchoredPosition = new Vector2(half + Generated.Ui_Branding.LogoGap + Generated.Ui_Branding.BetaW * 0.5f, Generated.Ui_Branding.BetaLift);
         }
 
         // name · logo · BETA sticker on one line; the logo and sticker hug the measured text
         private void BuildBranding()
         {
-            var strip = UiKit.Node(transform, "Branding", new Vector2(UiKit.FitWidth(1400f), 44f));
-            UiKit.Place(UiKit.Rect(strip), new Vector2(0.5f, 1f), new Vector2(0f, -6f));
+            var strip = UiKit.Node(transform, "Branding", new Vector2(UiKit.FitWidth(Generated.Ui_Branding.Size.x), Generated.Ui_Branding.RowHeight));
+            UiKit.Place(UiKit.Rect(strip), new Vector2(0.5f, 1f), new Vector2(0f, -Generated.Ui_Branding.Top));
 
-            var name = UiKit.Text(strip.transform, "Name", new Vector2(900f, 44f), 38f, Generated.Ui_Branding.Color,
+            var name = UiKit.Text(strip.transform, "Name", new Vector2(900f, Generated.Ui_Branding.RowHeight), Generated.Ui_Branding.FontSize, Generated.Ui_Branding.Color,
                 TextAlignmentOptions.Center, FontStyles.Bold | FontStyles.UpperCase);
             UiKit.Place(name.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
-            name.text = "CAMPFIRE CARDS";
+            name.text = Generated.Ui_Branding.Title;
             _brandName = name;
             // "CAMPFIRE CARDS" is 14 characters at ~0.28em per glyph, centered. The exact bounds are
             // measured once the text has a mesh (see PlaceBranding).
-            float half = "CAMPFIRE CARDS".Length * 38f * 0.28f;
+            float half = Generated.Ui_Branding.Title.Length * Generated.Ui_Branding.FontSize * 0.28f;
 
             var logoSprite = Art.Logo.Sprite;
             if (logoSprite != null)
             {
-                var logo = UiKit.Panel(strip.transform, "Logo", Vector2.one * 46f, Color.white, logoSprite);
+                var logo = UiKit.Panel(strip.transform, "Logo", Vector2.one * Generated.Ui_Branding.LogoSize, Color.white, logoSprite);
                 logo.preserveAspect = true;
-                UiKit.Place(logo.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(-half - 14f - 23f, 0f));
+                UiKit.Place(logo.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(-half - Generated.Ui_Branding.LogoGap - Generated.Ui_Branding.LogoSize * 0.5f, 0f));
                 _brandLogo = logo.rectTransform;
             }
             // sticker over the letters' corner, rotated at its own tilt
-            var sticker = UiKit.Panel(strip.transform, "Beta", new Vector2(74f, 30f), Generated.Ui_Branding.BetaColor, Art.Shapes.Panel);
+            var sticker = UiKit.Panel(strip.transform, "Beta", new Vector2(Generated.Ui_Branding.BetaW, Generated.Ui_Branding.BetaH), Generated.Ui_Branding.BetaColor, Art.Shapes.Panel);
             sticker.type = Image.Type.Sliced;
-            UiKit.Place(sticker.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(half + 14f + 37f, 10f));
+            UiKit.Place(sticker.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(half + Generated.Ui_Branding.LogoGap + Generated.Ui_Branding.BetaW * 0.5f, Generated.Ui_Branding.BetaLift));
             // The sticker is tilted 8° about its own centre.
-            sticker.rectTransform.localRotation = Quaternion.Euler(0f, 0f, 8f);
+            sticker.rectTransform.localRotation = Quaternion.Euler(0f, 0f, Generated.Ui_Branding.BetaTilt);
             _brandSticker = sticker.rectTransform;
-            var beta = UiKit.Text(sticker.transform, "Label", new Vector2(74f, 30f), 18f, Generated.Ui_Branding.BetaTextColor,
+            var beta = UiKit.Text(sticker.transform, "Label", new Vector2(Generated.Ui_Branding.BetaW, Generated.Ui_Branding.BetaH), Generated.Ui_Branding.BetaFontSize, Generated.Ui_Branding.BetaTextColor,
                 TextAlignmentOptions.Center, FontStyles.Bold);
             UiKit.Place(beta.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
-            beta.text = "BETA";
+            beta.text = Generated.Ui_Branding.Beta;
 
             // and a second, smaller line below: credit, and the bug-report key
-            var credit = UiKit.Text(transform, "BrandingLine", new Vector2(UiKit.FitWidth(1300f), 22.5f), 15f, Generated.Ui_Branding.SmallColor,
+            var credit = UiKit.Text(transform, "BrandingLine", new Vector2(UiKit.FitWidth(1300f), 22.5f), Generated.Ui_Branding.SmallFontSize, Generated.Ui_Branding.SmallColor,
                 TextAlignmentOptions.Top, FontStyles.Normal);
-            UiKit.Place(credit.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -48f));
+            UiKit.Place(credit.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -Generated.Ui_Branding.LineY));
             // The bug-report key label is read only once, when Ensure builds the window.
-            credit.text = "Developed by SelreMex  ·  " + string.Format("It's a beta: press {0} to report anything that misbehaves. Every report helps - thanks!", Plugin.BugReportKeyLabel);
+            credit.text = Generated.Ui_Branding.Credit + Generated.Ui_Branding.Separator + string.Format(Generated.Ui_Branding.Feedback, Plugin.BugReportKeyLabel);
         }
 
         protected override void Update()
@@ -548,8 +548,8 @@ namespace CampfireCards.Ui
             {
                 case Mode.Sacrifice:
                     _subtitle.text = _hasTimer
-                        ? $"Pick one to lose for the rest of the run. Random pick in {timeLeft}s."
-                        : "Pick one to lose for the rest of the run. Take your time.";
+                        ? string.Format(Generated.Ui_Subtitle.SacrificeTemplate, timeLeft)
+                        : Generated.Ui_Subtitle.SacrificeUntimedText;
                     // At the deadline a random card goes through Choose, the same path as a click;
                     // Random.Range with int arguments never returns its upper bound.
                     if (_hasTimer && left <= 0f && _hand != null && _hand.Length > 0)
@@ -557,8 +557,8 @@ namespace CampfireCards.Ui
                     break;
                 case Mode.Reveal:
                     _subtitle.text = Controls.UsingGamepad
-                        ? "Added to your cards. Press confirm or back to continue."
-                        : "Added to your cards. Click anywhere to continue.";
+                        ? Generated.Ui_Subtitle.RevealPadText
+                        : Generated.Ui_Subtitle.RevealText;
                     // Confirm works too, because it clicks a card and Choose closes the reveal.
                     if (left <= 0f || CancelPressed()) HideNow();
                     break;
@@ -566,8 +566,8 @@ namespace CampfireCards.Ui
                 // out.
                 default:
                     _subtitle.text = _hasTimer
-                        ? _retry ? $"No answer from the host. Pick again. Random pick in {timeLeft}s." : $"Keep one for the whole run. Random pick in {timeLeft}s."
-                        : _retry ? "No answer from the host. Pick again." : "Keep one for the whole run. Take your time.";
+                        ? _retry ? string.Format(Generated.Ui_Subtitle.RetryTemplate, timeLeft) : Generated.Ui_Subtitle.Text.Replace("{timeLeft}", timeLeft)
+                        : _retry ? Generated.Ui_Subtitle.RetryUntimedText : Generated.Ui_Subtitle.UntimedText;
                     break;
             }
         }
