@@ -206,37 +206,37 @@ namespace CampfireCards.Ui
             backdrop.raycastTarget = true;
             backdrop.gameObject.AddComponent<BackdropClick>().OnClick = () => { if (isOpen) BackFromInput(); };
 
-            _title = UiKit.Text(transform, "Title", new Vector2(1400f, 90f), 56f, Ui_DeckScreen.TitleColor,
+            _title = UiKit.Text(transform, "Title", new Vector2(1400f, 90f), Ui_DeckScreen.TitleFontSize, Ui_DeckScreen.TitleColor,
                 TextAlignmentOptions.Center, FontStyles.Bold | FontStyles.UpperCase);
             // Rich text is off, so a teammate's name shown as the title in the TeamDeck view
             // prints exactly as typed, with any tags left as literal text.
             _title.richText = false;
-            UiKit.Place(_title.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -70f));
-            UiKit.AutoSize(_title, 32f);
-            _subtitle = UiKit.Text(transform, "Subtitle", new Vector2(1400f, 40f), 24f, Ui_DeckScreen.SubtitleColor,
+            UiKit.Place(_title.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, Ui_DeckScreen.TitleY));
+            UiKit.AutoSize(_title, Ui_DeckScreen.TitleMinFontSize);
+            _subtitle = UiKit.Text(transform, "Subtitle", new Vector2(1400f, 40f), Ui_DeckScreen.SubtitleFontSize, Ui_DeckScreen.SubtitleColor,
                 TextAlignmentOptions.Center, FontStyles.Normal);
-            UiKit.Place(_subtitle.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -150f));
+            UiKit.Place(_subtitle.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, Ui_DeckScreen.SubtitleY));
 
             var fan = UiKit.Node(transform, "Fan", Vector2.zero);
             _fan = UiKit.Rect(fan);
             // A fixed-column grid whose column count and size LayoutFan sets on every rebuild.
             _grid = fan.AddComponent<GridLayoutGroup>();
             _grid.cellSize = Ui_Card.Size;
-            _grid.spacing = new Vector2(24f, 24f);
+            _grid.spacing = new Vector2(Ui_Fan.Spacing, Ui_Fan.Spacing);
             _grid.childAlignment = TextAnchor.MiddleCenter;
             _grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
 
-            _totalsPanel = UiKit.Panel(transform, "Totals", new Vector2(1400f, 232f), Ui_DeckScreen.TotalsPanel, Shapes.Panel);
+            _totalsPanel = UiKit.Panel(transform, "Totals", new Vector2(Ui_DeckScreen.TotalsWidth, Ui_DeckScreen.TotalsHeight), Ui_DeckScreen.TotalsPanel, Shapes.Panel);
             _totalsPanel.type = Image.Type.Sliced;
-            UiKit.Place(_totalsPanel.rectTransform, new Vector2(0.5f, 0f), new Vector2(0f, 36f));
+            UiKit.Place(_totalsPanel.rectTransform, new Vector2(0.5f, 0f), new Vector2(0f, Ui_DeckScreen.TotalsY));
             // These are initial sizes only; FitTotals redoes them against the fitted width. At
             // 1400 wide the 18 padding on each side plus the 36 gap give (1400 - 72) / 2 = 664 per
             // column and 232 - 36 = 196 high.
-            float colW = (1400f - 36f - 36f) * 0.5f, colH = 232f - 36f;
-            _totalsLeft = TotalsColumn("Left", colW, colH, 18f);
+            float colW = (Ui_DeckScreen.TotalsWidth - Ui_DeckScreen.TotalsPad * 2f - Ui_DeckScreen.TotalsColGap) * 0.5f, colH = Ui_DeckScreen.TotalsHeight - Ui_DeckScreen.TotalsPad * 2f;
+            _totalsLeft = TotalsColumn("Left", colW, colH, Ui_DeckScreen.TotalsPad);
             // The right column starts after the left padding, one column and the gap: 18 + 664 +
             // 36 = 718.
-            _totalsRight = TotalsColumn("Right", colW, colH, 18f + colW + 36f);
+            _totalsRight = TotalsColumn("Right", colW, colH, Ui_DeckScreen.TotalsPad + colW + Ui_DeckScreen.TotalsColGap);
 
             BuildPulled();
 
@@ -253,7 +253,7 @@ namespace CampfireCards.Ui
             _openedFrame = Time.frameCount;
             // Resets the totals height each time the screen opens, because RefreshTotals only ever
             // grows it while the screen stays open.
-            _totalsH = 232f;
+            _totalsH = Ui_DeckScreen.TotalsHeight;
             // Widths are refitted to the current canvas on every open, so a resolution change
             // between opens is picked up.
             _title.rectTransform.sizeDelta = new Vector2(UiKit.FitWidth(1400f), 90f);
@@ -278,7 +278,7 @@ namespace CampfireCards.Ui
             _fan.gameObject.SetActive(true);
             _totalsPanel.gameObject.SetActive(true);
             FitTotals();
-            _title.text = "YOUR DECK";
+            _title.text = Ui_DeckScreen.Title;
             // Snapshots the ids as an array. Pull, RefreshDetail, the subtitle and Tick's count
             // check all read this snapshot rather than the live list.
             _deck = Effects.CardsOf(NetSend.LocalActor).ToArray();
@@ -317,10 +317,10 @@ namespace CampfireCards.Ui
         {
             // Recompute what it needs instead of trusting the last fit to
             // still be the right one.
-            float w = UiKit.FitWidth(1400f);
+            float w = UiKit.FitWidth(Ui_DeckScreen.TotalsWidth);
             // _totalsH carries any height that RefreshTotals added since the screen opened.
             _totalsPanel.rectTransform.sizeDelta = new Vector2(w, _totalsH);
-            const float pad = 18f, gap = 36f;
+            const float pad = Ui_DeckScreen.TotalsPad, gap = Ui_DeckScreen.TotalsColGap;
             // With w = 1400 and _totalsH = 232 this gives columns 664 by 196, and the right column
             // at x = 18 + 664 + 36 = 718.
             float colW = (w - pad * 2f - gap) * 0.5f;
@@ -343,15 +343,15 @@ namespace CampfireCards.Ui
             int rows = (n + MaxPerRow - 1) / MaxPerRow;
             int cols = (n + rows - 1) / rows;
             _grid.constraintCount = cols;
-            float w = cols * Ui_Card.Size.x + (cols - 1) * 24f;
-            float h = rows * Ui_Card.Size.y + (rows - 1) * 24f;
+            float w = cols * Ui_Card.Size.x + (cols - 1) * Ui_Fan.Spacing;
+            float h = rows * Ui_Card.Size.y + (rows - 1) * Ui_Fan.Spacing;
             _fan.sizeDelta = new Vector2(w, h);
             var canvas = UiKit.CanvasSize;
             // The fan must fit between 200 below the canvas top, where the title and subtitle sit,
             // and 20 above the totals panel's top edge. The panel sits 36 above the bottom and is
             // _totalsH tall.
-            float top = canvas.y * 0.5f - 200f;
-            float bottom = -canvas.y * 0.5f + 36f + _totalsH + 20f;
+            float top = canvas.y * 0.5f - Ui_DeckScreen.FanBandTop;
+            float bottom = -canvas.y * 0.5f + Ui_DeckScreen.TotalsY + _totalsH + 20f;
             float hover = UiTiming.HoverScale;
             // The fan's size is inflated by 8% before fitting, and the scale never goes above 1.
             // On a 1920 by 1080 canvas with _totalsH = 232, the room is 340 - (-252) = 592 high.
@@ -423,7 +423,7 @@ namespace CampfireCards.Ui
             float begin = Time.unscaledTime;
             // The last card starts 0.08 s per card after the first and runs for 0.3 s. Five cards
             // therefore animate for 0.3 + 0.4 = 0.7 s.
-            float total = 0.3f + UiTiming.CardStaggerSeconds * _cards.Count;
+            float total = Ui_DeckScreen.ExpandSeconds + UiTiming.CardStaggerSeconds * _cards.Count;
             while (Time.unscaledTime - begin < total)
             {
                 for (int i = 0; i < _cards.Count && i < starts.Length; i++)
@@ -431,7 +431,7 @@ namespace CampfireCards.Ui
                     if (_cards[i] == null) continue;
                     // Each card is delayed by 0.08 s per index, and a quadratic ease-out is
                     // applied. At t = 0.5 the ease is 1 - 0.25 = 0.75.
-                    float t = Mathf.Clamp01((Time.unscaledTime - begin - i * UiTiming.CardStaggerSeconds) / 0.3f);
+                    float t = Mathf.Clamp01((Time.unscaledTime - begin - i * UiTiming.CardStaggerSeconds) / Ui_DeckScreen.ExpandSeconds);
                     float ease = 1f - (1f - t) * (1f - t);
                     var face = _cards[i].transform.GetChild(0) as RectTransform;
                     if (face == null) continue;
@@ -468,7 +468,7 @@ namespace CampfireCards.Ui
             _totalsPanel.gameObject.SetActive(false);
             _teamRoot.gameObject.SetActive(false);
             _pulledRoot.gameObject.SetActive(true);
-            _title.text = "YOUR DECK";
+            _title.text = Ui_DeckScreen.Title;
             FitPulled();
 
             // Clears the previous large card, detaching it first as the fan does, so only one card
@@ -506,14 +506,14 @@ namespace CampfireCards.Ui
             float halfWidth = canvas.x * 0.5f - 40f;
             // The distance from the center to the outer edge of the left arrow: 430 + half the
             // 1.35x card + 24 gap + 72 arrow.
-            float left = 430f + Ui_Card.Size.x * 1.35f * 0.5f + 24f + 72f;
+            float left = -(Ui_DeckScreen.PulledX - Ui_Card.Size.x * Ui_DeckScreen.PulledScale * 0.5f - Ui_DeckScreen.ArrowGap - Ui_DeckScreen.ArrowSize);
             // The distance to the outer edge of the right arrow: 430 + 320 (half the panel) + 24 +
             // 72 = 846.
-            float right = 430f + 640f * 0.5f + 24f + 72f;
-            float room = canvas.y * 0.5f - 200f;
+            float right = Ui_DeckScreen.DetailX + Ui_DeckScreen.DetailWidth + Ui_DeckScreen.ArrowGap + Ui_DeckScreen.ArrowSize;
+            float room = canvas.y * 0.5f - Ui_DeckScreen.FanBandTop;
             float floor = -canvas.y * 0.5f + 40f;
-            float top = -40f + 620f * 0.5f;
-            float down = -40f - 620f * 0.5f;
+            float top = Ui_DeckScreen.PulledY + Ui_DeckScreen.DetailHeight * 0.5f;
+            float down = Ui_DeckScreen.PulledY - Ui_DeckScreen.DetailHeight * 0.5f;
             // The width ratio, followed by height ratios for the panel's top at -40 + 310 = 270
             // and its bottom at -350. On a 1280 by 720 canvas: 600 / 846 = 0.71, 160 / 270 = 0.59
             // and -320 / -350 = 0.91, so the scale is 0.59.
@@ -545,7 +545,7 @@ namespace CampfireCards.Ui
             _totalsPanel.gameObject.SetActive(false);
             _pulledRoot.gameObject.SetActive(false);
             _teamRoot.gameObject.SetActive(true);
-            _title.text = "TEAM DECKS";
+            _title.text = Ui_DeckScreen.TeamTitle;
             // Stores the fingerprint this build matches, so Tick rebuilds only after something
             // changes.
             _teamPrint = TeamFingerprint();
@@ -669,29 +669,29 @@ namespace CampfireCards.Ui
 
         // ---------------------------------------------------- layout --
 
-        static readonly int MaxPerRow = Mathf.RoundToInt(6f);
+        static readonly int MaxPerRow = Mathf.RoundToInt(Ui_Fan.MaxPerRow);
 
         /// <summary>
         /// The size tags are percentages of the text's current size: 112 for headings, 80 for
         /// notes, 88 for condition lines. Whoever appends one must close it with &lt;/size&gt;.
         /// </summary>
-        static readonly string Header = $"<size={112f}%>";
-        static readonly string Meta = $"<size={80f}%>";
-        static readonly string Detail = $"<size={88f}%>";
+        static readonly string Header = $"<size={Ui_DeckScreen.HeaderSizePercent}%>";
+        static readonly string Meta = $"<size={Ui_DeckScreen.MetaSizePercent}%>";
+        static readonly string Detail = $"<size={Ui_DeckScreen.DetailSizePercent}%>";
 
         /// <summary>Builds one totals column; x places it.</summary>
         TextMeshProUGUI TotalsColumn(string name, float w, float h, float x)
         {
-            var t = UiKit.Text(_totalsPanel.transform, name, new Vector2(w, h), 19f, UiPalette.Text,
+            var t = UiKit.Text(_totalsPanel.transform, name, new Vector2(w, h), Ui_DeckScreen.FontSize, UiPalette.Text,
                 TextAlignmentOptions.TopLeft, FontStyles.Normal);
             // Anchored at the panel's top-left, 18 in from each edge, matching FitTotals' padding.
-            UiKit.Place(t.rectTransform, new Vector2(0f, 1f), new Vector2(x, -18f));
-            UiKit.LineHeight(t, 1.2f);
+            UiKit.Place(t.rectTransform, new Vector2(0f, 1f), new Vector2(x, -Ui_DeckScreen.TotalsPad));
+            UiKit.LineHeight(t, Ui_DeckScreen.LineHeight);
             // Never past the bottom edge of the box.
             t.overflowMode = TextOverflowModes.Ellipsis;
             // Text shrinks down to 13 before the ellipsis cuts it. RefreshTotals budgets lines at
             // this smallest size, 13 times the 1.2 line height.
-            UiKit.AutoSize(t, 13f);
+            UiKit.AutoSize(t, Ui_DeckScreen.MinFontSize);
             return t;
         }
 
@@ -705,38 +705,38 @@ namespace CampfireCards.Ui
 
             // The card on the left, large.
             _pulledSlot = UiKit.Rect(UiKit.Node(root.transform, "PulledCard", Ui_Card.Size));
-            UiKit.Place(_pulledSlot, new Vector2(0.5f, 0.5f), new Vector2(-430f, -40f));
+            UiKit.Place(_pulledSlot, new Vector2(0.5f, 0.5f), new Vector2(Ui_DeckScreen.PulledX, Ui_DeckScreen.PulledY));
             // The 1.35 scale is also used in the arrow positions and in FitPulled's width check.
-            _pulledSlot.localScale = Vector3.one * 1.35f;
+            _pulledSlot.localScale = Vector3.one * Ui_DeckScreen.PulledScale;
 
             // Detail panel on the right.
-            var detailPanel = UiKit.Panel(root.transform, "DetailPanel", new Vector2(640f, 620f),
+            var detailPanel = UiKit.Panel(root.transform, "DetailPanel", new Vector2(Ui_DeckScreen.DetailWidth, Ui_DeckScreen.DetailHeight),
                 Ui_DeckScreen.DetailPanel, Shapes.Panel);
             detailPanel.type = Image.Type.Sliced;
-            UiKit.Place(detailPanel.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(430f, -40f));
+            UiKit.Place(detailPanel.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(Ui_DeckScreen.DetailX + Ui_DeckScreen.DetailWidth * 0.5f, Ui_DeckScreen.PulledY));
 
-            _detail = UiKit.Text(detailPanel.transform, "Detail", new Vector2(600f, 580f), 20f, UiPalette.Text,
+            _detail = UiKit.Text(detailPanel.transform, "Detail", new Vector2(Ui_DeckScreen.DetailWidth - Ui_DeckScreen.DetailPad * 2f, Ui_DeckScreen.DetailHeight - Ui_DeckScreen.DetailPad * 2f), Ui_DeckScreen.DetailFontSize, UiPalette.Text,
                 TextAlignmentOptions.TopLeft, FontStyles.Normal);
             UiKit.Place(_detail.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
-            UiKit.LineHeight(_detail, 1.2f);
+            UiKit.LineHeight(_detail, Ui_DeckScreen.LineHeight);
             _detail.overflowMode = TextOverflowModes.Ellipsis;
-            UiKit.AutoSize(_detail, 14f);
+            UiKit.AutoSize(_detail, Ui_DeckScreen.DetailMinFontSize);
 
             // One arrow left of the card, one right of the detail panel.
-            _prev = Arrow(root.transform, "<", new Vector2(-430f - Ui_Card.Size.x * 1.35f * 0.5f - 24f - 36f, -40f), -1);
-            _next = Arrow(root.transform, ">", new Vector2(430f + 640f * 0.5f + 24f + 36f, -40f), 1);
+            _prev = Arrow(root.transform, "<", new Vector2(Ui_DeckScreen.PulledX - Ui_Card.Size.x * Ui_DeckScreen.PulledScale * 0.5f - Ui_DeckScreen.ArrowGap - Ui_DeckScreen.ArrowSize * 0.5f, Ui_DeckScreen.PulledY), -1);
+            _next = Arrow(root.transform, ">", new Vector2(Ui_DeckScreen.DetailX + Ui_DeckScreen.DetailWidth + Ui_DeckScreen.ArrowGap + Ui_DeckScreen.ArrowSize * 0.5f, Ui_DeckScreen.PulledY), 1);
             // Hidden until Pull shows it.
             root.SetActive(false);
         }
 
         Button Arrow(Transform parent, string glyph, Vector2 pos, int dir)
         {
-            var plate = UiKit.Panel(parent, "Arrow" + glyph, Vector2.one * 72f, Ui_DeckScreen.TotalsPanel, Shapes.Get(ArtShape.circle));
+            var plate = UiKit.Panel(parent, "Arrow" + glyph, Vector2.one * Ui_DeckScreen.ArrowSize, Ui_DeckScreen.TotalsPanel, Shapes.Get(ArtShape.circle));
             UiKit.Place(plate.rectTransform, new Vector2(0.5f, 0.5f), pos);
             // The plate itself takes the raycast, so the whole circle is clickable, not just the
             // glyph.
             plate.raycastTarget = true;
-            var text = UiKit.Text(plate.transform, "Glyph", Vector2.one * 72f, 44f,
+            var text = UiKit.Text(plate.transform, "Glyph", Vector2.one * Ui_DeckScreen.ArrowSize, Ui_DeckScreen.ArrowFontSize,
                 Ui_DeckScreen.ArrowColor, TextAlignmentOptions.Center,
                 FontStyles.Bold);
             // The glyph is nudged 2 up inside the circle.
@@ -760,23 +760,23 @@ namespace CampfireCards.Ui
                 case View.Pulled:
                     // The position is shown 1-based; _pulledIndex 0 of 5 cards reads "Card 1 of
                     // 5".
-                    _subtitle.text = $"Card {_pulledIndex + 1} of {_deck.Length} · flip with < and > · Esc: back to the fan.";
+                    _subtitle.text = string.Format(Ui_DeckScreen.PulledTemplate, _pulledIndex + 1, _deck.Length);
                     break;
                 case View.Team:
-                    _subtitle.text = $"Click a deck to look through it · [{key}] or Esc: close.";
+                    _subtitle.text = string.Format(Ui_DeckScreen.TeamHint, key);
                     break;
                 case View.TeamDeck:
-                    _subtitle.text = $"Esc: back to the team · [{key}] close.";
+                    _subtitle.text = string.Format(Ui_DeckScreen.TeamDeckHint, key);
                     break;
                 default:
                     // An empty deck gets its own prompt. Otherwise the wording follows whether a
                     // gamepad is in use.
                     string pick = _deck.Length == 0
-                        ? "No cards yet. You pick one at the next campfire."
-                        : Controls.UsingGamepad ? "Pick a card with confirm to pull it out." : "Click a card to pull it out.";
+                        ? Ui_DeckScreen.NoCards
+                        : Controls.UsingGamepad ? Ui_DeckScreen.FanHintPad : Ui_DeckScreen.FanHint;
                     // The team-deck hint appears only when someone else is in the room, matching
                     // what Step does with the key.
-                    string more = Teammates().Count > 0 ? $"[{key}] team decks · Esc: close." : "Esc: close.";
+                    string more = Teammates().Count > 0 ? string.Format(Ui_DeckScreen.NavTeamHint, key) : Ui_DeckScreen.NavCloseHint;
                     _subtitle.text = $"{pick}  {more}";
                     break;
             }
@@ -803,7 +803,7 @@ namespace CampfireCards.Ui
         /// <summary>
         /// The totals panel height. It is reset in OpenFan and only ever grown by RefreshTotals.
         /// </summary>
-        float _totalsH = 232f;
+        float _totalsH = Ui_DeckScreen.TotalsHeight;
         int _openedFrame;
 
         /// <summary>
@@ -849,18 +849,18 @@ namespace CampfireCards.Ui
             var tier = CardPresentation.TierName();
             // Three cases: full strength says so; otherwise the scaled percentage is given, and
             // the note also mentions drawbacks only while they are on.
-            string where = DifficultyScale.Unscaled(settings.BenefitStrength) ? $"{tier}: card benefits at full strength." : settings.DrawbacksEnabled
-                ? $"{tier}: card benefits at {(settings.BenefitStrength * 100f).ToString("0")}% (drawbacks and Mythics at full strength)."
-                : $"{tier}: card benefits at {(settings.BenefitStrength * 100f).ToString("0")}% (Mythics at full strength).";
+            string where = DifficultyScale.Unscaled(settings.BenefitStrength) ? string.Format(Ui_DeckScreen.FullStrengthLine, tier) : settings.DrawbacksEnabled
+                ? string.Format(Ui_DeckScreen.StrengthLine, (settings.BenefitStrength * 100f).ToString("0"), tier)
+                : string.Format(Ui_DeckScreen.StrengthLineNoDrawbacks, (settings.BenefitStrength * 100f).ToString("0"), tier);
             lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + where + "</color></size>");
 
-            if (!settings.DrawbacksEnabled) lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + "Drawbacks are OFF: cards keep only their benefits." + "</color></size>");
+            if (!settings.DrawbacksEnabled) lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + Ui_DeckScreen.DrawbacksOffLine + "</color></size>");
             // Folds the always-on values into _always, so BuildStats.Lines can pair each live
             // total with its value outside any condition.
             Effects.FoldAlways(_always);
             var guarded = BuildStats.Lines(Effects.Local, _always);
             // With no lines at all, one gray line says so, so the panel is never blank.
-            if (guarded.Count == 0) lines.Add(UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + "Your cards change nothing right now.</color>");
+            if (guarded.Count == 0) lines.Add(UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + Ui_DeckScreen.NothingNow + "</color>");
             foreach (var line in guarded)
             {
                 string now = BuildStats.Say(line, line.Now), everything = BuildStats.Say(line, line.Always);
@@ -874,51 +874,51 @@ namespace CampfireCards.Ui
                     lines.Add(UiKit.ColorTag(color) + Mark(line, line.Now) + now + ".</color>");
                 else if (now == null)
                     lines.Add(UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + Mark(line, line.Always) + everything + ". "
-                              + Meta + "(off now)</size>" + "</color>");
+                              + Meta + Ui_DeckScreen.OffNow + "</size>" + "</color>");
                 // A conditional total says what it does now and what it does
                 // otherwise.
                 else
                 {
                     lines.Add(UiKit.ColorTag(color) + Mark(line, line.Now) + now + ".</color> "
-                              + Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + "(on now)</color>" + "</size>");
-                    lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + "   Otherwise: " + (everything != null ? LowerFirst(everything) : "no change") + ".</color>" + "</size>");
+                              + Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + Ui_DeckScreen.OnNow + "</color>" + "</size>");
+                    lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + "   Otherwise: " + (everything != null ? LowerFirst(everything) : Ui_DeckScreen.NoChange) + ".</color>" + "</size>");
                 }
             }
             // Teammates' cards that reach you.
             var aura = Auras();
             if (aura.Count > 0)
             {
-                lines.Add(Header + "<b>" + UiKit.ColorTag(Ui_DeckScreen.HeaderColor) + "FROM TEAMMATES</color></b>" + "</size>");
+                lines.Add(Header + "<b>" + UiKit.ColorTag(Ui_DeckScreen.HeaderColor) + Ui_DeckScreen.AurasHeader + "</color></b>" + "</size>");
                 lines.AddRange(aura);
             }
 
             // Cut the list to what the panel can show at its smallest text,
             // then grow the panel to fit the two columns.
-            float budgetPx = Mathf.Clamp(UiKit.CanvasSize.y - 200f - 36f - 20f - 280f, 232f, 480f);
-            float lineHeight = 13f * 1.2f;
+            float budgetPx = Mathf.Clamp(UiKit.CanvasSize.y - Ui_DeckScreen.FanBandTop - Ui_DeckScreen.TotalsY - 20f - Ui_DeckScreen.MinFanBand, Ui_DeckScreen.TotalsHeight, Ui_DeckScreen.TotalsMaxHeight);
+            float lineHeight = Ui_DeckScreen.MinFontSize * Ui_DeckScreen.LineHeight;
             // Counts how many lines fit in one column at the smallest text size, after the padding
             // and the 112% heading. For 480: (480 - 36 - 17.47) / 15.6 = 27.3, so 27 lines, and
             // keep is min(40, 54) = 40.
-            int fits = Mathf.FloorToInt((budgetPx - 36f - lineHeight * 112f / 100f) / lineHeight);
+            int fits = Mathf.FloorToInt((budgetPx - Ui_DeckScreen.TotalsPad * 2f - lineHeight * Ui_DeckScreen.HeaderSizePercent / 100f) / lineHeight);
             int keep = Mathf.Min(40, Mathf.Max(4, fits * 2));
             if (lines.Count > keep)
             {
                 int hidden = lines.Count - (keep - 1);
                 lines.RemoveRange(keep - 1, hidden);
-                lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + $"+{hidden} more effects don't fit on this screen" + "</color>" + "</size>");
+                lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + string.Format(Ui_DeckScreen.MoreTotalsTemplate, hidden) + "</color>" + "</size>");
             }
 
             // The left column takes the extra line when the count is odd: 7 lines split 4 and 3.
             int half = (lines.Count + 1) / 2;
-            float lineH = 19f * 1.2f;
-            float needed = Mathf.Clamp(36f + lineH * 112f / 100f + half * lineH + 6f, 232f, budgetPx);
+            float lineH = Ui_DeckScreen.FontSize * Ui_DeckScreen.LineHeight;
+            float needed = Mathf.Clamp(Ui_DeckScreen.TotalsPad * 2f + lineH * Ui_DeckScreen.HeaderSizePercent / 100f + half * lineH + 6f, Ui_DeckScreen.TotalsHeight, budgetPx);
             // Grows only when more than half a line is needed, so small changes don't make the
             // panel jitter. It never shrinks while open. Because the panel's top moved, the fan is
             // laid out again.
             if (needed > _totalsH + lineH * 0.5f) { _totalsH = needed; FitTotals(); if (_view == View.Fan) LayoutFan(_deck.Length); }
 
             var sbL = new System.Text.StringBuilder();
-            sbL.Append(Header).Append("<b>").Append(UiKit.ColorTag(Ui_DeckScreen.HeaderColor)).Append("ALL CARDS ADDED UP").Append("</color></b></size>").Append("\n");
+            sbL.Append(Header).Append("<b>").Append(UiKit.ColorTag(Ui_DeckScreen.HeaderColor)).Append(Ui_DeckScreen.StatsHeader).Append("</color></b></size>").Append("\n");
             for (int i = 0; i < half; i++) { sbL.Append(lines[i]); sbL.Append('\n'); }
             _totalsLeft.text = sbL.ToString().TrimEnd();
             var sbR = new System.Text.StringBuilder();
@@ -975,11 +975,11 @@ namespace CampfireCards.Ui
 
             // The benefit, the drawback while drawbacks are on, and the
             // benefit's footnote.
-            sb.Append(UiKit.ColorTag(Ui_CardEffects.GoodColor)).Append(CardPresentation.Benefit(def, out var door)).Append("</color>").Append("\n");
+            sb.Append(UiKit.ColorTag(Ui_CardEffects.GoodColor)).Append(CardPresentation.Benefit(def, out var note)).Append("</color>").Append("\n");
             // A drawback is shown only when the card has one and drawbacks are switched on.
             bool turn = !String.IsNullOrEmpty(def.Negative) && CardSettings.Current.DrawbacksEnabled;
             if (turn) sb.Append(UiKit.ColorTag(Ui_CardEffects.BadColor)).Append(CardPresentation.Text(def, def.Negative)).Append("</color>").Append("\n");
-            if (door != null) sb.Append(Meta).Append(UiKit.ColorTag(Ui_DeckScreen.InactiveColor)).Append(door).Append("</color>").Append("</size>").Append("\n");
+            if (note != null) sb.Append(Meta).Append(UiKit.ColorTag(Ui_DeckScreen.InactiveColor)).Append(note).Append("</color>").Append("</size>").Append("\n");
 
             // Condition and team lines go after a blank line, and only when there are any.
             var conditional = ConditionalLines(def);
@@ -1006,7 +1006,7 @@ namespace CampfireCards.Ui
             }
 
             sb.Append('\n').Append(Meta).Append(UiKit.ColorTag(Ui_DeckScreen.InactiveColor))
-              .Append($"Picked {_pulledIndex + 1} of {_deck.Length} this run.").Append("</color>").Append("</size>");
+              .Append(string.Format(Ui_DeckScreen.PickedTemplate, _pulledIndex + 1, _deck.Length)).Append("</color>").Append("</size>");
             if (!String.IsNullOrEmpty(def.Flavor)) sb.Append('\n').Append(Meta).Append("<i>").Append(UiKit.ColorTag(Ui_DeckScreen.InactiveColor)).Append(def.Flavor).Append("</color></i>").Append("</size>");
 
             _detail.text = sb.ToString();
@@ -1038,7 +1038,7 @@ namespace CampfireCards.Ui
                 {
                     // "0.#" drops a zero fraction, so 6 prints as "6" and 7.5 as "7.5".
                     float radius = settings.Param(def, "radius", 6f);
-                    line = $"Teammates within {radius.ToString("0.#")} m: {LowerFirst(what)}";
+                    line = string.Format(Ui_DeckScreen.TeammatesTemplate, radius.ToString("0.#"), LowerFirst(what));
                     // Team lines are drawn in the inactive color and get no on or off tail.
                     active = false;
                 }
@@ -1054,9 +1054,9 @@ namespace CampfireCards.Ui
                 }
 
                 // Only self mods get the two-space "(on now)" or "(off now)" tail.
-                string tail = team ? "" : "  " + (active ? "(on now)" : "(off now)");
+                string tail = team ? "" : "  " + (active ? Ui_DeckScreen.OnNow : Ui_DeckScreen.OffNow);
                 lines.Add(Detail + UiKit.ColorTag(active ? Ui_DeckScreen.ActiveColor : Ui_DeckScreen.InactiveColor)
-                          + "<indent=" + 24f.ToString("0") + ">" + "· " + line + tail + "</indent></color>" + "</size>");
+                          + "<indent=" + Ui_DeckScreen.DetailIndent.ToString("0") + ">" + "· " + line + tail + "</indent></color>" + "</size>");
             }
             return lines;
         }
@@ -1132,7 +1132,7 @@ namespace CampfireCards.Ui
             pileButton.colors = pileColors;
             pileButton.onClick.AddListener(() => ShowTeamDeck(actor));
 
-            const float inset = 6.4f;
+            const float inset = Ui_DeckHud.FrameWidth * Ui_DeckScreen.TeamPileScale;
             for (int i = 0; i < shown; i++)
             {
                 // The last shown entries of the list get backs, in list order, each tinted by its
@@ -1140,7 +1140,7 @@ namespace CampfireCards.Ui
                 Color rarity = Deck.TryGet(cards[cards.Count - shown + i], out var def) ? Deck.RarityColor(def.Rarity) : Color.white;
                 var back = UiKit.Panel(root.transform, "Back", new Vector2(cardW, cardH), rarity, Shapes.Panel);
                 back.type = Image.Type.Sliced;
-                back.pixelsPerUnitMultiplier = 2f;
+                back.pixelsPerUnitMultiplier = Ui_DeckHud.BackPpu;
                 var backRect = back.rectTransform;
                 // Anchored at the bottom-left corner, so back i sits i steps right and up. Later
                 // backs draw over earlier ones.
@@ -1149,7 +1149,7 @@ namespace CampfireCards.Ui
                 // The tilt alternates sign and cycles through three sizes. For i = 0 to 4 it gives
                 // +1.33, -2.67, +4, -1.33 and +2.67 degrees.
                 backRect.localRotation = Quaternion.Euler(0f, 0f,
-                    (((i % 2) == 0) ? 1f : -1f) * 4f * (i % 3 + 1) / 3f);
+                    (((i % 2) == 0) ? 1f : -1f) * Ui_DeckHud.TiltDegrees * (i % 3 + 1) / 3f);
 
                 // The face is inset 6.4 on each side, so the rarity color shows as a border around
                 // it.
@@ -1158,18 +1158,18 @@ namespace CampfireCards.Ui
                     Ui_DeckHud.BackColor,
                     Shapes.Panel);
                 face.type = Image.Type.Sliced;
-                face.pixelsPerUnitMultiplier = 2f;
+                face.pixelsPerUnitMultiplier = Ui_DeckHud.BackPpu;
 
                 // The same logo a card's own back has.
                 var logo = Logo.Sprite;
                 // The logo is skipped when no sprite is available.
                 if (logo != null)
-                    UiKit.Panel(back.transform, "Logo", Vector2.one * (cardW * 0.8f),
+                    UiKit.Panel(back.transform, "Logo", Vector2.one * (cardW * Ui_DeckHud.LogoFrac),
                                 Color.white, logo).preserveAspect = true;
             }
 
             // The count in the top right corner.
-            const float countPx = 54.4f;
+            const float countPx = Ui_DeckHud.CountChipSize * Ui_DeckScreen.TeamPileScale;
             // Created after the backs, so the chip draws above all of them.
             var chip = UiKit.Panel(root.transform, "CountChip", Vector2.one * countPx,
                 Ui_DeckHud.CountChipColor, Shapes.Get(ArtShape.circle));
@@ -1177,7 +1177,7 @@ namespace CampfireCards.Ui
             // Centered on the top-right corner, pulled in by the same inset as the faces.
             chip.rectTransform.anchoredPosition = new Vector2(w - inset, h - inset);
             var countText = UiKit.Text(chip.transform, "Count", Vector2.one * countPx,
-                18f * 1.6f, Ui_DeckHud.CountTextColor,
+                Ui_DeckHud.CountFontSize * Ui_DeckScreen.TeamPileScale, Ui_DeckHud.CountTextColor,
                 TextAlignmentOptions.Center,
                 FontStyles.Bold);
             UiKit.Place(countText.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
@@ -1189,14 +1189,14 @@ namespace CampfireCards.Ui
         {
             var seated = Teammates();
             // Everything in the piles is scaled from 84 by 118 design units by 1.6.
-            float scale = 1.6f;
-            float cardW = 84f * scale, cardH = 118f * scale;
-            float offX = 7f * scale, offY = 5f * scale;
+            float scale = Ui_DeckScreen.TeamPileScale;
+            float cardW = Ui_DeckHud.CardW * scale, cardH = Ui_DeckHud.CardH * scale;
+            float offX = Ui_DeckHud.OffsetX * scale, offY = Ui_DeckHud.OffsetY * scale;
             const int maxShown = 5;
             const int perRow = 4;
-            const float colW = 360f, labelH = 36f;
+            const float colW = Ui_DeckScreen.TeamBlockW, labelH = 36f;
             float pileH = cardH + (maxShown - 1) * offY;
-            float rowH = labelH + 14f + pileH;
+            float rowH = labelH + Ui_DeckScreen.TeamPileGap + pileH;
             // A ceiling division over 4 per row, with at least one row so FitTeam gets a positive
             // height.
             int rows = (Mathf.Max(1, seated.Count) + perRow - 1) / perRow;
@@ -1212,9 +1212,9 @@ namespace CampfireCards.Ui
                 // With 3 piles in a row, columns 0, 1 and 2 sit at -384, 0 and +384, which is colW
                 // plus the 24 gap.
                 float x = (col - (inRow - 1) * 0.5f) * (colW + 24f);
-                float y = -row * (rowH + 20f);
+                float y = -row * (rowH + Ui_DeckScreen.TeamRowGap);
 
-                var label = UiKit.Text(_teamRoot, "Name", new Vector2(colW, labelH), 24f, Ui_DeckScreen.HeaderColor,
+                var label = UiKit.Text(_teamRoot, "Name", new Vector2(colW, labelH), Ui_DeckScreen.TeamNameFontSize, Ui_DeckScreen.HeaderColor,
                     TextAlignmentOptions.Center,
                     FontStyles.Bold);
                 UiKit.Place(label.rectTransform, new Vector2(0.5f, 1f), new Vector2(x, y));
@@ -1225,10 +1225,10 @@ namespace CampfireCards.Ui
 
                 if (cards.Count == 0)
                 {
-                    var none = UiKit.Text(_teamRoot, "None", new Vector2(colW, 30f), 19f, Ui_DeckScreen.InactiveColor,
+                    var none = UiKit.Text(_teamRoot, "None", new Vector2(colW, 30f), Ui_DeckScreen.FontSize, Ui_DeckScreen.InactiveColor,
                         TextAlignmentOptions.Center, FontStyles.Normal);
-                    UiKit.Place(none.rectTransform, new Vector2(0.5f, 1f), new Vector2(x, y - labelH - 14f));
-                    none.text = "No cards yet.";
+                    UiKit.Place(none.rectTransform, new Vector2(0.5f, 1f), new Vector2(x, y - labelH - Ui_DeckScreen.TeamPileGap));
+                    none.text = Ui_DeckScreen.TeamNoCards;
                 }
                 else
                 {
@@ -1236,11 +1236,11 @@ namespace CampfireCards.Ui
                     label.raycastTarget = true;
                     // The name also opens the deck, but only when there is a deck to open.
                     label.gameObject.AddComponent<BackdropClick>().OnClick = () => ShowTeamDeck(actor);
-                    _teamButtons.Add(Pile(actor, cards, x, y - labelH - 14f, cardW, cardH, offX, offY, maxShown));
+                    _teamButtons.Add(Pile(actor, cards, x, y - labelH - Ui_DeckScreen.TeamPileGap, cardW, cardH, offX, offY, maxShown));
                 }
             }
             // The fitted width is that of the widest row, at most 4 columns.
-            FitTeam(rows * rowH + (rows - 1) * 20f, Mathf.Min(Mathf.Max(1, seated.Count), perRow) * (colW + 24f));
+            FitTeam(rows * rowH + (rows - 1) * Ui_DeckScreen.TeamRowGap, Mathf.Min(Mathf.Max(1, seated.Count), perRow) * (colW + 24f));
 
             // Hand the controller a live deck, so the first press is a pick
             // and not a dead one.
@@ -1258,25 +1258,25 @@ namespace CampfireCards.Ui
             var cards = Effects.CardsOf(actor);
             const float labelH = 36f;
 
-            var label = UiKit.Text(_teamRoot, "Name", new Vector2(UiKit.FitWidth(1400f), labelH), 24f, Ui_DeckScreen.HeaderColor, TextAlignmentOptions.Center, FontStyles.Bold);
+            var label = UiKit.Text(_teamRoot, "Name", new Vector2(UiKit.FitWidth(1400f), labelH), Ui_DeckScreen.TeamNameFontSize, Ui_DeckScreen.HeaderColor, TextAlignmentOptions.Center, FontStyles.Bold);
             UiKit.Place(label.rectTransform, new Vector2(0.5f, 1f), Vector2.zero);
             UiKit.AutoSize(label, 14f);
             label.text = TeamHeader(actor, cards.Count);
 
-            float top = -labelH - 14f;
+            float top = -labelH - Ui_DeckScreen.TeamPileGap;
             float width = 0f;
             if (cards.Count == 0)
             {
-                var none = UiKit.Text(_teamRoot, "None", new Vector2(1400f, 30f), 19f, Ui_DeckScreen.InactiveColor, TextAlignmentOptions.Center, FontStyles.Normal);
+                var none = UiKit.Text(_teamRoot, "None", new Vector2(1400f, 30f), Ui_DeckScreen.FontSize, Ui_DeckScreen.InactiveColor, TextAlignmentOptions.Center, FontStyles.Normal);
                 UiKit.Place(none.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, top));
-                none.text = "No cards yet.";
+                none.text = Ui_DeckScreen.TeamNoCards;
                 top -= 30f + 4f;
             }
             else
             {
-                const float scale = 0.8f;
+                const float scale = Ui_DeckScreen.TeamDeckScale;
                 float cardH = Ui_Card.Size.y * scale, cardW = Ui_Card.Size.x * scale;
-                float gap = 24f * scale;
+                float gap = Ui_Fan.Spacing * scale;
                 // Columns are min(count, 6) and not evened out as in the fan. 8 cards give rows of
                 // 6 and 2.
                 int perRow = Mathf.Min(cards.Count, MaxPerRow);
@@ -1294,20 +1294,20 @@ namespace CampfireCards.Ui
                 rect.localScale = Vector3.one * scale;
                 var grid = root.AddComponent<GridLayoutGroup>();
                 grid.cellSize = Ui_Card.Size;
-                grid.spacing = new Vector2(24f, 24f);
+                grid.spacing = new Vector2(Ui_Fan.Spacing, Ui_Fan.Spacing);
                 grid.childAlignment = TextAnchor.MiddleCenter;
                 grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
                 grid.constraintCount = perRow;
 
                 foreach (var id in cards) CardFace.Build(root.transform, id, interactive: false);
                 top -= totalH;
-                top -= 24f;
+                top -= Ui_DeckScreen.TeamStatsGap;
                 // The stats panel hangs below the cards; its height moves top down so FitTeam sees
                 // the full stack.
                 top -= BuildTeamStats(actor, cards, top);
                 // The width is at least the 980 stats panel, so a one-card deck still fits the
                 // panel horizontally.
-                width = Mathf.Max(width, 980f);
+                width = Mathf.Max(width, Ui_DeckScreen.TeamStatsWidth);
             }
             // The total height is -top, because top counts down from zero at the name's top edge.
             FitTeam(-top, width);
@@ -1330,54 +1330,54 @@ namespace CampfireCards.Ui
             // deck doesn't read as fully listed.
             int hiddenConditional = SituationalCount(cards);
             if (hiddenConditional > 0)
-                lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + (hiddenConditional == 1 ? "+1 effect that needs a situation or a teammate" : $"+{hiddenConditional} effects that need a situation or a teammate") + "</color>" + "</size>");
+                lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + (hiddenConditional == 1 ? Ui_DeckScreen.TeamSituationalOne : string.Format(Ui_DeckScreen.TeamSituationalMany, hiddenConditional)) + "</color>" + "</size>");
             if (lines.Count == 0)
-                lines.Add(UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + "These cards change nothing on their own.</color>");
+                lines.Add(UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + Ui_DeckScreen.TeamNothing + "</color>");
 
-            float lineH = 19f * 1.2f, headerH = lineH * 112f / 100f;
+            float lineH = Ui_DeckScreen.FontSize * Ui_DeckScreen.LineHeight, headerH = lineH * Ui_DeckScreen.HeaderSizePercent / 100f;
             // The height cap of 480 allows (480 - 36 - 21.3) / 22.8 = 18 lines per column, so keep
             // is 36. The cut then works as it does in RefreshTotals.
-            int keep = Mathf.Max(4, 2 * Mathf.FloorToInt((480f - 36f - headerH) / lineH));
+            int keep = Mathf.Max(4, 2 * Mathf.FloorToInt((Ui_DeckScreen.TotalsMaxHeight - Ui_DeckScreen.TotalsPad * 2f - headerH) / lineH));
             if (lines.Count > keep)
             {
                 int hidden = lines.Count - (keep - 1);
                 lines.RemoveRange(keep - 1, hidden);
-                lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + $"+{hidden} more effects don't fit on this screen" + "</color>" + "</size>");
+                lines.Add(Meta + UiKit.ColorTag(Ui_DeckScreen.InactiveColor) + string.Format(Ui_DeckScreen.MoreTotalsTemplate, hidden) + "</color>" + "</size>");
             }
             int half = (lines.Count + 1) / 2;
 
-            const float w = 980f;
+            const float w = Ui_DeckScreen.TeamStatsWidth;
             // The height follows the left column's lines at full size and is capped at 480;
             // ellipsis handles any overflow.
-            float height = Mathf.Min(480f, 36f + headerH + half * lineH + 6f);
+            float height = Mathf.Min(Ui_DeckScreen.TotalsMaxHeight, Ui_DeckScreen.TotalsPad * 2f + headerH + half * lineH + 6f);
             var panel = UiKit.Panel(_teamRoot, "TeamStats", new Vector2(w, height), Ui_DeckScreen.TotalsPanel, Shapes.Panel);
             panel.type = Image.Type.Sliced;
             UiKit.Place(panel.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, top));
-            float colW = (w - 36f - 36f) * 0.5f;
-            float colH = height - 36f;
+            float colW = (w - Ui_DeckScreen.TotalsPad * 2f - Ui_DeckScreen.TotalsColGap) * 0.5f;
+            float colH = height - Ui_DeckScreen.TotalsPad * 2f;
 
             // A local function that captures this panel's column size.
             TextMeshProUGUI Column(string name, float x)
             {
-                var t = UiKit.Text(panel.transform, name, new Vector2(colW, colH), 19f, UiPalette.Text,
+                var t = UiKit.Text(panel.transform, name, new Vector2(colW, colH), Ui_DeckScreen.FontSize, UiPalette.Text,
                     TextAlignmentOptions.TopLeft, FontStyles.Normal);
-                UiKit.Place(t.rectTransform, new Vector2(0f, 1f), new Vector2(x, -18f));
-                UiKit.LineHeight(t, 1.2f);
+                UiKit.Place(t.rectTransform, new Vector2(0f, 1f), new Vector2(x, -Ui_DeckScreen.TotalsPad));
+                UiKit.LineHeight(t, Ui_DeckScreen.LineHeight);
                 t.overflowMode = TextOverflowModes.Ellipsis;
-                UiKit.AutoSize(t, 13f);
+                UiKit.AutoSize(t, Ui_DeckScreen.MinFontSize);
                 return t;
             }
 
             var sb = new System.Text.StringBuilder();
-            sb.Append(Header).Append("<b>").Append(UiKit.ColorTag(Ui_DeckScreen.HeaderColor)).Append("ALL CARDS ADDED UP").Append("</color></b></size>").Append("\n");
+            sb.Append(Header).Append("<b>").Append(UiKit.ColorTag(Ui_DeckScreen.HeaderColor)).Append(Ui_DeckScreen.StatsHeader).Append("</color></b></size>").Append("\n");
             for (int i = 0; i < half; i++) sb.Append(lines[i]).Append('\n');
-            Column("Left", 18f).text = sb.ToString().TrimEnd();
+            Column("Left", Ui_DeckScreen.TotalsPad).text = sb.ToString().TrimEnd();
             // Reuses the builder for the right column, which starts with a blank line in place of
             // the heading.
             sb.Length = 0;
             sb.Append('\n');
             for (int i = half; i < lines.Count; i++) sb.Append(lines[i]).Append('\n');
-            Column("Right", 18f + colW + 36f).text = sb.ToString().TrimEnd('\n', ' ');
+            Column("Right", Ui_DeckScreen.TotalsPad + colW + Ui_DeckScreen.TotalsColGap).text = sb.ToString().TrimEnd('\n', ' ');
             return height;
         }
 
