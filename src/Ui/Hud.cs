@@ -23,14 +23,14 @@ using UnityEngine.UI;
 public static class Hud
 {
     /// <summary>Where each overlay sits on screen.</summary>
-    private static readonly float DeckBottom = 200f;
-    private static readonly float BannerTop = 120f;
+    private static readonly float DeckBottom = Ui_DeckHud.Y;
+    private static readonly float BannerTop = Ui_WaitingBanner.Top;
     /// <summary>
     /// Each top banner stacks below the one above with an 8 unit gap, so the toast starts 8 below
     /// the waiting banner's bottom edge and the prompt 8 below the toast's.
     /// </summary>
-    private static readonly float ToastTop = BannerTop + Ui_WaitingBanner.Size.y + 8f;
-    private static readonly float PromptTop = ToastTop + Ui_Toast.Size.y + 8f;
+    private static readonly float ToastTop = BannerTop + Ui_WaitingBanner.Size.y + Ui_WaitingBanner.StackGap;
+    private static readonly float PromptTop = ToastTop + Ui_Toast.Size.y + Ui_WaitingBanner.StackGap;
 
     /// <summary>
     /// Ensure uses a null root as its "not built yet" flag. Every other overlay field is assigned
@@ -99,20 +99,20 @@ public static class Hud
         // Each line gets half the banner height and 24 units less width. The status line is pinned
         // to the top and the order line to the bottom, so the two split the banner.
         var textBox = new Vector2(Ui_WaitingBanner.Size.x - 24, Ui_WaitingBanner.Size.y * 0.5f);
-        _waitingText = UiKit.Text(_waitingPanel.transform, "Text", textBox, 28, Ui_WaitingBanner.Color, TextAlignmentOptions.Center, FontStyles.Bold);
+        _waitingText = UiKit.Text(_waitingPanel.transform, "Text", textBox, Ui_WaitingBanner.FontSize, Ui_WaitingBanner.Color, TextAlignmentOptions.Center, FontStyles.Bold);
         UiKit.Place(_waitingText.rectTransform, new Vector2(0.5f, 1), new Vector2(0, -2));
-        UiKit.AutoSize(_waitingText, 16);
-        _waitingOrder = UiKit.Text(_waitingPanel.transform, "Order", textBox, 20, Ui_WaitingBanner.Color, TextAlignmentOptions.Center);
+        UiKit.AutoSize(_waitingText, Ui_WaitingBanner.MinFontSize);
+        _waitingOrder = UiKit.Text(_waitingPanel.transform, "Order", textBox, Ui_WaitingBanner.OrderFontSize, Ui_WaitingBanner.Color, TextAlignmentOptions.Center);
         UiKit.Place(_waitingOrder.rectTransform, new Vector2(0.5f, 0), new Vector2(0, 2));
-        UiKit.AutoSize(_waitingOrder, Mathf.Min(16, 20));
+        UiKit.AutoSize(_waitingOrder, Mathf.Min(Ui_WaitingBanner.MinFontSize, Ui_WaitingBanner.OrderFontSize));
         _waitingPanel.gameObject.SetActive(false);
 
         // The visible deck.
         _hintPanel = UiKit.Panel(_root.transform, "DeckHintPanel", Vector2.zero, Ui_DeckHud.Panel, Shapes.Panel);
         _hintPanel.type = Image.Type.Sliced;
-        _hint = UiKit.Text(_root.transform, "DeckHint", new Vector2(340, 24), 16, Ui_DeckHud.HintColor, TextAlignmentOptions.BottomLeft);
-        UiKit.Place(_hint.rectTransform, new Vector2(0, 0), new Vector2(28, DeckBottom + 8));
-        UiKit.AutoSize(_hint, 12);
+        _hint = UiKit.Text(_root.transform, "DeckHint", new Vector2(Ui_DeckHud.Width, 24), Ui_DeckHud.FontSize, Ui_DeckHud.HintColor, TextAlignmentOptions.BottomLeft);
+        UiKit.Place(_hint.rectTransform, new Vector2(0, 0), new Vector2(28, DeckBottom + Ui_DeckHud.Padding));
+        UiKit.AutoSize(_hint, Ui_DeckHud.MinFontSize);
 
         var pile = new GameObject("DeckPile", typeof(RectTransform));
         pile.transform.SetParent(_root.transform, false);
@@ -136,9 +136,9 @@ public static class Hud
         button.onClick.AddListener(DeckScreen.ToggleFromHud);
         // The chip is anchored to the pile's bottom-left corner so RefreshMyCards can place it
         // using the pile's own width and height.
-        _deckChip = UiKit.Panel(_pile, "CountChip", Vector2.one * 34, Ui_DeckHud.CountChipColor, Shapes.Get(ArtShape.circle));
+        _deckChip = UiKit.Panel(_pile, "CountChip", Vector2.one * Ui_DeckHud.CountChipSize, Ui_DeckHud.CountChipColor, Shapes.Get(ArtShape.circle));
         _deckChip.rectTransform.anchorMin = _deckChip.rectTransform.anchorMax = Vector2.zero;
-        _deckCount = UiKit.Text(_deckChip.transform, "Count", Vector2.one * 34, 18, Ui_DeckHud.CountTextColor, TextAlignmentOptions.Center, FontStyles.Bold);
+        _deckCount = UiKit.Text(_deckChip.transform, "Count", Vector2.one * Ui_DeckHud.CountChipSize, Ui_DeckHud.CountFontSize, Ui_DeckHud.CountTextColor, TextAlignmentOptions.Center, FontStyles.Bold);
         UiKit.Place(_deckCount.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
         // The deck stays hidden until RefreshMyCards finds held cards; this needs _hint and _pile,
         // both assigned above.
@@ -147,28 +147,28 @@ public static class Hud
         // Own ability / cooldown strip, bottom right.
         _abilityPanel = UiKit.Panel(_root.transform, "AbilityPanel", Vector2.zero, Ui_AbilityBar.Panel, Shapes.Panel);
         _abilityPanel.type = Image.Type.Sliced;
-        _abilityBar = UiKit.Text(_root.transform, "AbilityBar", Ui_AbilityBar.Size, 20, Ui_AbilityBar.Color, TextAlignmentOptions.BottomRight);
+        _abilityBar = UiKit.Text(_root.transform, "AbilityBar", Ui_AbilityBar.Size, Ui_AbilityBar.FontSize, Ui_AbilityBar.Color, TextAlignmentOptions.BottomRight);
         // The bar is anchored bottom-right, so negative x moves it in from the right edge.
         UiKit.Place(_abilityBar.rectTransform, new Vector2(1, 0),
-            new Vector2(-36, 162));
-        UiKit.LineHeight(_abilityBar, 1.2f);
-        UiKit.AutoSize(_abilityBar, 14);
+            new Vector2(Ui_AbilityBar.X - Ui_AbilityBar.Padding, Ui_AbilityBar.Y + Ui_AbilityBar.Padding));
+        UiKit.LineHeight(_abilityBar, Ui_AbilityBar.LineHeight);
+        UiKit.AutoSize(_abilityBar, Ui_AbilityBar.MinFontSize);
         ShowCorner(_abilityBar, _abilityPanel, false);
 
         // Toast.
         _toastPanel = UiKit.Panel(_root.transform, "Toast", Ui_Toast.Size, Ui_Toast.Panel);
         UiKit.Place(_toastPanel.rectTransform, new Vector2(0.5f, 1), new Vector2(0, -ToastTop));
-        _toastText = UiKit.Text(_toastPanel.transform, "Text", Ui_Toast.Size, 24, Ui_Toast.Color, TextAlignmentOptions.Center);
-        _toastText.margin = new Vector4(16, 0, 16, 0);
-        UiKit.AutoSize(_toastText, 16);
+        _toastText = UiKit.Text(_toastPanel.transform, "Text", Ui_Toast.Size, Ui_Toast.FontSize, Ui_Toast.Color, TextAlignmentOptions.Center);
+        _toastText.margin = new Vector4(Ui_Toast.Padding, 0, Ui_Toast.Padding, 0);
+        UiKit.AutoSize(_toastText, Ui_Toast.MinFontSize);
         _toastPanel.gameObject.SetActive(false);
 
         // Picker prompt.
         _promptPanel = UiKit.Panel(_root.transform, "Prompt", Ui_Prompt.Size, Ui_Prompt.Panel);
         UiKit.Place(_promptPanel.rectTransform, new Vector2(0.5f, 1), new Vector2(0, -PromptTop));
-        _promptText = UiKit.Text(_promptPanel.transform, "Text", Ui_Prompt.Size, 24, Ui_Prompt.Color, TextAlignmentOptions.Center);
-        _promptText.margin = new Vector4(16, 0, 16, 0);
-        UiKit.AutoSize(_promptText, 16);
+        _promptText = UiKit.Text(_promptPanel.transform, "Text", Ui_Prompt.Size, Ui_Prompt.FontSize, Ui_Prompt.Color, TextAlignmentOptions.Center);
+        _promptText.margin = new Vector4(Ui_Prompt.Padding, 0, Ui_Prompt.Padding, 0);
+        UiKit.AutoSize(_promptText, Ui_Prompt.MinFontSize);
         _promptPanel.gameObject.SetActive(false);
 
         // Per-frame work lives on the root, so it ends if the root object is destroyed.
@@ -229,7 +229,7 @@ public static class Hud
         // When showing, FitBacking sizes the panel to the text with 12 units of padding. When
         // hiding, the panel is switched off directly.
         text.gameObject.SetActive(show);
-        if (show) UiKit.FitBacking(panel, text, 12f);
+        if (show) UiKit.FitBacking(panel, text, Ui_AbilityBar.Padding);
         else panel.gameObject.SetActive(false);
     }
 
@@ -239,7 +239,7 @@ public static class Hud
         // The guard lets Ensure's own early call and CloseAll run before or without a built deck.
         if (_hint == null) return;
         _hint.gameObject.SetActive(show);
-        if (show) UiKit.FitBacking(_hintPanel, _hint, 8f);
+        if (show) UiKit.FitBacking(_hintPanel, _hint, Ui_DeckHud.Padding);
         else _hintPanel.gameObject.SetActive(false);
         _pile.gameObject.SetActive(show);
     }
@@ -257,7 +257,7 @@ public static class Hud
             ShowDeck(false);
             return;
         }
-        _hint.text = $"[{Plugin.BuildScreenKeyLabel}] Cards and effects";
+        _hint.text = string.Format(Ui_DeckHud.HintTemplate, Plugin.BuildScreenKeyLabel);
         // The deck is shown only on the island, even when cards are held.
         ShowDeck(RunState.OnIsland);
 
@@ -265,14 +265,14 @@ public static class Hud
         for (int i = _pileCards.childCount - 1; i >= 0; i--) Object.Destroy(_pileCards.GetChild(i).gameObject);
         // At most five backs are drawn, but the chip shows the full total. For 8 cards: shown 5,
         // width 84 + 4×7 = 112, height 118 + 4×5 = 138.
-        int shown = Mathf.Min(mine.Count, 5);
-        float width = 84f + (shown - 1) * 7f;
-        float height = 118f + (shown - 1) * 5f;
+        int shown = Mathf.Min(mine.Count, (int)Ui_DeckHud.MaxShown);
+        float width = Ui_DeckHud.CardW + (shown - 1) * Ui_DeckHud.OffsetX;
+        float height = Ui_DeckHud.CardH + (shown - 1) * Ui_DeckHud.OffsetY;
         _pile.sizeDelta = new Vector2(width, height);
         // The pile sits 12 above the hint's backing. With a 30 high backing, y is 200 + 30 + 12 =
         // 242. This reads the backing as ShowDeck just left it.
         float hintHeight = _hintPanel.gameObject.activeSelf ? _hintPanel.rectTransform.sizeDelta.y : 0;
-        _pile.anchoredPosition = new Vector2(20, DeckBottom + hintHeight + 12);
+        _pile.anchoredPosition = new Vector2(Ui_DeckHud.X, DeckBottom + hintHeight + Ui_DeckHud.PileGap);
         for (int k = 0; k < shown; k++)
         {
             // Takes the last `shown` cards. With 8 cards, k = 0..4 reads indices 3..7, and later
@@ -281,27 +281,27 @@ public static class Hud
             CardDef def;
             // A card id the deck does not know gets a white back.
             var rarity = Deck.TryGet(card, out def) ? Deck.RarityColor(def.Rarity) : Color.white;
-            var back = UiKit.Panel(_pileCards, "Back", new Vector2(84f, 118f), rarity, Shapes.Panel);
+            var back = UiKit.Panel(_pileCards, "Back", new Vector2(Ui_DeckHud.CardW, Ui_DeckHud.CardH), rarity, Shapes.Panel);
             back.type = Image.Type.Sliced;
-            back.pixelsPerUnitMultiplier = 2f;
+            back.pixelsPerUnitMultiplier = Ui_DeckHud.BackPpu;
             var rect = back.rectTransform;
             rect.anchorMin = rect.anchorMax = Vector2.zero;
             // Starts at half of the 84 by 118 card size and steps 7 right and 5 up per card. This
             // matches the growth of the pile's width and height.
-            rect.anchoredPosition = new Vector2(k * 7f + 42f,
-                k * 5f + 59f);
+            rect.anchoredPosition = new Vector2(k * Ui_DeckHud.OffsetX + Ui_DeckHud.CardW * 0.5f,
+                k * Ui_DeckHud.OffsetY + Ui_DeckHud.CardH * 0.5f);
             // The tilt alternates sign and cycles in size. For k = 0..4 it is +1.33, −2.67, +4,
             // −1.33 and +2.67 degrees.
-            rect.localRotation = Quaternion.Euler(0, 0, ((k % 2 == 0) ? 1f : -1f) * 4f * (k % 3 + 1) / 3f);
+            rect.localRotation = Quaternion.Euler(0, 0, ((k % 2 == 0) ? 1f : -1f) * Ui_DeckHud.TiltDegrees * (k % 3 + 1) / 3f);
             // The face is 8 units smaller than the back, leaving the rarity colour as a rim.
-            var face = UiKit.Panel(back.transform, "Face", new Vector2(84f, 118f) - Vector2.one * 8f, Ui_DeckHud.BackColor, Shapes.Panel);
+            var face = UiKit.Panel(back.transform, "Face", new Vector2(Ui_DeckHud.CardW, Ui_DeckHud.CardH) - Vector2.one * (Ui_DeckHud.FrameWidth * 2f), Ui_DeckHud.BackColor, Shapes.Panel);
             face.type = Image.Type.Sliced;
-            face.pixelsPerUnitMultiplier = 2f;
+            face.pixelsPerUnitMultiplier = Ui_DeckHud.BackPpu;
             var logo = Art.Logo.Sprite;
             // The logo is optional. It spans 80% of the card width and keeps its proportions.
-            if (logo != null) UiKit.Panel(back.transform, "Logo", Vector2.one * (84f * 0.8f), Color.white, logo).preserveAspect = true;
+            if (logo != null) UiKit.Panel(back.transform, "Logo", Vector2.one * (Ui_DeckHud.CardW * Ui_DeckHud.LogoFrac), Color.white, logo).preserveAspect = true;
         }
-        _deckChip.rectTransform.anchoredPosition = new Vector2(width - 4f, height - 4f);
+        _deckChip.rectTransform.anchoredPosition = new Vector2(width - Ui_DeckHud.FrameWidth, height - Ui_DeckHud.FrameWidth);
         // Moved last so the chip draws above the card layer and the hit panel.
         _deckChip.transform.SetAsLastSibling();
         _deckCount.text = mine.Count.ToString();
@@ -332,7 +332,7 @@ public static class Hud
         // Grow the bar to TMP's preferred height (wraps and all) at the panel's width.
         float height = Mathf.Clamp(
             _abilityBar.GetPreferredValues(text, Ui_AbilityBar.Size.x, float.PositiveInfinity).y + 8,
-            Ui_AbilityBar.Size.y, 300f);
+            Ui_AbilityBar.Size.y, Ui_AbilityBar.MaxHeight);
         // The height is clamped between the bar's base height and 300, so a long list stops
         // growing at 300.
         _abilityBar.rectTransform.sizeDelta = new Vector2(Ui_AbilityBar.Size.x, height);
@@ -389,7 +389,7 @@ public static class Hud
                 // The distance is from the local character's centre, rounded to whole metres, for
                 // example 37.6 gives 38.
                 int metres = Mathf.RoundToInt(Vector3.Distance(marker.World, me.Center));
-                label.text = UiKit.ColorTag(marker.Color) + $"■ {marker.Label}  {metres}m" + "</color>";
+                label.text = UiKit.ColorTag(marker.Color) + string.Format(Ui_Marker.Template, marker.Label, metres) + "</color>";
                 label.gameObject.SetActive(true);
             }
         }
@@ -403,11 +403,11 @@ public static class Hud
         // Callers ask for indices in order, so each call adds at most one label.
         while (_markerPool.Count <= i)
         {
-            var text = UiKit.Text(_markerLayer, "Marker", Ui_Marker.Size, 17,
+            var text = UiKit.Text(_markerLayer, "Marker", Ui_Marker.Size, Ui_Marker.FontSize,
                 Ui_Marker.Color, TextAlignmentOptions.Center, FontStyles.Bold);
             text.rectTransform.anchorMin = text.rectTransform.anchorMax = new Vector2(0.5f, 0.5f);
             text.raycastTarget = false;   // must never block a click
-            UiKit.TryOutline(text, 0.25f);
+            UiKit.TryOutline(text, Ui_Marker.Outline);
             _markerPool.Add(text);
         }
         return _markerPool[i];
