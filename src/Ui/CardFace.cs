@@ -29,7 +29,7 @@ namespace CampfireCards.Ui;
 public static class CardFace
 {
 	// Line height of the effects text.
-	private const float LineHeight = 1.15f;
+	private const float LineHeight = Ui_CardEffects.LineHeight;
 
 	/// <summary>interactive for cards that can be picked (shop, deck); false for cards that just show.</summary>
 	public static CardFaceHandle Build(Transform parent, byte id, bool interactive)
@@ -54,83 +54,83 @@ public static class CardFace
 
 		// The background is 12 units smaller in each dimension, so the rarity-coloured frame shows
 		// around it.
-		var panel = UiKit.Panel(card.transform, "Background", Ui_Card.Size - Vector2.one * 12f, bg, Shapes.Panel);
+		var panel = UiKit.Panel(card.transform, "Background", Ui_Card.Size - Vector2.one * (Ui_Card.FrameWidth * 2f), bg, Shapes.Panel);
 		panel.type = Image.Type.Sliced;
 
-		var strip = UiKit.Panel(card.transform, "RarityStrip", new Vector2(Ui_Card.Size.x - 36f, 10f), rarity, Shapes.Panel);
+		var strip = UiKit.Panel(card.transform, "RarityStrip", new Vector2(Ui_Card.Size.x - 36f, Ui_Card.RarityStripHeight), rarity, Shapes.Panel);
 		strip.type = Image.Type.Sliced;
 		UiKit.Place(strip.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -10f));
 
 		// The window colour is the background pushed 45% toward black.
 		var art = UiKit.Panel(card.transform, "ArtWindow", Ui_CardArt.Size,
-			Color.Lerp(bg, Color.black, 0.45f), Shapes.Panel);
+			Color.Lerp(bg, Color.black, Ui_CardArt.WindowDarken), Shapes.Panel);
 		art.type = Image.Type.Sliced;
-		UiKit.Place(art.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -28f));
+		UiKit.Place(art.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, Ui_CardArt.Y));
 		// The mask clips the glow and the art to the window, and showMaskGraphic keeps the
 		// window's own colour visible.
 		art.gameObject.AddComponent<Mask>().showMaskGraphic = true;
-		UiKit.Place(UiKit.Panel(art.transform, "Glow", Vector2.one * 150f,
-				new Color(accent.r, accent.g, accent.b, 0.12f), Shapes.Get(ArtShape.circle)).rectTransform,
+		UiKit.Place(UiKit.Panel(art.transform, "Glow", Vector2.one * Ui_CardArt.GlowSize,
+				new Color(accent.r, accent.g, accent.b, Ui_CardArt.GlowAlpha), Shapes.Get(ArtShape.circle)).rectTransform,
 			new Vector2(0.5f, 0.5f), Vector2.zero);
 		CardArt.Build(art.rectTransform, def.Art, theme, def.Key);
 
 		var rarityName = Deck.RarityName(def.Rarity);
 		var badge = UiKit.Panel(card.transform, "RarityBadge",
-			new Vector2(BadgeRes.Size.x, 24f), rarity, Shapes.Panel);
+			new Vector2(BadgeRes.Size.x, BadgeRes.BadgeHeight), rarity, Shapes.Panel);
 		badge.type = Image.Type.Sliced;
 		badge.pixelsPerUnitMultiplier = 2f;
 		badge.raycastTarget = false;
 		// Top offsets run strip -10, art -28, badge -166 and name -202; the effects box is placed
 		// from the measured name height.
-		UiKit.Place(badge.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -166f));
+		UiKit.Place(badge.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, BadgeRes.Y));
 		var rarityText = UiKit.Text(badge.transform, "RarityName",
-			new Vector2(BadgeRes.Size.x, 24f), 15f, BadgeRes.TextColor,
+			new Vector2(BadgeRes.Size.x, BadgeRes.BadgeHeight), BadgeRes.FontSize, BadgeRes.TextColor,
 			TextAlignmentOptions.Center, FontStyles.Bold | FontStyles.UpperCase);
 		UiKit.Place(rarityText.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
-		rarityText.characterSpacing = 6f;
+		rarityText.characterSpacing = BadgeRes.CharacterSpacing;
 		rarityText.raycastTarget = false;
 		rarityText.text = rarityName;
 		// Size the badge to the rarity word, capped at its full width.
-		float badgeWidth = Mathf.Min(BadgeRes.Size.x, rarityText.GetPreferredValues(rarityName).x + 24f);
-		badge.rectTransform.sizeDelta = new Vector2(badgeWidth, 24f);
-		rarityText.rectTransform.sizeDelta = new Vector2(badgeWidth, 24f);
+		float badgeWidth = Mathf.Min(BadgeRes.Size.x, rarityText.GetPreferredValues(rarityName).x + BadgeRes.PadX * 2f);
+		badge.rectTransform.sizeDelta = new Vector2(badgeWidth, BadgeRes.BadgeHeight);
+		rarityText.rectTransform.sizeDelta = new Vector2(badgeWidth, BadgeRes.BadgeHeight);
 
 		var cardName = UiKit.Text(card.transform, "Name", Ui_CardName.Size,
-			28f, Ui_CardName.Color, TextAlignmentOptions.Top, FontStyles.Bold | FontStyles.UpperCase);
+			Ui_CardName.FontSize, Ui_CardName.Color, TextAlignmentOptions.Top, FontStyles.Bold | FontStyles.UpperCase);
 		UiKit.Place(cardName.rectTransform, new Vector2(0.5f, 1f),
-			new Vector2(0f, -202f));
-		UiKit.LineHeight(cardName, 1.05f);
-		UiKit.AutoSize(cardName, 20f);
+			new Vector2(0f, Ui_CardName.Y));
+		UiKit.LineHeight(cardName, Ui_CardName.LineHeight);
+		UiKit.AutoSize(cardName, Ui_CardName.MinFontSize);
 		cardName.text = def.Name;
 		// The mesh update refreshes textInfo for the new text, so lineCount is current before it
 		// is used to measure the name.
 		cardName.ForceMeshUpdate(true);
 		// This is lines × font size × the 1.05 line height, with at least one line counted, so an
 		// empty name still reserves space.
-		var nameHeight = Mathf.Max(1, cardName.textInfo.lineCount) * cardName.fontSize * 1.05f;
+		var nameHeight = Mathf.Max(1, cardName.textInfo.lineCount) * cardName.fontSize * Ui_CardName.LineHeight;
 
 		// flavour sits on the card's lowest band, anchored to its bottom edge.
 		bool hasFlavor = !string.IsNullOrEmpty(def.Flavor);
 		if (hasFlavor)
 		{
 			var flavour = UiKit.Text(card.transform, "Flavor", Ui_CardFlavor.Size,
-				15f, Soft(accent), TextAlignmentOptions.Center, FontStyles.Italic);
-			UiKit.Place(flavour.rectTransform, new Vector2(0.5f, 0f), new Vector2(0f, 14f));
-			UiKit.AutoSize(flavour, 12f);
+				Ui_CardFlavor.FontSize, Soft(accent), TextAlignmentOptions.Center, FontStyles.Italic);
+			UiKit.Place(flavour.rectTransform, new Vector2(0.5f, 0f), new Vector2(0f, Ui_CardFlavor.Y));
+			UiKit.AutoSize(flavour, Ui_CardFlavor.MinFontSize);
 			flavour.text = def.Flavor;
 		}
 
 		// the effects box runs from under the name down to the flavour line, or to the card's
 		// bottom edge when there is none.
-		float top = 202f + nameHeight + 10f;
-		float bottom = hasFlavor ? 14f + Ui_CardFlavor.Size.y + 6f : 14f;
+		float top = -Ui_CardName.Y + nameHeight + Ui_CardEffects.Gap;
+		float bottom = hasFlavor ? Ui_CardFlavor.Y + Ui_CardFlavor.Size.y + Ui_CardFlavor.Gap : Ui_CardEffects.BottomPad;
 		var effectsSize = new Vector2(Ui_CardEffects.Size.x,
 			Mathf.Max(30f, Ui_Card.Size.y - top - bottom));
 		var effect = UiKit.Text(card.transform, "Effects", effectsSize,
-			20f, UiPalette.Text, TextAlignmentOptions.Top, FontStyles.Normal);
+			Ui_CardEffects.FontSize, UiPalette.Text, TextAlignmentOptions.Top, FontStyles.Normal);
 		UiKit.Place(effect.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -top));
 		UiKit.LineHeight(effect, LineHeight);
-		UiKit.AutoSize(effect, 15f);
+		UiKit.AutoSize(effect, Ui_CardEffects.MinFontSize);
 		effect.text = EffectText(def);
 
 		// Button and Hover stay null for non-interactive faces, so callers must check them before
@@ -150,7 +150,7 @@ public static class CardFace
 	}
 
 	/// <summary>the accent colour, slightly see-through, for the flavour line</summary>
-	private static Color Soft(Color accent) => new(accent.r, accent.g, accent.b, 0.9f);
+	private static Color Soft(Color accent) => new(accent.r, accent.g, accent.b, Ui_CardFlavor.AccentAlpha);
 
 	/// <summary>Row order is benefit, then the drawback when drawbacks are enabled, then any note
 	/// the benefit hands back, shown small and faint.</summary>
@@ -190,7 +190,7 @@ public class CardHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
 
 	/// <summary>The frame's tint, lifted a quarter of the way to white — what a hovered card reads as, and the
 	/// flash a claimed one ends on.</summary>
-	private Color Raised => Color.Lerp(FrameColor, Color.white, 0.25f);
+	private Color Raised => Color.Lerp(FrameColor, Color.white, Ui_Card.HoverFrameBoost);
 
 	public void OnPointerEnter(PointerEventData e) => Raise(sound: true);
 	public void OnPointerExit(PointerEventData e) => Lower();
@@ -204,7 +204,7 @@ public class CardHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
 		if (_locked) return;
 		transform.localScale = Vector3.one * UiTiming.HoverScale;
 		if (Frame != null) Frame.color = Raised;
-		if (sound) Sfx.Play("cardSwitch", 0.8f);
+		if (sound) Sfx.Play("cardSwitch", Ui_Card.HoverVolume);
 	}
 
 	private void Lower()
