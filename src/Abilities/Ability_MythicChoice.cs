@@ -62,7 +62,7 @@ public sealed class Ability_MythicChoice : Ability
         // Copied into a local, so the callback keeps this fire's key even if _fireSegment changes
         // later.
         byte segment = _fireSegment;
-        ItemChooser.Show($"{Card.Name}: CHOOSE YOUR ITEM", CardTable.MythicItems,
+        ItemChooser.Show(string.Format(Ui_ItemChooser.Title, Card.Name), CardTable.MythicItems,
             chosen => { NetSend.RaiseToMaster(new SpawnItem { item = chosen, segment = segment }); },
             _ => { });
     }

@@ -195,41 +195,41 @@ namespace CampfireCards.Ui
             // Layout runs top down. cursor is the y offset from the panel's top edge and moves
             // lower after each row by its height plus spacing. The title sits at -28, the privacy
             // line at -76.2 (after 44.2 + 4), and the chips at -112.7 (after 22.5 + 14).
-            const float margin = 28f, gap = 14f;
+            const float margin = Ui_BugReport.Pad, gap = Ui_BugReport.RowGap;
             float innerW = size.x - margin * 2;
             float cursor = -margin;
 
             var title = UiKit.Text(_panelRoot, "Title", new Vector2(innerW, 44.2f),
-                34, Ui_BugReport.TitleColor, TextAlignmentOptions.Top, FontStyles.Bold);
+                Ui_BugReport.TitleFontSize, Ui_BugReport.TitleColor, TextAlignmentOptions.Top, FontStyles.Bold);
             UiKit.Place(title.rectTransform, new Vector2(0.5f, 1), new Vector2(0, cursor));
-            title.text = "REPORT A PROBLEM";
+            title.text = Ui_BugReport.Title;
             cursor -= 44.2f + 4;
 
             var privacy = UiKit.Text(_panelRoot, "Privacy", new Vector2(innerW, 22.5f),
-                15, Ui_BugReport.PrivacyColor, TextAlignmentOptions.Top, FontStyles.Normal);
+                Ui_BugReport.PrivacyFontSize, Ui_BugReport.PrivacyColor, TextAlignmentOptions.Top, FontStyles.Normal);
             UiKit.Place(privacy.rectTransform, new Vector2(0.5f, 1), new Vector2(0, cursor));
-            privacy.text = "Goes straight to the mod author. No names, accounts or system info are sent.";
+            privacy.text = Ui_BugReport.PrivacyLine;
             cursor -= 22.5f + gap;
 
-            var cats = new[] { "An effect didn't work", "Something broke", "Lag or stutter", "Not what I expected" };
+            var cats = new[] { Ui_BugReport.CatEffect, Ui_BugReport.CatBroke, Ui_BugReport.CatLag, Ui_BugReport.CatSurprise };
             // Two columns with a 10-unit gap between them: each chip is half of innerW minus the
             // gap, and the centers at ±(chipW + 10) / 2 leave the inner edges exactly 10 apart.
             // Rows step 50 for 40-high chips, so i = 3 lands in the right column, one row down.
-            float chipW = (innerW - 10f) * 0.5f;
+            float chipW = (innerW - Ui_BugReport.ChipGap) * 0.5f;
             for (int i = 0; i < 4; i++)
             {
                 int col = i % 2, row = i / 2;
-                float x = (col == 0 ? -1f : 1f) * (chipW + 10f) * 0.5f;
-                float y = cursor - row * 50f;
+                float x = (col == 0 ? -1f : 1f) * (chipW + Ui_BugReport.ChipGap) * 0.5f;
+                float y = cursor - row * (Ui_BugReport.ChipHeight + Ui_BugReport.ChipGap);
 
-                var chip = UiKit.Panel(_panelRoot, "Chip" + i, new Vector2(chipW, 40),
+                var chip = UiKit.Panel(_panelRoot, "Chip" + i, new Vector2(chipW, Ui_BugReport.ChipHeight),
                     Ui_BugReport.ChipColor, CampfireCards.Art.Shapes.Panel);
                 chip.type = Image.Type.Sliced;
                 UiKit.Place(chip.rectTransform, new Vector2(0.5f, 1), new Vector2(x, y));
                 chip.raycastTarget = true;
 
-                var label = UiKit.Text(chip.transform, "Label", new Vector2(chipW - 32f, 40),
-                    17, Ui_BugReport.ChipTextColor, TextAlignmentOptions.Center, FontStyles.Normal);
+                var label = UiKit.Text(chip.transform, "Label", new Vector2(chipW - Ui_BugReport.ChipPadding * 2f, Ui_BugReport.ChipHeight),
+                    Ui_BugReport.ChipFontSize, Ui_BugReport.ChipTextColor, TextAlignmentOptions.Center, FontStyles.Normal);
                 UiKit.Place(label.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
                 UiKit.AutoSize(label, 12);
                 label.text = cats[i];
@@ -246,12 +246,12 @@ namespace CampfireCards.Ui
                 _chipTexts[i] = label;
             }
             // 90 covers both chip rows: the 50 row step plus the 40 chip height.
-            cursor -= 90f + gap;
+            cursor -= Ui_BugReport.ChipHeight * 2f + Ui_BugReport.ChipGap + gap;
 
             var commentLabel = UiKit.Text(_panelRoot, "CommentLabel", new Vector2(innerW, 23.8f),
                 17, Ui_BugReport.TitleColor, TextAlignmentOptions.TopLeft, FontStyles.Normal);
             UiKit.Place(commentLabel.rectTransform, new Vector2(0.5f, 1), new Vector2(0, cursor));
-            commentLabel.text = "What happened?";
+            commentLabel.text = Ui_BugReport.CommentLabel;
             cursor -= 23.8f + 4;
 
             // The input and toggle builders return their heights so the cursor can move past them.
@@ -263,9 +263,9 @@ namespace CampfireCards.Ui
 
             // Send and Cancel are 180 wide, centered 100 either side of the middle, which leaves a
             // 20-unit gap between them. The 60 step below is the 52 button height plus 8.
-            float offset = 100f;
-            BuildButton("Send", "SEND", Ui_BugReport.SendColor, new Vector2(-offset, cursor), () => Submit(), true);
-            BuildButton("Cancel", "CANCEL", Ui_BugReport.CancelColor, new Vector2(offset, cursor), () => CloseFromInput(), false);
+            float offset = (Ui_BugReport.ButtonWidth + Ui_BugReport.ButtonGap) * 0.5f;
+            BuildButton("Send", Ui_BugReport.SendLabel, Ui_BugReport.SendColor, new Vector2(-offset, cursor), () => Submit(), true);
+            BuildButton("Cancel", Ui_BugReport.CancelLabel, Ui_BugReport.CancelColor, new Vector2(offset, cursor), () => CloseFromInput(), false);
             cursor -= 60f;
 
             // Empty until Submit reports a validation, cooldown or failure message; OpenWindow
@@ -281,7 +281,7 @@ namespace CampfireCards.Ui
 
         float BuildInput(float width, float top)
         {
-            const float height = 170f, inset = 10f;
+            const float height = Ui_BugReport.CommentHeight, inset = 10f;
             var box = UiKit.Panel(_panelRoot, "CommentBox", new Vector2(width, height),
                 Ui_BugReport.FieldColor, CampfireCards.Art.Shapes.Panel);
             box.type = Image.Type.Sliced;
@@ -295,15 +295,15 @@ namespace CampfireCards.Ui
             viewport.AddComponent<RectMask2D>();
 
             var text = UiKit.Text(viewport.transform, "Text", new Vector2(width - inset * 2, height - inset * 2),
-                19, Ui_BugReport.TextColor, TextAlignmentOptions.TopLeft, FontStyles.Normal);
+                Ui_BugReport.CommentFontSize, Ui_BugReport.TextColor, TextAlignmentOptions.TopLeft, FontStyles.Normal);
             // Rich text is off, so typed angle brackets show literally instead of being read as
             // markup.
             text.richText = false;
             text.overflowMode = TextOverflowModes.Overflow;
             var placeholder = UiKit.Text(viewport.transform, "Placeholder", new Vector2(width - inset * 2, height - inset * 2),
-                19, Ui_BugReport.PrivacyColor, TextAlignmentOptions.TopLeft, FontStyles.Italic);
+                Ui_BugReport.CommentFontSize, Ui_BugReport.PrivacyColor, TextAlignmentOptions.TopLeft, FontStyles.Italic);
             placeholder.richText = false;
-            placeholder.text = "What went wrong, where, and what you expected instead...";
+            placeholder.text = Ui_BugReport.Placeholder;
 
             _input = box.gameObject.AddComponent<TMP_InputField>();
             _input.targetGraphic = box;
@@ -312,7 +312,7 @@ namespace CampfireCards.Ui
             _input.placeholder = placeholder;
             _input.lineType = TMP_InputField.LineType.MultiLineNewline;
             // The comment is capped at 500 characters.
-            _input.characterLimit = Mathf.RoundToInt(500f);
+            _input.characterLimit = Mathf.RoundToInt(Ui_BugReport.CommentLimit);
             // Focusing keeps the existing draft unselected, and Escape does not revert it.
             _input.onFocusSelectAll = false;
             _input.restoreOriginalTextOnEscape = false;
@@ -336,19 +336,19 @@ namespace CampfireCards.Ui
             UiKit.Place(row.rectTransform, new Vector2(0.5f, 1), new Vector2(0, top));
             row.raycastTarget = true;
 
-            var box = UiKit.Panel(row.transform, "Box", Vector2.one * 26, Ui_BugReport.FieldColor, CampfireCards.Art.Shapes.Panel);
+            var box = UiKit.Panel(row.transform, "Box", Vector2.one * Ui_BugReport.CheckSize, Ui_BugReport.FieldColor, CampfireCards.Art.Shapes.Panel);
             box.type = Image.Type.Sliced;
             UiKit.Place(box.rectTransform, new Vector2(0, 0.5f), new Vector2(13, 0));
 
-            _check = UiKit.Text(box.transform, "Mark", Vector2.one * 26, 20.8f, Ui_BugReport.ChipOnColor,
+            _check = UiKit.Text(box.transform, "Mark", Vector2.one * Ui_BugReport.CheckSize, 20.8f, Ui_BugReport.ChipOnColor,
                 TextAlignmentOptions.Center, FontStyles.Bold);
             UiKit.Place(_check.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(0, 1f));
             _check.text = "x";
 
-            var label = UiKit.Text(row.transform, "Label", new Vector2(width - 26 - 12, height),
-                16, Ui_BugReport.ChipTextColor, TextAlignmentOptions.Left, FontStyles.Normal);
+            var label = UiKit.Text(row.transform, "Label", new Vector2(width - Ui_BugReport.CheckSize - 12, height),
+                Ui_BugReport.ToggleFontSize, Ui_BugReport.ChipTextColor, TextAlignmentOptions.Left, FontStyles.Normal);
             UiKit.Place(label.rectTransform, new Vector2(0, 0.5f), new Vector2(38, 0));
-            label.text = "Attach the mod log (player names and usernames are removed)";
+            label.text = Ui_BugReport.LogToggle;
 
             var button = row.gameObject.AddComponent<Button>();
             // No color transition; the check mark's visibility is the only sign of the state.
@@ -364,14 +364,14 @@ namespace CampfireCards.Ui
 
         void BuildButton(string name, string label, Color color, Vector2 pos, Action onClick, bool bold)
         {
-            var button = UiKit.Panel(_panelRoot, name, new Vector2(180, 52), color, CampfireCards.Art.Shapes.Panel);
+            var button = UiKit.Panel(_panelRoot, name, new Vector2(Ui_BugReport.ButtonWidth, Ui_BugReport.ButtonHeight), color, CampfireCards.Art.Shapes.Panel);
             button.type = Image.Type.Sliced;
             UiKit.Place(button.rectTransform, new Vector2(0.5f, 1), pos);
             button.raycastTarget = true;
 
             // bold picks both the on-text color and the bold style; only Send uses it.
-            var text = UiKit.Text(button.transform, "Label", new Vector2(180, 52),
-                22, bold ? Ui_BugReport.ChipOnTextColor : Ui_BugReport.ChipTextColor,
+            var text = UiKit.Text(button.transform, "Label", new Vector2(Ui_BugReport.ButtonWidth, Ui_BugReport.ButtonHeight),
+                Ui_BugReport.ButtonFontSize, bold ? Ui_BugReport.ChipOnTextColor : Ui_BugReport.ChipTextColor,
                 TextAlignmentOptions.Center, bold ? FontStyles.Bold : FontStyles.Normal);
             UiKit.Place(text.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
             text.text = label;
@@ -486,7 +486,7 @@ namespace CampfireCards.Ui
             // A report needs at least a comment or a category.
             if (comment.Length == 0 && !hasCategory)
             {
-                Status("Nothing to send yet: write a line or pick a category first.");
+                Status(Ui_BugReport.EmptyToast);
                 return;
             }
 
@@ -495,7 +495,7 @@ namespace CampfireCards.Ui
             float wait = _nextSendAllowed - Time.unscaledTime;
             if (wait > 0f)
             {
-                Status(string.Format("Easy there - give it {0} more seconds before the next report.", Mathf.CeilToInt(wait)));
+                Status(string.Format(Ui_BugReport.WaitToast, Mathf.CeilToInt(wait)));
                 return;
             }
 
@@ -524,13 +524,13 @@ namespace CampfireCards.Ui
                 // starts.
                 if (!TrySaveLocal(json, out file))
                 {
-                    Status("Couldn't send or save the report - your words are kept here, try again in a bit.");
+                    Status(Ui_BugReport.KeptText);
                     return;
                 }
                 ClearDraft();
                 _nextSendAllowed = Time.unscaledTime + SendCooldownSeconds;
                 CloseFromInput();
-                Hud.Toast(string.Format("No report server in this build - your report was saved next to the mod ({0}).", file), true);
+                Hud.Toast(string.Format(Ui_BugReport.SavedToast, file), true);
                 return;
             }
 
@@ -692,7 +692,7 @@ namespace CampfireCards.Ui
                 req.uploadHandler = new UploadHandlerRaw(Encoding.UTF8.GetBytes(json));
                 req.downloadHandler = new DownloadHandlerBuffer();
                 req.SetRequestHeader("Content-Type", "application/json");
-                req.SetRequestHeader("X-CC-Mod", "CampfireCards/0.9.7");
+                req.SetRequestHeader("X-CC-Mod", "CampfireCards/" + Plugin.Version);
                 req.timeout = 15;
 
                 yield return req.SendWebRequest();
@@ -700,7 +700,7 @@ namespace CampfireCards.Ui
                 // Success needs both a Success result and a 2xx status code.
                 if (req.result == UnityWebRequest.Result.Success && req.responseCode >= 200 && req.responseCode < 300)
                 {
-                    Hud.Toast("Thanks! Your report is on its way.", false);
+                    Hud.Toast(Ui_BugReport.SentToast, false);
                     // The logged size is in characters, not bytes.
                     Plugin.Verbose("bug report sent (" + json.Length + " chars)");
                     yield break;
@@ -710,7 +710,7 @@ namespace CampfireCards.Ui
                 string file;
                 if (TrySaveLocal(json, out file))
                 {
-                    Hud.Toast(string.Format("Couldn't send the report - it was saved next to the mod instead ({0}).", file), true);
+                    Hud.Toast(string.Format(Ui_BugReport.FailedToast, file), true);
                     yield break;
                 }
 
@@ -723,7 +723,7 @@ namespace CampfireCards.Ui
                 }
                 // The cooldown is lifted so the player can retry at once.
                 _nextSendAllowed = 0f;
-                Hud.Toast("Couldn't send or save the report - your words are kept here, try again in a bit.", true);
+                Hud.Toast(Ui_BugReport.KeptText, true);
             }
         }
 

@@ -148,13 +148,13 @@ namespace CampfireCards.Ui
             _panel.type = Image.Type.Sliced;
             UiKit.Place(_panel.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
 
-            _title = UiKit.Text(_panel.transform, "Title", new Vector2(Generated.Ui_ItemChooser.Size.x - 40f, 48f), 30f, Generated.Ui_ItemChooser.TitleColor, TextAlignmentOptions.Center, FontStyles.Bold | FontStyles.UpperCase);
+            _title = UiKit.Text(_panel.transform, "Title", new Vector2(Generated.Ui_ItemChooser.Size.x - 40f, 48f), Generated.Ui_ItemChooser.TitleFontSize, Generated.Ui_ItemChooser.TitleColor, TextAlignmentOptions.Center, FontStyles.Bold | FontStyles.UpperCase);
             UiKit.Place(_title.rectTransform, new Vector2(0.5f, 1f), new Vector2(0f, -18f));
             UiKit.AutoSize(_title, 20f);
 
-            _hint = UiKit.Text(_panel.transform, "Hint", new Vector2(Generated.Ui_ItemChooser.Size.x - 40f, 30f), 16f, Generated.Ui_ItemChooser.HintColor, TextAlignmentOptions.Center, FontStyles.Italic);
+            _hint = UiKit.Text(_panel.transform, "Hint", new Vector2(Generated.Ui_ItemChooser.Size.x - 40f, 30f), Generated.Ui_ItemChooser.HintFontSize, Generated.Ui_ItemChooser.HintColor, TextAlignmentOptions.Center, FontStyles.Italic);
             UiKit.Place(_hint.rectTransform, new Vector2(0.5f, 0f), new Vector2(0f, 14f));
-            _hint.text = "Click an item to spawn it by the fire. Esc: decide at the next campfire.";
+            _hint.text = Generated.Ui_ItemChooser.Hint;
 
             gameObject.SetActive(false);
         }
@@ -197,7 +197,7 @@ namespace CampfireCards.Ui
                 img.color = Generated.Ui_ItemChooser.ButtonColor;
                 img.raycastTarget = true;
 
-                var label = UiKit.Text(go.transform, "Label", new Vector2(436f, buttonHeight), 24f, Generated.Ui_ItemChooser.TextColor, TextAlignmentOptions.Center, FontStyles.Bold);
+                var label = UiKit.Text(go.transform, "Label", new Vector2(436f, buttonHeight), Generated.Ui_ItemChooser.FontSize, Generated.Ui_ItemChooser.TextColor, TextAlignmentOptions.Center, FontStyles.Bold);
                 UiKit.Place(label.rectTransform, new Vector2(0.5f, 0.5f), Vector2.zero);
                 UiKit.AutoSize(label, 16f);
                 label.text = data.Key;
