@@ -423,7 +423,7 @@ namespace CampfireCards
                     // outer catch and is logged as an error, without a toast.
                     Plugin.Log.LogWarning($"Net event {e.Code} from actor {e.Sender} could not be read: {ex.Message}");
                     if (_unreadableFrom.Add(e.Sender))
-                        Hud.Toast($"Can't read Campfire Cards data from {NetSend.NameOf(e.Sender)}. Everyone needs the same mod version.", true);
+                        Hud.Toast(string.Format(Ui_Toast.UnreadableTemplate, NetSend.NameOf(e.Sender)), true);
                 }
             }
             catch (Exception ex)
@@ -562,7 +562,7 @@ namespace CampfireCards
                     }
                     if (sharing.Count > 1)
                     {
-                        Hud.Toast("These abilities share a key. Assign separate keys in the config.", true);
+                        Hud.Toast(Ui_Toast.SharedKeyText, true);
                         break;
                     }
                     // An exception from one ability is logged, and later abilities still get their

@@ -62,16 +62,16 @@ public abstract class Ability
 
     // Ready when the charge is banked, otherwise used up for this biome.
     protected AbilityStatus BiomeCharge(bool available, string key = null, string ready = null)
-        => available ? AbilityStatus.Ok(Line(key, ready ?? "ready")) : AbilityStatus.Wait(Line(key, "used this biome"));
+        => available ? AbilityStatus.Ok(Line(key, ready ?? Ui_AbilityBar.Ready)) : AbilityStatus.Wait(Line(key, Ui_AbilityBar.UsedThisBiome));
 
     /// <summary>
     /// With card name "Purge" and key "F", the result is "Purge [F]: ready"; with no key, "Purge:
     /// ready".
     /// </summary>
     protected string Line(string key, string state)
-        => key == null ? Card.Name + ": " + state : Card.Name + " [" + key + "]: " + state;
+        => key == null ? string.Format(Ui_AbilityBar.StatusTemplate, Card.Name, state) : string.Format(Ui_AbilityBar.KeyedTemplate, Card.Name, key, state);
 
-    protected string AlreadyUsedThisBiome => Card.Name + ": already used this biome";
+    protected string AlreadyUsedThisBiome => string.Format(Ui_AbilityBar.AlreadyUsedThisBiome, Card.Name);
 
     /// <summary>
     /// Converts a 0..1 amount to points with at most one decimal: 0.075 gives "7.5", 0.25 gives
@@ -390,7 +390,7 @@ public sealed class Ability_ScavengersInstinct : Ability
     }
 
     public override AbilityStatus Status(Character me)
-        => AbilityStatus.Ok(Line(Controls.Label(Controls.Act.ScavengerFood) + " / " + Controls.Label(Controls.Act.ScavengerLuggage) + " / " + Controls.Label(Controls.Act.ScavengerMisc), "hold to mark food / luggage / items"));
+        => AbilityStatus.Ok(Line(Controls.Label(Controls.Act.ScavengerFood) + " / " + Controls.Label(Controls.Act.ScavengerLuggage) + " / " + Controls.Label(Controls.Act.ScavengerMisc), Ui_AbilityBar.ScavengerHold));
 
     static bool IsFood(Item it)
     {

@@ -769,8 +769,8 @@ namespace CampfireCards.Cards
             {
                 if ((Effects.Flags(actor) & Effects.FlagSkipNext) != 0)
                     Hud.Toast(actor == NetSend.LocalActor
-                        ? $"You skip this pick ({Deck.NameOfAbility("PhoenixClause")})"
-                        : $"{NetSend.NameOf(actor)} skips this pick ({Deck.NameOfAbility("PhoenixClause")})");
+                        ? string.Format(Ui_Toast.SkipYouTemplate, Deck.NameOfAbility("PhoenixClause"))
+                        : string.Format(Ui_Toast.SkipTemplate, NetSend.NameOf(actor), Deck.NameOfAbility("PhoenixClause")));
                 Effects.SetFlag(actor, Effects.FlagSkipNext | Effects.FlagOfferOne, false);
             }
             Plugin.Log.LogInfo($"Pick session {SessionId} reason {Reason} mode {mode}: order {string.Join(",", Turns.Order)}");
@@ -836,11 +836,11 @@ namespace CampfireCards.Cards
                 return;
             }
             string headline = Turns.Mode == PickMode.Turns
-                ? $"{NetSend.NameOf(Turns.CurrentActor)} is picking a card"
-                : $"Waiting for {string.Join(", ", Turns.Pending.Select(NetSend.NameOf))}";
+                ? string.Format(Ui_WaitingBanner.Template, NetSend.NameOf(Turns.CurrentActor))
+                : string.Format(Ui_WaitingBanner.SimultaneousTemplate, string.Join(", ", Turns.Pending.Select(NetSend.NameOf)));
             // Rounded up and never negative, so 3.2 seconds left shows as 4.
             int remaining = Math.Max(0, (int)Math.Ceiling(TimeoutSeconds - (Time.unscaledTime - TurnStartTime)));
-            string prefix = Turns.Mode == PickMode.Turns ? "Pick order: " : "Dealt in this order: ";
+            string prefix = Turns.Mode == PickMode.Turns ? Ui_WaitingBanner.OrderLabel : Ui_WaitingBanner.DealOrderLabel;
             var order = new System.Text.StringBuilder(prefix);
             // Lists the session order, leaving out actors with empty hands, and colours each one
             // as done, choosing now, or still queued.
@@ -854,11 +854,11 @@ namespace CampfireCards.Cards
                     : current ? Ui_WaitingBanner.PickingColor : Ui_WaitingBanner.QueuedColor;
                 // The separator goes only between names, since the builder starts out holding just
                 // the prefix.
-                if (order.Length > prefix.Length) order.Append("  ·  ");
-                order.Append(UiKit.ColorTag(color)).Append(actor == me ? "You" : NetSend.NameOf(actor)).Append("</color>");
+                if (order.Length > prefix.Length) order.Append(Ui_WaitingBanner.Separator);
+                order.Append(UiKit.ColorTag(color)).Append(actor == me ? Ui_Toast.You : NetSend.NameOf(actor)).Append("</color>");
             }
             Hud.ShowWaiting(
-                TimeoutSeconds > 0f ? $"{headline}  {remaining}s" : headline,
+                TimeoutSeconds > 0f ? string.Format(Ui_WaitingBanner.StatusTemplate, headline, remaining) : headline,
                 order.ToString());
         }
 
@@ -928,8 +928,8 @@ namespace CampfireCards.Cards
                     // Only the host grants a bonus, and only when Effects.AddCard returns true for
                     // the picked card.
                     if (Effects.AddCard(m.actor, m.cardId) && NetSend.IsHost) HostGrantBonus(m.actor, m.cardId, m.sessionId);
-                    string who = m.actor == NetSend.LocalActor ? "You" : NetSend.NameOf(m.actor);
-                    Hud.Toast(m.auto ? $"{who} ran out of time and got {Deck.NameOf(m.cardId)}" : $"{who} took {Deck.NameOf(m.cardId)}");
+                    string who = m.actor == NetSend.LocalActor ? Ui_Toast.You : NetSend.NameOf(m.actor);
+                    Hud.Toast(string.Format(m.auto ? Ui_Toast.AutoTookTemplate : Ui_Toast.TookTemplate, who, Deck.NameOf(m.cardId)));
                     if (m.actor == NetSend.LocalActor) HidePickFan();
                     Refresh();
                     break;
@@ -999,10 +999,10 @@ namespace CampfireCards.Cards
             if (applied.Count == 0) return;
             if (m.actor == NetSend.LocalActor)
             {
-                Hud.Toast($"You also got {string.Join(", ", granted)}");
+                Hud.Toast(string.Format(Ui_Toast.BonusTemplate, Ui_Toast.You, string.Join(", ", granted)));
                 CardPicker.Ensure().ShowReveal(applied.ToArray());
             }
-            else Hud.Toast($"{NetSend.NameOf(m.actor)} also got {string.Join(", ", granted)}");
+            else Hud.Toast(string.Format(Ui_Toast.BonusTemplate, NetSend.NameOf(m.actor), string.Join(", ", granted)));
         }
 
         /// <summary>

@@ -110,7 +110,7 @@ namespace CampfireCards.Net
                 string name = NetSend.NameOf(sender);
                 Plugin.Log.LogWarning($"Campfire Cards settings differ from {name} (actor {sender}): {string.Join("; ", diff)}. " +
                                       "The host deals the cards, but each player's card values apply on their own scout: use the same config.");
-                Ui.Hud.Toast($"{name} has different Campfire Cards settings ({string.Join("; ", diff)}). Everyone should use the same version and config.", warning: true);
+                Ui.Hud.Toast(string.Format(Ui_Toast.SettingsTemplate, name, string.Join("; ", diff)), warning: true);
             }
 
             // Host side: a hello from any other actor gets the host's hello once per hash, plus
@@ -254,7 +254,7 @@ namespace CampfireCards.Net
             if (def == null || def.Rarity == CardRarity.Mythic || def.Ability == "MountainsBargain") return;
             if (!Effects.CardsOf(m.actor).Contains(m.cardId)) return;
             Effects.RemoveCard(m.actor, m.cardId);
-            Ui.Hud.Toast($"{(m.actor == NetSend.LocalActor ? "You" : NetSend.NameOf(m.actor))} gave up {def.Name} ({Deck.NameOfAbility("MountainsBargain")})");
+            Ui.Hud.Toast(string.Format(Ui_Toast.GaveUpTemplate, m.actor == NetSend.LocalActor ? Ui_Toast.You : NetSend.NameOf(m.actor), def.Name, Deck.NameOfAbility("MountainsBargain")));
         }
 
         public static void OnSkipNextPick(SkipNextPick m, int sender)
