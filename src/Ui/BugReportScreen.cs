@@ -397,7 +397,7 @@ namespace CampfireCards.Ui
             // Shrinks the panel to fit the canvas with 40 units spare on each side, and never
             // enlarges it. With a 700-high panel on a 600-high canvas, for example, the scale is
             // (600 - 80) / 700 ≈ 0.74.
-            float scale = Mathf.Min(1f, (screen.x - 80f) / size.x, (screen.y - 80f) / size.y);
+            float scale = Mathf.Min(1f, (screen.x - UiTiming.SafeMargin * 2f) / size.x, (screen.y - UiTiming.SafeMargin * 2f) / size.y);
             _panelRoot.localScale = Vector3.one * scale;
 
             // Restores chips, check mark and text from the static draft, so a reopened form shows

@@ -320,10 +320,10 @@ namespace CampfireCards.Ui
             _fan.sizeDelta = new Vector2(w, h);
             var canvas = UiKit.CanvasSize;
             // title/subtitle zone above, a small margin below; cards live between them
-            float topZone = canvas.y * 0.5f - Generated.Ui_Fan.TitleBand, bottomZone = -canvas.y * 0.5f + 40f;
+            float topZone = canvas.y * 0.5f - Generated.Ui_Fan.TitleBand, bottomZone = -canvas.y * 0.5f + Generated.UiTiming.SafeMargin;
             // The 1.08 factor keeps an 8% margin on the fan; the scale is never above 1, so small
             // hands keep their natural size.
-            float scale = Mathf.Min(1f, (canvas.x - 80f) / (w * Generated.UiTiming.HoverScale), (topZone - bottomZone) / (h * Generated.UiTiming.HoverScale));
+            float scale = Mathf.Min(1f, (canvas.x - Generated.UiTiming.SafeMargin * 2f) / (w * Generated.UiTiming.HoverScale), (topZone - bottomZone) / (h * Generated.UiTiming.HoverScale));
             _fan.localScale = Vector3.one * scale;
             float halfH = h * scale * 0.5f;
             // one-row fans keep their established low presentation; two-row fans must fit between both bands

@@ -355,7 +355,7 @@ namespace CampfireCards.Ui
             float hover = UiTiming.HoverScale;
             // The fan's size is inflated by 8% before fitting, and the scale never goes above 1.
             // On a 1920 by 1080 canvas with _totalsH = 232, the room is 340 - (-252) = 592 high.
-            float scale = Mathf.Min(1f, (canvas.x - 80f) / (w * hover), (top - bottom) / Mathf.Max(1f, h * hover));
+            float scale = Mathf.Min(1f, (canvas.x - UiTiming.SafeMargin * 2f) / (w * hover), (top - bottom) / Mathf.Max(1f, h * hover));
             _fan.localScale = Vector3.one * Mathf.Max(0.05f, scale);
             // Centered vertically in that room; the scale is floored at 0.05 so a very small
             // canvas never gives a zero or negative scale.
@@ -503,7 +503,7 @@ namespace CampfireCards.Ui
         void FitPulled()
         {
             var canvas = UiKit.CanvasSize;
-            float halfWidth = canvas.x * 0.5f - 40f;
+            float halfWidth = canvas.x * 0.5f - UiTiming.SafeMargin;
             // The distance from the center to the outer edge of the left arrow: 430 + half the
             // 1.35x card + 24 gap + 72 arrow.
             float left = -(Ui_DeckScreen.PulledX - Ui_Card.Size.x * Ui_DeckScreen.PulledScale * 0.5f - Ui_DeckScreen.ArrowGap - Ui_DeckScreen.ArrowSize);
@@ -511,7 +511,7 @@ namespace CampfireCards.Ui
             // 72 = 846.
             float right = Ui_DeckScreen.DetailX + Ui_DeckScreen.DetailWidth + Ui_DeckScreen.ArrowGap + Ui_DeckScreen.ArrowSize;
             float room = canvas.y * 0.5f - Ui_DeckScreen.FanBandTop;
-            float floor = -canvas.y * 0.5f + 40f;
+            float floor = -canvas.y * 0.5f + UiTiming.SafeMargin;
             float top = Ui_DeckScreen.PulledY + Ui_DeckScreen.DetailHeight * 0.5f;
             float down = Ui_DeckScreen.PulledY - Ui_DeckScreen.DetailHeight * 0.5f;
             // The width ratio, followed by height ratios for the panel's top at -40 + 310 = 270
@@ -1412,10 +1412,10 @@ namespace CampfireCards.Ui
             totalH = Mathf.Max(1f, totalH);
             var canvas = UiKit.CanvasSize;
             float top = canvas.y * 0.5f - 190f;
-            float bottom = -canvas.y * 0.5f + 40f;
+            float bottom = -canvas.y * 0.5f + UiTiming.SafeMargin;
             // The scale never goes above 1. On a 1080 canvas the room is 350 - (-500) = 850, so a
             // 1000-high view scales to 0.85.
-            float scale = Mathf.Min(1f, (top - bottom) / totalH, (canvas.x - 80f) / Mathf.Max(1f, width));
+            float scale = Mathf.Min(1f, (top - bottom) / totalH, (canvas.x - UiTiming.SafeMargin * 2f) / Mathf.Max(1f, width));
             _teamRoot.localScale = Vector3.one * scale;
             // Centers the scaled view in the room. A 500-high view at scale 1 is placed at 350 -
             // (850 - 500) / 2 = 175.

@@ -242,7 +242,7 @@ namespace CampfireCards.Ui
         }
 
         // Banner widths stay clamped to the screen at any UiScale.
-        public static float FitWidth(float wanted) => Mathf.Min(wanted, CanvasSize.x - 80f);
+        public static float FitWidth(float wanted) => Mathf.Min(wanted, CanvasSize.x - Generated.UiTiming.SafeMargin * 2f);
 
         // Resize a top banner and its text lines to a clamped width, keeping panel and text
         // edges aligned so the text stays centred on the panel (default-size layout unchanged).
