@@ -204,7 +204,7 @@ public class CardHover : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
 		if (_locked) return;
 		transform.localScale = Vector3.one * UiTiming.HoverScale;
 		if (Frame != null) Frame.color = Raised;
-		if (sound) Sfx.Play("cardSwitch", Ui_Card.HoverVolume);
+		if (sound) Sfx.Play(Ui_Card.SoundOn, Ui_Card.HoverVolume);
 	}
 
 	private void Lower()

@@ -275,7 +275,7 @@ namespace CampfireCards.Ui
                 try { UIInputHandler.SetSelectedObject(_buttons[0].gameObject); }
                 catch (Exception e) { Plugin.Log.LogWarning("controller selection skipped: " + e.Message); }
             }
-            Art.Sfx.Play("cardsAppear", 1f);
+            Art.Sfx.Play(Generated.Ui_PickerWindow.SoundOn, 1f);
             StartCoroutine(SlideIn());
         }
 

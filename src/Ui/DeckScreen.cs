@@ -258,7 +258,7 @@ namespace CampfireCards.Ui
             // between opens is picked up.
             _title.rectTransform.sizeDelta = new Vector2(UiKit.FitWidth(1400f), 90f);
             _subtitle.rectTransform.sizeDelta = new Vector2(UiKit.FitWidth(1400f), 40f);
-            Sfx.Play("cardsAppear", 1f);
+            Sfx.Play(Ui_DeckScreen.SoundOn, 1f);
             // Only an open plays the fly-in; rebuilds from Tick, Back or Step call ShowFan without
             // expand.
             ShowFan(expand: true);
@@ -490,7 +490,7 @@ namespace CampfireCards.Ui
             // keep whatever is selected.
             if (!flip)
             {
-                Sfx.Play("cardPick", 1f);
+                Sfx.Play(Ui_DeckScreen.PullSound, 1f);
                 // The fan's buttons are hidden now; hand the controller
                 // selection to the flip arrow.
                 try { UIInputHandler.SetSelectedObject(_next.gameObject); }
@@ -530,7 +530,7 @@ namespace CampfireCards.Ui
         {
             // Arrow keys and buttons do nothing outside the pulled view or with an empty deck.
             if (_view != View.Pulled || _deck.Length == 0) return;
-            Sfx.Play("cardSwitch", 1f);
+            Sfx.Play(Ui_DeckScreen.FlipSound, 1f);
             Pull(_pulledIndex + dir);
         }
 
@@ -571,7 +571,7 @@ namespace CampfireCards.Ui
             ClearTeam();
             BuildTeamDeck(actor);
             RefreshSubtitle();
-            Sfx.Play("cardSwitch", 1f);
+            Sfx.Play(Ui_DeckScreen.FlipSound, 1f);
         }
 
         // The open key: the fan to the teams (or shut when alone), a card

@@ -222,7 +222,7 @@ namespace CampfireCards.Ui
 
             if (!isOpen) OpenMethod.Invoke(this, null);
 
-            Sfx.Play("cardsAppear", 1f);
+            Sfx.Play(Generated.Ui_ItemChooser.SoundOn, 1f);
             try { UIInputHandler.SetSelectedObject(_buttons[0].gameObject); }
             catch (Exception e) { Plugin.Log.LogWarning("controller selection skipped: " + e.Message); }
         }
