@@ -627,7 +627,7 @@ namespace CampfireCards
                     // 12.0.
                     if (RunState.GroundedSince < 0f)
                         RunState.GroundedSince = Time.unscaledTime;
-                    if (Time.unscaledTime - RunState.GroundedSince >= 2f)
+                    if (Time.unscaledTime - RunState.GroundedSince >= UiTiming.OpeningPickDelaySeconds)
                     {
                         RunState.SentOpeningArrival = true;
                         // Segment 255 marks the opening arrival; FireKey never returns 255, so it
