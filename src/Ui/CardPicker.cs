@@ -61,7 +61,7 @@ namespace CampfireCards.Ui
         private float _deadline;
         private bool _hasTimer;
 
-        private const int MaxPerRow = 6;   // two fan rows only on the largest hands; normal picks are one row.
+        private static readonly int MaxPerRow = Mathf.RoundToInt(Generated.Ui_Fan.MaxPerRow);   // two fan rows only on the largest hands; normal picks are one row.
         /// <summary>
         /// Blocks further Choose calls for the current prompt; in Pick mode Update clears it again
         /// if the host has not answered by _pendingUntil.
@@ -174,7 +174,7 @@ namespace CampfireCards.Ui
             _fan.anchoredPosition = new Vector2(0f, Generated.Ui_Fan.OneRowY);
             _grid = fan.AddComponent<GridLayoutGroup>();
             _grid.cellSize = Generated.Ui_Card.Size;
-            // This 24-unit spacing must match the constant that LayoutFan uses in its size math.
+            // LayoutFan uses the same Ui_Fan.Spacing in its size math.
             _grid.spacing = new Vector2(Generated.Ui_Fan.Spacing, Generated.Ui_Fan.Spacing);
             _grid.childAlignment = TextAnchor.MiddleCenter;
             // The column count itself is set on each pick by LayoutFan.
